@@ -1,0 +1,57 @@
+using NntpApp.nntp.server;
+using NntpApp.nntp;
+using ServerType = NntpApp.nntp.server.RpcClient.ServerType;
+
+namespace NntpApp.nntp {
+    /// <summary>
+    /// Fixed host names for each backend, plus the mapping from RPC request type to host.
+    /// </summary>
+    public class ZalraDorSettings {
+
+        public const string SearchServer = "search.newsclient.example";
+        public const string ChatServer = "chat.newsclient.example";
+        public const string EditServer = "edit.newsclient.example";
+        public const string UploadServer = "upload.newsclient.example";
+        public const string ThumbnailServer = "pix.newsclient.example";
+        public const string UpdateServer = "update.newsclient.example";
+
+
+        /// <summary>
+        /// Every type uses port 443. Types not listed fall back to the search host, so new types
+        /// need a case here to go elsewhere.
+        /// </summary>
+        public static void GetRpcServerForType(ServerType type, out string server, out int port) {
+            port = 443;
+            switch (type) {
+            case ServerType.Search:
+            // Bookmark checks go to the search host.
+            case ServerType.Bookmark:
+                server = SearchServer;
+                break;
+            case ServerType.Edit:
+            case ServerType.Comment:
+                server = EditServer;
+                break;
+            case ServerType.Upload:
+            case ServerType.UploadAuthorize:
+                server = UploadServer;
+                break;
+            case ServerType.Chat:
+            case ServerType.Statistics:
+                server = ChatServer;
+                break;
+            case ServerType.Thumbnail:
+            case ServerType.ThumbnailCategoryDispatcher:
+                server = ThumbnailServer;
+                break;
+            case ServerType.Update:
+            case ServerType.Account:
+                server = UpdateServer;
+                break;
+            default:
+                server = SearchServer;
+                break;
+            }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows.Forms;
+using Nntp;
+using NntpClientLib;
+
+namespace NntpApp.controls
+{
+    /// <summary>
+    /// Fixes the Table row type to nntp Article and adds no behavior.
+    /// </summary>
+    public class TableArticle : Table<NntpApp.nntp.Article>
+    {
+        public TableArticle()
+            : base()
+        {
+        }
+    }
+}

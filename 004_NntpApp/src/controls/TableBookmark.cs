@@ -1,0 +1,18 @@
+using System.Windows.Forms;
+using Nntp;
+using NntpClientLib;
+using NntpApp.nntp.bookmark;
+
+namespace NntpApp.controls
+{
+    /// <summary>
+    /// Fixes the Table row type to Bookmark and adds no behavior.
+    /// </summary>
+    public class TableBookmark : Table<Bookmark>
+    {
+        public TableBookmark()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Forms;
+using Nntp;
+using NntpClientLib;
+using NntpApp.nntp.chat;
+
+namespace NntpApp.controls
+{
+    /// <summary>
+    /// Fixes the Table row type to ChatUser and adds no behavior.
+    /// </summary>
+    public class TableChatUser : Table<ChatUser>
+    {
+        public TableChatUser()
+            : base()
+        {
+        }
+    }
+}

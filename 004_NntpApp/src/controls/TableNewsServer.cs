@@ -1,0 +1,16 @@
+using System.Windows.Forms;
+using NntpClientLib;
+
+namespace NntpApp.controls
+{
+    /// <summary>
+    /// Fixes the Table row type to nntp NewsServer and adds no behavior.
+    /// </summary>
+    public class TableNewsServer : Table<NntpApp.nntp.NewsServer>
+    {
+        public TableNewsServer()
+            : base()
+        {
+        }
+    }
+}

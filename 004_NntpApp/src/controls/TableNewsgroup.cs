@@ -1,0 +1,17 @@
+using System.Windows.Forms;
+using Nntp;
+using NntpClientLib;
+
+namespace NntpApp.controls
+{
+    /// <summary>
+    /// Fixes the Table row type to nntp Newsgroup and adds no behavior.
+    /// </summary>
+    public class TableNewsgroup : Table<NntpApp.nntp.Newsgroup>
+    {
+        public TableNewsgroup()
+            : base()
+        {
+        }
+    }
+}

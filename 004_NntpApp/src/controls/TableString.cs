@@ -1,0 +1,16 @@
+using System.Windows.Forms;
+using Nntp;
+
+namespace NntpApp.controls
+{
+    /// <summary>
+    /// Table whose rows are plain strings; adds nothing beyond the base constructor.
+    /// </summary>
+    public class TableString : Table<string>
+    {
+        public TableString()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Forms;
+using Nntp;
+using NntpClientLib;
+using NntpApp.nntp.upload;
+
+namespace NntpApp.controls
+{
+    /// <summary>
+    /// Fixes the Table row type to UploadWebsite and adds no behavior.
+    /// </summary>
+    public class TableUploadWebsite : Table<UploadWebsite>
+    {
+        public TableUploadWebsite()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Forms;
+using Nntp;
+using NntpClientLib;
+using NntpApp.nntp.watch;
+
+namespace NntpApp.controls
+{
+    /// <summary>
+    /// Fixes the Table row type to Watch and adds no behavior.
+    /// </summary>
+    public class TableWatch : Table<Watch>
+    {
+        public TableWatch()
+            : base()
+        {
+        }
+    }
+}
