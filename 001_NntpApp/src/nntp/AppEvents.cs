@@ -545,7 +545,7 @@ namespace NntpApp.nntp
 		/// Init functions called when app starts
 		/// </summary>
 		/// <returns>False if init has already been called</returns>
-		public static bool Init(ThreadStart[] initFunctions)
+		public static bool Init(params ThreadStart[] initFunctions)
 		{
 			try
 			{
@@ -608,7 +608,7 @@ namespace NntpApp.nntp
 		/// Exit functions called when app exits
 		/// </summary>
 		/// <returns>False if exit has already been called</returns>
-		public static bool Exit(ThreadStart[] exitFunctions)
+		public static bool Exit(params ThreadStart[] exitFunctions)
 		{
 			// Prevent the exit code from being run twice
 			lock (syncInit)

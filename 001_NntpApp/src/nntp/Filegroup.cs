@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
-using NntpApp.util.log;
 using System.Threading;
 using NntpApp.util;
 using NntpApp.nntp;
-using NntpApp.search;
 using NntpApp.nntp.verify;
 using NntpApp.nntp.thumbnail;
 using NntpApp.nntp.server;
-using NntpApp.nntp.download.post;
 using NntpApp.nntp.upload;
 using NntpApp.nntp.rar;
 using NntpApp.nntp.audio;
@@ -505,6 +502,7 @@ namespace NntpApp.nntp
 			Audio = 2,
 			Video = 3,
 			Archive = 4,
+			Playlist = 5,
 			ParFiles = 1024
 		}
 	}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using NntpApp.util;
-using NntpApp.util.http;
 using NntpApp.nntp.server;
 
 namespace NntpApp.nntp

@@ -7,7 +7,7 @@ using NntpApp.nntp;
 namespace NntpApp.nntp {
 	public class NntpClient {
 		public enum Priority {
-			Low, Normal, High
+			Low, Normal, High, Highest
 		}
 		/// <summary>
 		/// Limit on the errors collected while retrying a server that was already pinned.

@@ -1,5 +1,7 @@
 namespace NntpApp.par 
 {
+    public delegate void ProgressStatusChanged(string title, int percent);
+
     /// <summary>
     /// Progress holder; the event fires only when a value really changes.
     /// </summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using NntpApp.nntp;
 
 namespace NntpApp.util
 {

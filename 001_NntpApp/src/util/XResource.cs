@@ -166,6 +166,11 @@ namespace NntpApp.util
 		/// <summary>
 		/// Replace all {appname} tags in text with the appname of the partner
 		/// </summary>
+		public String TranslateAppName(String str)
+		{
+			return TranslateAppName(str, false);
+		}
+		
 		public String TranslateAppName(String str, bool removeName)
 		{
 			return nntp.server.Partner.Instance.TranslateAppName(str, removeName);

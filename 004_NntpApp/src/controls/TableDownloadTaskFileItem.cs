@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using NntpClientLib;
 using NntpApp.nntp.autodl;
 
 namespace NntpApp.controls

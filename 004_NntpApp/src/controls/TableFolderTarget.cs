@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using Nntp;
-using NntpClientLib;
 using NntpApp.nntp.autodl;
 
 namespace NntpApp.controls

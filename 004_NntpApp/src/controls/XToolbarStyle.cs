@@ -13,7 +13,13 @@ namespace NntpApp.controls
         ImageLeft,
         ImageRight,
         Link,
-        Config
+        Config,
+        Flat = ImageTop,
+        ImageAfterText = ImageRight,
+        IconText = Config,
+        LINK = Link,
+        TEXT = Link,
+        TEXT_COLOR = Link
     }
 
     #endregion Style enum

@@ -1,10 +1,8 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Nntp;
 using System.Text;
 using NntpApp.util;
-using NntpClientLib;
 using NntpApp.util.layout;
 using NntpApp.controls;
 

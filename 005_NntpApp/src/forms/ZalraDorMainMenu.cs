@@ -62,7 +62,7 @@ namespace NntpApp.forms
             AddMenu(resources["miServer"]);
             AddMenuItem(resources["miConfigure"], (Image)Images.Settings, delegate (object a, EventArgs b)
             {
-                NntpApp.nntp.config.ConfigForm.DoShow(NntpApp.nntp.config.ConfigTarget.General);
+                NntpApp.nntp.config.ConfigForm.DoShow(NntpApp.nntp.config.ConfigTarget.Account);
             });
             AddMenuItem(resources["manage_newsgroups"], (Image)Images.ScrollAdd, delegate (object a, EventArgs b)
             {

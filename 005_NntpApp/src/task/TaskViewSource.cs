@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using NntpApp.util;
 using NntpApp.forms;
 using NntpApp.nntp;
-using NntpApp.nntp.search;
 using NntpApp.nntp.update;
 using NntpApp.nntp.server;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using NntpApp.nntp;
 using NntpApp.nntp.codec;
 using NntpApp.nntp.server;

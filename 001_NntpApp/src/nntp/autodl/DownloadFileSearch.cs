@@ -163,8 +163,8 @@ namespace NntpApp.nntp.autodl {
         /// </summary>
         private TimeSpan GetNextWaitTime() {
             // Backoff by number of completed searches: 1 minute up to 5, 15 minutes up to 10, 1
-            // minute up to 20, 4 minutes up to 30, 12 hours up to 40, 1 day up to 50, and 15 days
-            // after that.
+            // minute up to 20, 4 minutes up to 30, 12 hours up to 40, 1 day up to 50, 5 days up to
+            // 60, and 15 days after that.
             int numSearches = task.NumSearches;
             if (numSearches <= 5) {
                 return new TimeSpan(0, 1, 0);
@@ -190,7 +190,7 @@ namespace NntpApp.nntp.autodl {
                 return new TimeSpan(24, 0, 0);
             }
 
-            if (numSearches <= 50) {
+            if (numSearches <= 60) {
                 return new TimeSpan(24 * 5, 0, 0);
             }
 

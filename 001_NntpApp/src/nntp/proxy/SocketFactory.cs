@@ -16,8 +16,11 @@ namespace NntpApp.nntp.proxy
 	{
 		public readonly static SocketFactory Instance = new SocketFactory();
 
-		// set inform intialization code accordingly!
-		public ProxyConfig ProxyConfig = new ProxyConfig();
+		// The proxy settings the settings dialog edits and AppConfig saves.
+		public ProxyConfig ProxyConfig
+		{
+			get { return AppConfig.Instance.ProxyConfig; }
+		}
 
 		private SocketFactory()
 		{

@@ -127,13 +127,14 @@ namespace NntpApp.nntp.proxy
 				throw new IOException(resources["err_" + reply]);
 			else if (reply != 0x00)
 				throw new IOException(resources["err_protocol"]);
-			// Reads and discards the rest of the bound-address part of the reply.
+			// Reads and discards the rest of the bound-address part of the reply: the address
+			// bytes not read yet plus the two port bytes.
 			int num = 1;
 			int t = tmp[3];
 			if (t == 0x01) // 4 bytes IpV4
 				num += 4;
-			if (t == 0x03)
-				num += tmp[4] & 0xFF;
+			if (t == 0x03) // name bytes after the length byte
+				num += (tmp[4] & 0xFF) + 1;
 			if (t == 0x04) // 16 bytes IpV6
 				num += 16;
 			tmp = new byte[num];

@@ -256,7 +256,7 @@ namespace NntpApp.nntp.server
 
     private void TestConfig()
     {
-      if (AppConfig.Instance.ProxyConfig.ProxyType != ProxyTypeEnum.None)
+      if (AppConfig.Instance.ProxyConfig.ProxyType != ProxyType.None)
         AddMsg(ErrorType.Info, resources["info_proxyserver", AppConfig.Instance.ProxyConfig.ProxyServer]);
 
       if (AppEvents.IsPaused)

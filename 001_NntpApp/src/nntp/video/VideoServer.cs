@@ -19,7 +19,9 @@ namespace NntpApp.nntp.video
 			NotRunning,
 			Starting,
 			Failed,
-			Running
+			Running,
+			Error = Failed,
+			StreamingEnabled = Running
 		}
 		public delegate void StateChangedHandler();
 		private const int PortRangeStart = 42000;

@@ -17,7 +17,7 @@ namespace NntpApp.util.bass
 		/// express.
 		/// </summary>
 		[DllImport(BASS_DLL, EntryPoint = "BASS_Init")]
-		private static extern bool _Init(int device, int freq, int flags, IntPtr handle, object clsID);
+		private static extern bool _Init(int device, int freq, int flags, IntPtr handle, IntPtr clsID);
 		[DllImport(BASS_DLL, EntryPoint = "BASS_Free")]
 		private static extern bool _Free();
 		[DllImport(BASS_DLL, EntryPoint = "BASS_ErrorGetCode")]
@@ -78,7 +78,7 @@ namespace NntpApp.util.bass
 				ThrowBassException();
 		}
 		public static void Init(
-			int device, int freq, int flags, IntPtr handle, object clsID)
+			int device, int freq, int flags, IntPtr handle, IntPtr clsID)
 		{
 			if (!_Init(device, freq, flags, handle, clsID))
 				ThrowBassException();
@@ -86,7 +86,7 @@ namespace NntpApp.util.bass
 		public static void Init()
 		{
 			// Default device (-1) at 44100 Hz, with no window handle and a null CLSID.
-			Init(-1, 44100, 0, IntPtr.Zero, null);
+			Init(-1, 44100, 0, IntPtr.Zero, IntPtr.Zero);
 		}
 		/// <summary>
 		/// Throws only when BASS reports an error code; with code "No" it returns and the caller

@@ -23,7 +23,9 @@ namespace NntpApp.util.layout
     {
         Top,
         Middle,
-        Bottom
+        Bottom,
+        Center = Middle,
+        TextBottom = Bottom
     }
 
     #endregion VAlignEnum enum

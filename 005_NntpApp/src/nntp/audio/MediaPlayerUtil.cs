@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using AxWMPLib;
 using WMPLib;
 using NntpApp.util;
-using NntpApp.util.language;
-using NntpApp.config;
 using NntpApp.forms;
 
 namespace NntpApp.nntp.audio {

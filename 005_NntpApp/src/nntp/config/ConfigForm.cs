@@ -438,26 +438,30 @@ namespace NntpApp.nntp.config {
 		//---------------------
 		
 		private void SwitchTo(ConfigTarget target) {
-			if (target == ConfigTarget.Account || target == ConfigTarget.Create) {
+			if (target == ConfigTarget.Account || target == ConfigTarget.Create || target == ConfigTarget.PROVIDER_ACCOUNT
+				|| target == ConfigTarget.AccountAndProxy) {
 				tabAccount.SetConfigTarget(target);
 				OpenTab(tabAccount);
 			}
-			else if (target == ConfigTarget.Trigger) {
+			else if (target == ConfigTarget.Trigger || target == ConfigTarget.Watch) {
 				OpenTab(tabNotification);
 			}
-			else if (target == ConfigTarget.Chat) {
+			else if (target == ConfigTarget.Chat || target == ConfigTarget.Nickname
+				|| target == ConfigTarget.TabCommentHistory) {
 				tabChat.SetConfigTarget(target);
 				OpenTab(tabChat);
 			}
-			else if (target == ConfigTarget.Download) {
-				OpenTab(tabDownload);
-			}
-			else if (target == ConfigTarget.DownloadPath) {
+			else if (target == ConfigTarget.Download || target == ConfigTarget.Limitation || target == ConfigTarget.Queue
+				|| target == ConfigTarget.Transfers || target == ConfigTarget.WORKING_DOWNLOADS
+				|| target == ConfigTarget.DownloadPath || target == ConfigTarget.FilesTab) {
 				tabDownload.SetConfigTarget(target);
 				OpenTab(tabDownload);
 			}
 			else if (target == ConfigTarget.General) {
 				OpenTab(tabChat);
+			}
+			else if (target == ConfigTarget.OPTIONS) {
+				OpenTab(tabMisc);
 			}
 			else if (target == ConfigTarget.Web) {
 				OpenTab(tabWeb);
@@ -490,7 +494,7 @@ namespace NntpApp.nntp.config {
 				
 				// Account details are passed only after the account page has been opened and
 				// loaded.
-				if (target == ConfigTarget.Create) {
+				if (target == ConfigTarget.Create || target == ConfigTarget.PROVIDER_ACCOUNT) {
 					f.tabAccount.ConfigAccount(user, password);
 					WinUtil.BringToFront(ZalraDor.Instance);
 					WinUtil.SetForegroundWindow(f.Handle);

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Windows.Forms;
 using NntpApp.controls;
 using NntpApp.forms;
-using NntpApp.license;
 using NntpApp.util;
 using NntpApp.nntp;
 using NntpApp.nntp.audio;

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using NntpApp.util;
 using System.Threading;
 using System.IO;
-using NntpApp.util.log;
 
 namespace NntpApp.nntp.rar.cmdline
 {
