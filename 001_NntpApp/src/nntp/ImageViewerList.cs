@@ -517,7 +517,7 @@ namespace NntpApp.nntp {
                             }
                         } else {
                             list.Remove(thrItem);
-                            NavigateNext();
+                            UpdatePreviousNext();
                         }
                         // Opening with null tells the viewer that nothing is left to show.
                         if (selected == null) {
