@@ -37,7 +37,8 @@ namespace NntpApp
                 // partner's app link name.
                 Program.CfgPath = new DirectoryInfo(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), Partner.Instance.GetAppNameLink())).FullName;
             });
-            Try(() => { PlatformSpecific.Instance = new NntpApp.util.PlatformSpecificWindows(); });
+            // A "linux" marker file beside the program runs the web GUI alone.
+            Try(() => { PlatformSpecific.Instance = PlatformSpecific.DetectLinux() ? (PlatformSpecific)new NntpApp.util.PlatformSpecificLinux() : new NntpApp.util.PlatformSpecificWindows(); });
 
             // ---
 

@@ -222,8 +222,8 @@ int BASS_StreamCreateURL(const char *url, int offset, unsigned flags, void *proc
 	char host[256], port[8] = "80", req[4500], head[8192];
 	const char *p, *path;
 	unsigned char buf[SNIFF];
-	struct addrinfo hints = {0}, *ai;
-	int fd, n = 0, got = 0;
+	struct addrinfo hints = {0}, *ai, *a;
+	int fd = -1, n = 0, got = 0;
 	long long length = -1;
 	char *body, *cl;
 	chan_t *c;
@@ -240,13 +240,13 @@ int BASS_StreamCreateURL(const char *url, int offset, unsigned flags, void *proc
 	if (p[n] == ':') snprintf(port, sizeof(port), "%.*s", (int)(path - p - n - 1), p + n + 1);
 	hints.ai_socktype = SOCK_STREAM;
 	if (getaddrinfo(host, port, &hints, &ai)) return fail(ERR_FILEOPEN);
-	fd = socket(ai->ai_family, SOCK_STREAM, 0);
-	if (fd < 0 || connect(fd, ai->ai_addr, ai->ai_addrlen)) {
-		freeaddrinfo(ai);
-		if (fd >= 0) close(fd);
-		return fail(ERR_FILEOPEN);
-	}
+	for (a = ai; a && fd < 0; a = a->ai_next)   /* "localhost" may name ::1 before 127.0.0.1 */
+		if ((fd = socket(a->ai_family, SOCK_STREAM, 0)) >= 0 && connect(fd, a->ai_addr, a->ai_addrlen)) {
+			close(fd);
+			fd = -1;
+		}
 	freeaddrinfo(ai);
+	if (fd < 0) return fail(ERR_FILEOPEN);
 	n = snprintf(req, sizeof(req), "GET %s HTTP/1.0\r\nHost: %s\r\nIcy-MetaData: 0\r\n\r\n", *path ? path : "/", host);
 	send(fd, req, n, 0);
 	while (got < (int)sizeof(head) - 1 && (n = recv(fd, head + got, sizeof(head) - 1 - got, 0)) > 0) {

@@ -33,6 +33,12 @@ namespace NntpApp.nntp {
 			return Run<NntpProtocol.GroupInfo>(cmd, newsgroup, false);
 		}
 		/// <summary>
+		/// The groups the server carries (LIST ACTIVE on a server that accepts header commands).
+		/// </summary>
+		public List<NntpProtocol.GroupInfo> GetGroupList() {
+			return Run<List<NntpProtocol.GroupInfo>>(new CmdGroupList(), null, false);
+		}
+		/// <summary>
 		/// Fetches the header of an article from the news server
 		/// </summary>
 		public string GetArticleHeader(string newsgroup, string messageID, bool isUpload) {
@@ -392,6 +398,16 @@ namespace NntpApp.nntp {
 			}
 			public override NntpProtocol.GroupInfo Run(NntpProtocol nntp) {
 				return nntp.SelectGroup(newsgroup);
+			}
+		}
+
+		private class CmdGroupList : Command<List<NntpProtocol.GroupInfo>> {
+			public CmdGroupList() {
+				FilterServers = FilterServerEnum.Headers;
+				UseFlatrate = false;
+			}
+			public override List<NntpProtocol.GroupInfo> Run(NntpProtocol nntp) {
+				return nntp.GetGroupList();
 			}
 		}
 

@@ -9,8 +9,8 @@ using NntpApp.util;
 
 namespace NntpApp.nntp {
 	/// <summary>
-	/// One connection to a news server (RFC 3977): MODE READER, AUTHINFO USER/PASS, GROUP, XOVER,
-	/// ARTICLE, HEAD, BODY, STAT, POST and QUIT. It connects on the first command. Lines are read
+	/// One connection to a news server (RFC 3977): MODE READER, AUTHINFO USER/PASS, GROUP, LIST
+	/// ACTIVE, XOVER, ARTICLE, HEAD, BODY, STAT, POST and QUIT. It connects on the first command. Lines are read
 	/// as Latin-1, one char per byte, which is what the decoders expect.
 	/// With pipelining several threads may share the connection: each sends its commands at
 	/// once and reads its replies in the order they were sent.
@@ -122,6 +122,24 @@ namespace NntpApp.nntp {
 			currentGroup = group;
 			currentGroupInfo = info;
 			return info;
+		}
+
+		/// <summary>
+		/// LIST ACTIVE: name, last and first article number of every group.
+		/// </summary>
+		public List<GroupInfo> GetGroupList() {
+			List<string> lines = Command("LIST ACTIVE", 215, true, null);
+			List<GroupInfo> result = new List<GroupInfo>();
+			for(int i = 1; i < lines.Count; i++) {
+				string[] f = lines[i].Split(' ');
+				GroupInfo info = new GroupInfo();
+				info.Name = f[0];
+				info.Last = ParseLong(f, 1);
+				info.First = ParseLong(f, 2);
+				info.Count = Math.Max(0, info.Last - info.First + 1);
+				result.Add(info);
+			}
+			return result;
 		}
 
 		/// <summary>

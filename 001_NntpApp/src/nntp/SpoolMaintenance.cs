@@ -228,7 +228,7 @@ namespace NntpApp.nntp {
 			return created;
 		}
 
-		internal static QGram GetQGram(string group, string subject, string author) {
+		public static QGram GetQGram(string group, string subject, string author) {
 			return Filegroup.GetQGram(FileAndCounters.Replace(subject, " "), author, group);
 		}
 	}

@@ -186,7 +186,7 @@ namespace NntpApp.par
 				File.Move(srcFile, dstFile);
 				// Checks that the move really happened and the size is unchanged.
 				if (!File.Exists(dstFile) || new FileInfo(dstFile).Length != sizeSrc)
-					throw new NntpApp.Errors.RenameFileException(srcFile);
+					throw new Errors.RenameFileException(srcFile);
 			}
 			catch (Errors.RenameFileException e)
 			{
@@ -195,7 +195,7 @@ namespace NntpApp.par
 			}
 			catch (Exception e)
 			{
-				throw new NntpApp.Errors.RenameFileException(srcFile, e);
+				throw new Errors.RenameFileException(srcFile, e);
 			}
 		}
 	}

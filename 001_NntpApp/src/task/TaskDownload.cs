@@ -102,6 +102,7 @@ namespace NntpApp.task
                 if (force || NntpUtil.CanDownload(a))
                 {
                     TaskDownload task = new TaskDownload(group, threadID, title, a);
+                    task.DownloadTask = DownloadTask;
                     a.SetState(ViewState.Requested);
                     DownloadProgress.GetEntry(threadID, task.Newsgroup, true).AddFile(a);
                     tasks.Add(task);

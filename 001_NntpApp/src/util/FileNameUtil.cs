@@ -22,10 +22,12 @@ namespace NntpApp.util
 			return path.Substring(LastSeparator(path) + 1);
 		}
 
+		/// <summary>
+		/// The folder with its trailing separator; "" when there is none.
+		/// </summary>
 		public static string GetFolder(string path)
 		{
-			int i = LastSeparator(path);
-			return i == -1 ? "" : path.Substring(0, i);
+			return path.Substring(0, LastSeparator(path) + 1);
 		}
 
 		public static string GetFilenameWithoutExtension(string path)

@@ -9,13 +9,11 @@ namespace NntpApp.util
 		None = 0,
 		/// <summary>Cut at the end, marked with "..".</summary>
 		BeginningWithDots,
-		/// <summary>Cut at the end without a mark.</summary>
+		/// <summary>Cut at the start, marked with "..", so the end stays visible.</summary>
 		FromStart,
-		/// <summary>Newsgroup name: leading components first shrink to one letter.</summary>
+		/// <summary>Dotted name (newsgroup, path): leading components shrink to one letter.</summary>
 		Newsgroup,
-		/// <summary>Path: the start is cut, so the file name stays visible.</summary>
 		Path,
-		/// <summary>Like Path, for text that ends in words rather than a file name.</summary>
 		PathSpace,
 		/// <summary>Newsgroup name, with alt.binaries. written as a.b.</summary>
 		ShortenTop

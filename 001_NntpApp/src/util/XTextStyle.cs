@@ -11,6 +11,10 @@ namespace NntpApp.util
 		public int Progress = -1;
 		public int Align = -1;
 		public TextShortenAlgorithm Shorten;
+		public static class Alignment
+		{
+			public const int Center = 1;
+		}
 		public XTextStyle()
 		{
 		}

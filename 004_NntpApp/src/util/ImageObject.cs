@@ -3,6 +3,8 @@ using System.Drawing;
 using System.IO;
 using System.Text.RegularExpressions;
 
+using NntpApp.nntp;
+
 namespace NntpApp.util
 {
 	/// <summary>

@@ -8,6 +8,8 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 
+using NntpApp.nntp;
+
 namespace NntpApp.util
 {
 	/// <summary>

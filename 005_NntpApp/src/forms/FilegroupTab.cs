@@ -40,7 +40,7 @@ namespace NntpApp.forms {
             foreach (Control c in new Control[]{ tabPageThumbnails, thumbnailsPanel, downloadWizardSelectPanel,
                     similarFilegroups }) c.BackColor = WinUtil.ColorControl;
 
-            Dictionary<string, string> dict = XResource.Section("Newsgroup Tab");
+            XResource dict = XResource.Section("Newsgroup Tab");
             tabPageFiles.Text = dict["tabFiles"];
             tabPageNfo.Text = XResource.Section("Filegroup Content Tab")["linkLabelInfo"];
             tabPageComments.Text = XResource.Section("Filegroup Toolbar")["bComments"];

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 
 using NntpApp.controls;
 using NntpApp.nntp;
-using NntpApp.nntp.conn;
 using NntpApp.nntp.server;
 using NntpApp.util;
 

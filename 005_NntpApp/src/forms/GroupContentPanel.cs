@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using NntpApp.controls;
 using NntpApp.nntp;
 using NntpApp.util;
 
@@ -18,7 +19,6 @@ namespace NntpApp.forms
       InitializeComponent();
       threadListPanel.ThreadSelected += new ThreadSelectedHandler(threadListPanel_ThreadSelected);
       articleListPanel.SplitterMoving += new SplitterComponent.MoveSplitterHandler(articleListPanel_SplitterMoving);
-      articleListPanel.SetDiscussionVisible(true);
       WinUtil.InitColors(this);
     }
 
@@ -38,12 +38,9 @@ namespace NntpApp.forms
       threadListPanel.TabSelected();
     }
 
-    /// <summary>
-    /// Loads the articles on a background thread; ArticleListPanel fills its table on the UI thread.
-    /// </summary>
     private void threadListPanel_ThreadSelected(string groupName, Filegroup thread)
     {
-      ThreadUtil.StartThread("ThreadSelected", delegate { articleListPanel.ThreadSelected(groupName, thread); });
+      articleListPanel.ThreadSelected(groupName, thread);
     }
 
     private void articleListPanel_SplitterMoving(int delta)

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Text;
 using NntpApp;
 using NntpApp.controls;
-using NntpApp.controls.XTabControl;
+using static NntpApp.controls.XTabControl;
 using NntpApp.nntp;
 using NntpApp.nntp.server;
 using NntpApp.util;
@@ -299,7 +299,7 @@ namespace NntpApp.forms
                 // A category shows images when any subscribed group in it has thumbnails.
                 if (newsgroup is CategoryNewsgroup)
                 {
-                    NewsgroupCategory category = ((CategoryNewsgroup) newsgroup).Category;
+                    NewsgroupList.Category category = ((CategoryNewsgroup) newsgroup).Category;
 
                     List<Newsgroup> groups = NewsgroupList.Subscribed.GetNewsgroupsForCategory(category);
 

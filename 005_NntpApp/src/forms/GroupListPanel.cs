@@ -9,7 +9,6 @@ using NntpApp.controls;
 using NntpApp.nntp.bookmark;
 using NntpApp.nntp;
 using NntpApp.nntp.server;
-using NntpApp.nntp.worker;
 using NntpApp.util;
 
 namespace NntpApp.forms

@@ -3,11 +3,9 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using NntpApp.util;
-using NntpApp.ui;
 using NntpApp.nntp;
 using NntpApp.nntp.bookmark;
 using NntpApp.controls;
-using NntpCore;
 
 namespace NntpApp.forms
 {

@@ -6,12 +6,9 @@ using System.Threading;
 using System.Windows.Forms;
 using NntpApp.util;
 using NntpApp.controls;
-using NntpApp.data;
 using NntpApp.nntp;
 using NntpApp.nntp.server;
-using NntpApp.nntp.NewsgroupList;
-using NntpApp.nntp.newsrc;
-using NntpApp.search;
+using static NntpApp.nntp.NewsgroupList;
 
 namespace NntpApp.forms
 {

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Windows.Forms;
 
 using NntpApp.nntp;
-using NntpApp.nntp.headerlists;
 using NntpApp.nntp.server;
 
 using NntpApp.util;

@@ -12,7 +12,6 @@ namespace NntpApp.forms {
     using NntpApp.nntp.autodl;
     using NntpApp.nntp.config;
     using NntpApp.nntp.verify;
-    using NntpApp.system;
     using NntpApp.controls;
     using NntpApp.task;
     using System.Collections.Generic;

@@ -894,7 +894,7 @@ namespace NntpApp.forms {
 			// The task is named after the first selected group, even when the articles come from
 			// several groups.
 			if (fg!=null)
-				new TaskDownload(groupName, fg.MessageID, fg.Title, articles, true);
+				new TaskDownload(groupName, fg.MessageID, fg.Title, articles, true).Run();
 		}
 
 		private void miDownloadSingle_Click(object sender, System.EventArgs e) {

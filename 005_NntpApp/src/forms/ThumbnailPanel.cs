@@ -10,7 +10,7 @@ using NntpApp.nntp.thumbnail;
 using NntpApp.nntp;
 using NntpApp.controls;
 using NntpApp.nntp.server;
-using NntpApp.controls.XTabControl;
+using static NntpApp.controls.XTabControl;
 
 namespace NntpApp.forms
 {

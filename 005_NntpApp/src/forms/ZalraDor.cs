@@ -1,5 +1,4 @@
 using System;
-using System.Windows;
 using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
@@ -10,10 +9,8 @@ using System.IO;
 using NntpApp;
 using NntpApp.nntp;
 using NntpApp.nntp.update;
-using NntpApp.nntp.queue;
 using NntpApp.util;
 using NntpApp.controls;
-using NntpApp.nntp.shortcut;
 using System.Security.Policy;
 using System.Management;
 

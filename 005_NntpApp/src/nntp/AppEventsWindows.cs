@@ -97,8 +97,8 @@ public static class AppEventsWindows
 	}
 
 	/// <summary>
-	/// The stored language wins, then the command line, then "en-US". The choice is saved, so the
-	/// command line only matters while no language is stored.
+	/// The stored language wins, then the command line, then setup_config.dat's (else "en-US").
+	/// The choice is saved, so the others only matter while no language is stored.
 	/// </summary>
 	public static void InitLanguage(String cmdline)
 	{
@@ -116,7 +116,7 @@ public static class AppEventsWindows
 
 		if (StringUtil.IsEmpty(lang))
 		{
-			lang = "en-US";
+			lang = Settings.Language;
 			AppConfig.Instance.SetLanguage(lang);
 			AppConfig.Instance.Save();
 		}

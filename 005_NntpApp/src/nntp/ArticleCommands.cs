@@ -9,10 +9,8 @@ using NntpApp.nntp.server;
 using NntpApp.nntp.verify;
 using NntpApp.task;
 using NntpApp.util;
-using NntpApp.ui;
 using System.IO;
 using System.Threading;
-using NntpApp.ui.contextmenu;
 #nullable enable
 namespace NntpApp.nntp
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using NntpApp.forms;
-using NntpApp.license;
 using NntpApp.util;
 using NntpApp.nntp.audio;
 using NntpApp.nntp.rar;

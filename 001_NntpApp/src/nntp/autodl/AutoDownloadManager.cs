@@ -42,6 +42,7 @@ namespace NntpApp.nntp.autodl
 		private List<DownloadTask> tasks = new List<DownloadTask>();
 		private Map<DownloadTask, Work> work = new Map<DownloadTask, Work>();
 		private long lastID;
+		private bool loaded;
 		private bool started;
 		private volatile bool stop;
 		private int nextIndex;
@@ -57,14 +58,7 @@ namespace NntpApp.nntp.autodl
 				if (started)
 					return;
 				started = true;
-				try
-				{
-					SerializeUtil.Load(this, GetPath(), false);
-				}
-				catch (Exception e)
-				{
-					AppLog.Log(e);
-				}
+				EnsureLoaded();
 				AppEvents.FileDownloaded += new FileDownloadedHandler(OnFileDownloaded);
 				AppEvents.FailedDownload += new FailedDownloadHandler(OnFailedDownload);
 				ThreadUtil.StartThread("AutoDownload", new ThreadStart(Run));
@@ -86,11 +80,34 @@ namespace NntpApp.nntp.autodl
 			Save();
 		}
 
+		/// <summary>
+		/// Nothing is written before the stored tasks were read, so they are never overwritten by
+		/// an empty list.
+		/// </summary>
 		public void Save()
 		{
 			lock (this)
 			{
-				SerializeUtil.Save(this, GetPath(), true);
+				if (loaded)
+					SerializeUtil.Save(this, GetPath(), true);
+			}
+		}
+
+		private void EnsureLoaded()
+		{
+			lock (this)
+			{
+				if (loaded)
+					return;
+				loaded = true;
+				try
+				{
+					SerializeUtil.Load(this, GetPath(), false);
+				}
+				catch (Exception e)
+				{
+					AppLog.Log(e);
+				}
 			}
 		}
 
@@ -116,6 +133,7 @@ namespace NntpApp.nntp.autodl
 		{
 			lock (this)
 			{
+				EnsureLoaded();
 				return new List<DownloadTask>(tasks);
 			}
 		}
@@ -144,6 +162,7 @@ namespace NntpApp.nntp.autodl
 			string hash = GetHash(path);
 			lock (this)
 			{
+				EnsureLoaded();
 				foreach (DownloadTask t in tasks)
 				{
 					if (t.ParFile == path || (hash != null && hash == GetHash(t.ParFile)))
@@ -367,22 +386,16 @@ namespace NntpApp.nntp.autodl
 
 		private ParRepair CreateRepair(DownloadTask task)
 		{
-			ProgressStatusChanged progress = delegate(string title, int percent) { task.Progress = percent; };
+			ParRepair repair;
 			if (Par2Util.IsPar2File(task.ParFile))
-			{
-				Par2Repair repair = new Par2Repair(task.ParFile);
-				repair.Progress.Changed += progress;
-				repair.StatusChanged += delegate(RepairStatus status, long needed, List<FileDescription> list, long recovery) { SetStatus(task, status, needed, list, recovery); };
-				return repair;
-			}
-			if (Par2Util.IsPar1File(task.ParFile))
-			{
-				Par1Repair repair = new Par1Repair(task.ParFile);
-				repair.Progress.Changed += progress;
-				repair.StatusChanged += delegate(RepairStatus status, long needed, List<FileDescription> list, long recovery) { SetStatus(task, status, needed, list, recovery); };
-				return repair;
-			}
-			throw new Exception("No PAR file: " + task.ParFile);
+				repair = new Par2Repair(task.ParFile);
+			else if (Par2Util.IsPar1File(task.ParFile))
+				repair = new Par1Repair(task.ParFile);
+			else
+				throw new Exception("No PAR file: " + task.ParFile);
+			repair.Progress.Changed += delegate(string title, int percent) { task.Progress = percent; };
+			repair.StatusChanged += delegate(RepairStatus status, long needed, List<FileDescription> list, long recovery) { SetStatus(task, status, needed, list, recovery); };
+			return repair;
 		}
 
 		private static void SetStatus(DownloadTask task, RepairStatus status, long needed, List<FileDescription> list, long recovery)

@@ -100,9 +100,7 @@ namespace NntpApp.nntp.rar
 				foreach (string parent in Directory.GetFiles(FileNameUtil.GetFolder(path)))
 				{
 					string basename = FileNameUtil.GetFilenameWithoutFolder(parent);
-					// A plain prefix test, so "a.001" also picks up files like "ab.002" of another
-					// set.
-					if (basename.StartsWith(myBasename))
+					if (string.Compare(GetBaseName(basename, false), myBasename, true) == 0)
 					{
 						int no = GetPartNumber(basename);
 						if (no != -1)

@@ -663,6 +663,16 @@ namespace NntpApp.nntp.server
 			ReceiveThumbnails(ref total, dlg, param);
 		}
 
+		public void GetThumbnailsForThread(long threadID, int offStart, int offEnd, ref int total, ReceiveThumbnailDlg dlg, object param)
+		{
+			Invoke("get_thread_thumbnails", delegate {
+				str.SendLong(threadID);
+				str.SendInt(offStart);
+				str.SendInt(offEnd);
+			});
+			ReceiveThumbnails(ref total, dlg, param);
+		}
+
 		void ReceiveThumbnails(ref int total, ReceiveThumbnailDlg dlg, object param)
 		{
 			total = str.GetInt();
@@ -751,17 +761,53 @@ namespace NntpApp.nntp.server
 			});
 			return End(GetList(delegate {
 				WatchResult r = new WatchResult();
-				r.Watch = new Watch();
-				r.Watch.WatchID = str.GetLong();
-				r.Watch.Category = str.GetString();
-				r.Watch.QueryStr = str.GetString();
-				r.Watch.Enabled = str.GetBool();
-				r.Watch.Name = str.GetString();
-				r.Watch.MaxResults = str.GetInt();
-				r.Watch.ValidUntil = str.GetDate();
+				r.Watch = ReadWatch();
 				r.Thread = ReadFilegroup();
 				return r;
 			}));
+		}
+
+		Watch ReadWatch()
+		{
+			Watch w = new Watch();
+			w.WatchID = str.GetLong();
+			w.Category = str.GetString();
+			w.QueryStr = str.GetString();
+			w.Enabled = str.GetBool();
+			w.Name = str.GetString();
+			w.MaxResults = str.GetInt();
+			w.ValidUntil = str.GetDate();
+			return w;
+		}
+
+		/// <summary>
+		/// The account's watches (saved searches).
+		/// </summary>
+		public List<Watch> WatchGetList()
+		{
+			Invoke("watch_get_list", null);
+			return End(GetList(ReadWatch));
+		}
+
+		/// <summary>
+		/// Replaces the account's watches; those with WatchID 0 are new and get an ID.
+		/// </summary>
+		public void WatchSetList(List<Watch> watches)
+		{
+			Send("watch_set_list", delegate {
+				foreach (Watch w in watches)
+				{
+					str.SendBool(true);
+					str.SendLong(w.WatchID);
+					str.SendString(w.Category);
+					str.SendString(w.QueryStr);
+					str.SendBool(w.Enabled);
+					str.SendString(w.Name);
+					str.SendInt(w.MaxResults);
+					str.SendDate(w.ValidUntil);
+				}
+				str.SendBool(false);
+			});
 		}
 
 		#endregion

@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using NntpApp.nntp.server;
 using NntpApp.util;
 
 namespace NntpApp.nntp.thumbnail
 {
-	/// <summary>
-	/// Called by the backend for each thumbnail it sends; returning false stops the transfer.
-	/// </summary>
-	public delegate bool ReceiveThumbnailDlg(object param, Thumbnail thumbnail, int total);
-
 	/// <summary>
 	/// Loads one page of thumbnails on its own thread and hands them to the panel on the panel's
 	/// thread: first the page links, then the thumbnails in small batches as they arrive.

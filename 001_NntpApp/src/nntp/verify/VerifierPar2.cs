@@ -68,6 +68,10 @@ namespace NntpApp.nntp.verify
 			}
 			VerifierPar2.Packet packet = new VerifierPar2.Packet();
 			packet.Length = ParUtil.ReadQWord(stream);
+			if (packet.Length < LengthHeader)
+			{
+				return null;
+			}
 			stream.Seek(32L, SeekOrigin.Current);
 			StringBuilder stringBuilder = new StringBuilder();
 			for (int i = 0; i < 16; i++)
@@ -77,8 +81,7 @@ namespace NntpApp.nntp.verify
 			packet.Type = stringBuilder.ToString();
 			packet.OffsetData = offset + 64L;
 			packet.LengthData = packet.Length - 64L;
-			// The next packet begins at offset plus the declared length. A length of zero would
-			// make the same packet repeat.
+			// The next packet begins at offset plus the declared length, at least the header.
 			offset += packet.Length;
 			return packet;
 		}

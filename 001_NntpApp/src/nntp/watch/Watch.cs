@@ -1,5 +1,4 @@
 using System;
-using NntpApp.db;
 
 namespace NntpApp.nntp.watch
 {

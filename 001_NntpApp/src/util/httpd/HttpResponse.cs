@@ -5,7 +5,7 @@ namespace NntpApp.util.httpd {
 	public class HttpResponse {
 		public HttpHeader Header = new HttpHeader();
 		public string Status = "200 OK";
-		public Encoding Encoding = Encoding.UTF8;
+		public Encoding Encoding = new UTF8Encoding(false);
 		
 		private bool sentHeader;
 		private Stream stream;

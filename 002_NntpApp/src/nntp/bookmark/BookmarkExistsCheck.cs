@@ -80,9 +80,8 @@ namespace NntpApp.nntp.bookmark {
 
                     if (!error) {
                         List<Bookmark> removeBookmarks = new List<Bookmark>();
-                        // Bookmarks whose IDs come back in the first out set are the ones removed
-                        // here.
-                        foreach (long id in existingFilegroupIds) {
+                        // Bookmarks of erased file groups are removed.
+                        foreach (long id in erasedFilegroupIds) {
                             Bookmark bookmark = bookmarkIds[id];
                             if (bookmark != null)
                                 removeBookmarks.Add(bookmark);

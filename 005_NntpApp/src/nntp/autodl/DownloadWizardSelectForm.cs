@@ -10,9 +10,7 @@ using NntpApp.controls;
 using NntpApp.forms;
 using NntpApp.nntp;
 using NntpApp.nntp.verify;
-using NntpApp.nntp.par;
 using NntpApp.util;
-using NntpApp.util.mime;
 
 namespace NntpApp.nntp.autodl
 {

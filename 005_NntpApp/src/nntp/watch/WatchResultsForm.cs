@@ -152,7 +152,7 @@ namespace NntpApp.nntp.watch {
 		// ----------------------
 
 		private Image colStatus(WatchResult wr) {
-			string icon = NntpUtil.GetThreadIcon(wr.Thread, true, false);
+			XImage icon = NntpUtil.GetThreadIcon(wr.Thread, true, false);
 			return Images.Get(icon);
 		}
 
