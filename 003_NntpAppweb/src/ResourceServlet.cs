@@ -31,6 +31,14 @@ namespace NntpApp.web
                 return;
             }
             var data = ResourceData.Instance.GetData(filename, theme);
+            // No art ships: a missing image is a blank placeholder (ImageObject) sent as PNG.
+            if (data == null && contentType.StartsWith("image/"))
+            {
+                MemoryStream png = new MemoryStream();
+                new ImageObject(filename).Image.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                data = png.ToArray();
+                contentType = "image/png";
+            }
             if (data == null)
             {
                 res.SetStatus(404, "Not found");

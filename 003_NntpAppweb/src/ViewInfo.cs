@@ -4,7 +4,6 @@ namespace NntpApp.web {
   using nntp.codec;
 
   using util;
-  using util.httpd;
 
   //----
 
@@ -26,7 +25,7 @@ namespace NntpApp.web {
         if (category == "MUSIC" || category == "BOOK") {
           type = "file";
         }
-        throw new WebRedirect("/search?q=" + HttpUtil.Escape(query) + "&category=" + HttpUtil.Escape(category) + "&type=" + type + "&search=true");
+        throw new WebRedirect("/search?q=" + URLEncoding.Encode(query) + "&category=" + URLEncoding.Encode(category) + "&type=" + type + "&search=true");
       }
       Template tpl = ctx.GetTemplate("info");
       ctx.Set("appName", NntpApp.nntp.server.Partner.Instance.GetAppName());

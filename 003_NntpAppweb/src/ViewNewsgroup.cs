@@ -5,7 +5,6 @@ using NntpApp.nntp;
 using NntpApp.nntp.server;
 using NntpApp.nntp.thumbnail;
 using NntpApp.util;
-using NntpApp.web.thumbnail;
 
 namespace NntpApp.web
 {
@@ -578,8 +577,8 @@ namespace NntpApp.web
 				using (RpcClient rpc = new RpcClient(RpcClient.ServerType.NA3))
 				{
 					FilesResult result = new FilesResult();
-					// The total is filled through the ref argument alongside the returned list.
-					result.Files = rpc.GetGroupFiles(newsgroup, offset, count, ref result.TotalCountOfFiles);
+					// The total is filled through the out argument alongside the returned list.
+					result.Files = rpc.GetGroupFiles(newsgroup, offset, count, out result.TotalCountOfFiles);
 					return result;
 				}
 			}

@@ -41,17 +41,17 @@ namespace NntpApp.web
                 if (t == "filegroup")
                 {
                     // Params is set to a canonical URL of the current search for this result type.
-                    ctx.Params = "/search?type=filegroup&q=" + HttpUtil.Escape(q) + "&search";
+                    ctx.Params = "/search?type=filegroup&q=" + URLEncoding.Encode(q) + "&search";
                     ctx.Set("results", DoSearchFilegroups(ctx, q, ctx.GetParam("category")));
                 }
                 else if (t == "img")
                 {
-                    ctx.Params = "/search?type=img&q=" + HttpUtil.Escape(q) + "&search";
+                    ctx.Params = "/search?type=img&q=" + URLEncoding.Encode(q) + "&search";
                     ctx.Set("results", DoSearchImages(ctx, q));
                 }
                 else if (t == "file")
                 {
-                    ctx.Params = "/search?type=file&q=" + HttpUtil.Escape(q) + "&search";
+                    ctx.Params = "/search?type=file&q=" + URLEncoding.Encode(q) + "&search";
                     ctx.Set("results", DoSearchFiles(ctx, q, ctx.GetParam("category")));
                 }
             }
@@ -83,9 +83,9 @@ namespace NntpApp.web
                 if (!ContainsWhitespace(search))
                 {
                     if (search.StartsWith("zalrador:"))
-                        throw new WebRedirect("/link/" + HttpUtil.Escape(search));
+                        throw new WebRedirect("/link/" + URLEncoding.Encode(search));
                     else if (search.StartsWith("alt.binaries."))
-                        throw new WebRedirect("/newsgroup/" + HttpUtil.Escape(search));
+                        throw new WebRedirect("/newsgroup/" + URLEncoding.Encode(search));
                 }
             }
         }

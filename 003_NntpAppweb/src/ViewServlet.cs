@@ -20,11 +20,11 @@ namespace NntpApp.web {
     public const string Prefix = "/view/";
 
     /// <summary>
-    /// These fields hand the article to ArticleViewer through the delegate. They are shared across
-    /// requests handled by the same servlet instance.
+    /// These fields hand the article to ArticleViewer through the delegate. Each request runs on
+    /// its own thread, so they are kept per thread.
     /// </summary>
-    private Article tmpArticle;
-    private string tmpArticleText;
+    [ThreadStatic] private static Article tmpArticle;
+    [ThreadStatic] private static string tmpArticleText;
 
     private delegate WebElement ViewHandlerDlg(WebContext ctx, string linkDownload, string filePath);
 
@@ -48,7 +48,7 @@ namespace NntpApp.web {
 
       // The request is redirected to the login page when CheckLogin fails.
       if (!WebSession.CheckLogin(req, res)) {
-        res.SetStatus(301, "Redirect");
+        res.SetStatus(302, "Redirect");
         res.Header["Location"] = "/login";
         return;
       }

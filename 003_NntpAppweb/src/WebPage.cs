@@ -115,7 +115,7 @@ namespace NntpApp.web
             {
                 // Carries the current URI as the return address, and the tick count makes every
                 // link unique so that it is not served from a cache.
-                return "/cmd/" + cmd + "?r=" + HttpUtil.Escape(ctx.Request.RequestURI) + "&t=" + DateTime.Now.Ticks;
+                return "/cmd/" + cmd + "?r=" + URLEncoding.Encode(ctx.Request.RequestURI) + "&t=" + DateTime.Now.Ticks;
             }
 
             private void Add(WebContext ctx, string link, string cls, string caption)

@@ -79,7 +79,7 @@ namespace NntpApp.web
 
         public override void Print(WebContext ctx)
         {
-            ctx.Write("<table class=\"list\" border=\"0\" cellspacing=\"0\" cellpadding=\"3\" width=\"100%\"\">\r\n");
+            ctx.Write("<table class=\"list\" border=\"0\" cellspacing=\"0\" cellpadding=\"3\" width=\"100%\">\r\n");
             ctx.Write("<thead>");
             ctx.Write("<tr>");
             foreach (var col in columns)

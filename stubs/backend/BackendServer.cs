@@ -51,7 +51,6 @@ namespace NntpApp.Stubs.Backend
 			public int Color;
 			public List<Session> Users;
 			public Dictionary<string, FGroup> Links = new Dictionary<string, FGroup>();
-			public Comment Comment;
 			public FGroup Rename;
 		}
 
@@ -344,15 +343,7 @@ namespace NntpApp.Stubs.Backend
 				Write(s, l.Key);
 				WriteFilegroup(s, l.Value);
 			});
-			s.Str.SendBool(m.Comment != null);
-			if (m.Comment != null)
-			{
-				s.Str.SendLong(m.Comment.ID);
-				Write(s, m.Comment.User);
-				Write(s, m.Comment.Text);
-				s.Str.SendInt(0);
-				WriteFilegroup(s, m.Comment.Filegroup);
-			}
+			s.Str.SendBool(false);
 			s.Str.SendBool(m.Rename != null);
 			if (m.Rename != null) WriteFilegroup(s, m.Rename);
 		}

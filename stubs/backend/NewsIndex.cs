@@ -118,12 +118,15 @@ namespace NntpApp.Stubs.Backend
 			long last = long.Parse(reply[3]);
 			if (last <= g.Last) return;
 			long from = Math.Max(long.Parse(reply[2]), g.Last + 1);
+			// Only what the overview lists counts as read, as the server may list new articles a
+			// moment after counting them.
 			foreach (string line in nntp.Command("XOVER " + from + "-" + last, true))
 			{
 				string[] f = line.Split('\t');
-				if (f.Length >= 7) Add(g, f[1], f[2], f[3], f[4], StringUtil.ToInt(f[6], 0));
+				if (f.Length < 7) continue;
+				Add(g, f[1], f[2], f[3], f[4], StringUtil.ToInt(f[6], 0));
+				g.Last = Math.Max(g.Last, StringUtil.ToLong(f[0], 0));
 			}
-			g.Last = last;
 		}
 
 		void Add(NGroup g, string subject, string author, string date, string messageID, int size)

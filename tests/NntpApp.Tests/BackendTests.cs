@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using System.Threading.Tasks;
 using NntpApp;
 using NntpApp.nntp;
 using NntpApp.nntp.chat;
@@ -15,82 +14,112 @@ public class BackendTests
 {
 	const string Group = "alt.binaries.test";
 
-	static string PaidAccount()
+	/// <summary>
+	/// Runs with the given account configured and puts the one before back, since the other
+	/// tests share the configuration.
+	/// </summary>
+	static void WithAccount(string login, bool paid, Action run)
 	{
-		string login = "avitestuser";
-		SupportBackend.Server.SetAccountPaid(login, true);
+		string oldLogin = AppConfig.Instance.GetLogin();
+		string oldPassword = PlatformSpecific.Instance.GetUser();
+		SupportBackend.Server.SetAccountPaid(login, paid);
 		SupportBackend.SetAccount(login, "testpass");
-		return login;
+		try
+		{
+			run();
+		}
+		finally
+		{
+			SupportBackend.SetAccount(oldLogin, oldPassword);
+		}
 	}
 
 	[Fact]
 	public void UnpaidAccountIsNotValidAndGetsNoServers()
 	{
-		string login = "avi" + SupportBackend.Unique("u");
-		SupportBackend.Server.SetAccountPaid(login, false);
-		SupportBackend.SetAccount(login, "testpass");
-		long bytesLeft;
-		bool rename;
-		using (RpcClient rpc = new RpcClient())
-			Assert.Equal(AccountStatusEnum.NonPremium, rpc.GetAccountStatus(out bytesLeft, out rename));
-		Assert.Equal(0, bytesLeft);
+		WithAccount("avi" + SupportBackend.Unique("u"), false, delegate {
+			long bytesLeft;
+			bool rename;
+			using (RpcClient rpc = new RpcClient())
+				Assert.Equal(AccountStatusEnum.NonPremium, rpc.GetAccountStatus(out bytesLeft, out rename));
+			Assert.Equal(0, bytesLeft);
 
-		RpcException ex = Assert.Throws<RpcException>(delegate {
-			int speed;
-			using (RpcClient rpc = new RpcClient(RpcClient.ServerType.DNS))
-				rpc.GetServerList(out speed);
+			RpcException ex = Assert.Throws<RpcException>(delegate {
+				int speed;
+				using (RpcClient rpc = new RpcClient(RpcClient.ServerType.DNS))
+					rpc.GetServerList(out speed);
+			});
+			Assert.Equal(RpcException.ErrNoPermission, ex.ErrorCode);
+
+			// The status poller takes it as not OK, with no volume left.
+			ManualResetEvent polled = new ManualResetEvent(false);
+			AccountStatusChangedHandler handler = (status, left, canRename) => { if (status == AccountStatusEnum.NonPremium) polled.Set(); };
+			AppEvents.AccountStatusChanged += handler;
+			try
+			{
+				AccountStatusUpdater.Instance.UpdateStatusNow();
+				Assert.True(polled.WaitOne(30000));
+			}
+			finally
+			{
+				AppEvents.AccountStatusChanged -= handler;
+			}
+			Assert.False(AccountStatusUpdater.Instance.IsAccountOK);
+			Assert.Equal(0, AccountStatusUpdater.Instance.GetAccountBytesLeft());
+
+			// The error diagnosis stops at the account status and never reaches the news server.
+			List<ErrorDiagnosisMessage> messages = new List<ErrorDiagnosisMessage>();
+			ManualResetEvent finished = new ManualResetEvent(false);
+			ErrorDiagnosis diagnosis = new ErrorDiagnosis();
+			diagnosis.OnMessage += m => { lock (messages) messages.Add(m); };
+			diagnosis.Finished += () => finished.Set();
+			diagnosis.Start();
+			Assert.True(finished.WaitOne(30000));
+			Assert.Equal(ErrorType.Error, messages[messages.Count - 1].ErrorType);
+			Assert.Contains("accountstatus_NonPremium", messages[messages.Count - 1].Text);
 		});
-		Assert.Equal(RpcException.ErrNoPermission, ex.ErrorCode);
-
-		// The error diagnosis stops at the account status and never reaches the news server.
-		List<ErrorDiagnosisMessage> messages = new List<ErrorDiagnosisMessage>();
-		ManualResetEvent finished = new ManualResetEvent(false);
-		ErrorDiagnosis diagnosis = new ErrorDiagnosis();
-		diagnosis.OnMessage += m => { lock (messages) messages.Add(m); };
-		diagnosis.Finished += () => finished.Set();
-		diagnosis.Start();
-		Assert.True(finished.WaitOne(30000));
-		Assert.Equal(ErrorType.Error, messages[messages.Count - 1].ErrorType);
-		Assert.Contains("accountstatus_NonPremium", messages[messages.Count - 1].Text);
 	}
 
 	[Fact]
 	public void PaidAccountGetsTheServerListAndDownloadsASearchedFile()
 	{
-		PaidAccount();
-		string title = SupportBackend.Unique("Download");
-		byte[] data = new byte[5000];
-		new Random().NextBytes(data);
-		SupportBackend.PostFile(Group, title, 1, 1, title + ".bin", data, 2000);
+		WithAccount("avitestuser", true, delegate {
+			string title = SupportBackend.Unique("Download");
+			byte[] data = new byte[5000];
+			new Random().NextBytes(data);
+			SupportBackend.PostFile(Group, title, 1, 1, title + ".bin", data, 2000);
 
-		NewsServerList.Instance.Init();
-		NewsServerList.Instance.ForceReload();
-		Task<List<NewsServer>> list = Task.Run(() => NewsServerList.Instance.GetList(false, false, false));
-		Assert.True(list.Wait(30000));
-		NewsServer.Address address = list.Result[0].Addresses[0];
-		Assert.Equal(SupportBackend.NntpHost + ":" + SupportBackend.NntpPort, address.Host + ":" + address.Port);
+			NewsServerList.Instance.Init();
+			NewsServerList.Instance.ForceReload();
+			List<NewsServer> list = null;
+			Thread load = new Thread(() => list = NewsServerList.Instance.GetList(false, false, false));
+			load.Start();
+			Assert.True(load.Join(30000));
+			NewsServer.Address address = list[0].Addresses[0];
+			Assert.Equal(SupportBackend.NntpHost + ":" + SupportBackend.NntpPort, address.Host + ":" + address.Port);
 
-		List<Article> found;
-		Filegroup filegroup;
-		using (RpcClient rpc = new RpcClient(RpcClient.ServerType.Search))
-		{
-			found = rpc.SearchFiles(title, "ALL", true, true);
-			Assert.Single(found);
-			rpc.GetThreadFiles(((ServerArticle)found[0]).ThreadID, out filegroup);
-		}
-		Assert.Equal(3, found[0].CountParts());
+			List<Article> found;
+			Filegroup filegroup;
+			using (RpcClient rpc = new RpcClient(RpcClient.ServerType.Search))
+			{
+				found = SupportBackend.Until(() => rpc.SearchFiles(title, "ALL", true, true), l => l.Count > 0);
+				Assert.Single(found);
+				rpc.GetThreadFiles(((ServerArticle)found[0]).ThreadID, out filegroup);
+			}
+			Assert.Equal(3, found[0].CountParts());
 
-		string folder = Path.Combine(Program.CfgPath, SupportBackend.Unique("dl"));
-		AppConfig.Instance.SetDownloadFolder(folder);
-		string path = NntpUtil.DownloadFile(found[0], filegroup, NntpClient.Priority.Normal);
-		Assert.NotNull(path);
-		Assert.Equal(data, File.ReadAllBytes(path));
+			if (AppConfig.Instance.GetString("DownloadFolder") == null)
+				AppConfig.Instance.SetDownloadFolder(Path.Combine(Program.CfgPath, "download"));
+			string path = NntpUtil.DownloadFile(found[0], filegroup, NntpClient.Priority.Normal);
+			Assert.NotNull(path);
+			Assert.Equal(data, File.ReadAllBytes(path));
+		});
 	}
 
 	[Fact]
 	public void ChatMessageReachesTheOtherClient()
 	{
-		PaidAccount();
+		_ = SupportBackend.Server;
 		string bob = SupportBackend.Unique("b").Substring(0, 8);
 		string alice = SupportBackend.Unique("a").Substring(0, 8);
 		string text = "hello " + SupportBackend.Unique("");
@@ -115,6 +144,50 @@ public class BackendTests
 		Assert.Equal(alice, received.User);
 	}
 
+	/// <summary>
+	/// Accepts into ReceivePath; the base constructor starts the receive, so the path is static.
+	/// </summary>
+	class Receiver : ChatFileReceiver
+	{
+		public static string ReceivePath;
+		public readonly ManualResetEvent Finished = new ManualResetEvent(false);
+		protected override void SetFileInfo(FileInfo fileInfo) { SetAccept(ReceivePath); }
+		protected override void SetStatus(Status status) { if (status.Finished) Finished.Set(); }
+	}
+
+	[Fact]
+	public void ChatFileGoesToTheOtherUser()
+	{
+		_ = SupportBackend.Server;
+		string bob = SupportBackend.Unique("b").Substring(0, 8);
+		string source = Path.Combine(Program.CfgPath, SupportBackend.Unique("send"));
+		byte[] data = new byte[200000];
+		new Random().NextBytes(data);
+		File.WriteAllBytes(source, data);
+		Receiver.ReceivePath = source + ".received";
+		Receiver receiver = null;
+		ManualResetEvent inRoom = new ManualResetEvent(false);
+
+		ChatUtil.SetNickname(bob);
+		RpcClient room = RpcClient.Chat();
+		Thread thread = new Thread(() => room.ChatReceive(m => {
+			inRoom.Set();
+			if (m.MessageType != ChatMessage.MessageTypeEnum.PrivateFile) return true;
+			// The sender is connected under its own name by now; bob takes the file, as ChatTab does.
+			ChatUtil.SetNickname(bob);
+			receiver = new Receiver();
+			return false;
+		}));
+		thread.Start();
+		Assert.True(inRoom.WaitOne(10000));
+
+		ChatUtil.SetNickname(SupportBackend.Unique("a").Substring(0, 8));
+		new ChatFileSender(source, bob).Run();
+		Assert.True(thread.Join(10000));
+		Assert.True(receiver.Finished.WaitOne(20000));
+		Assert.Equal(data, File.ReadAllBytes(Receiver.ReceivePath));
+	}
+
 	[Fact]
 	public void GroupThreadsListThePostedFileGroups()
 	{
@@ -127,7 +200,8 @@ public class BackendTests
 		}
 		RpcClient.GroupThreadsResult result;
 		using (RpcClient rpc = new RpcClient(RpcClient.ServerType.Client))
-			result = rpc.GetGroupThreads(Group, "last", 0, 1000, true);
+			result = SupportBackend.Until(() => rpc.GetGroupThreads(Group, "last", 0, 1000, true),
+				r => Array.TrueForAll(titles, title => r.Threads.Exists(t => t.Title.Contains(title) && t.CountFiles == 2)));
 
 		foreach (string title in titles)
 		{

@@ -56,6 +56,21 @@ static class SupportBackend
 	}
 
 	/// <summary>
+	/// Asks again for up to 10 s until the answer is as wanted, because the news server lists
+	/// new articles in its overview a moment after taking them.
+	/// </summary>
+	public static T Until<T>(Func<T> get, Predicate<T> wanted)
+	{
+		T result = get();
+		for (int i = 0; i < 50 && !wanted(result); i++)
+		{
+			System.Threading.Thread.Sleep(200);
+			result = get();
+		}
+		return result;
+	}
+
+	/// <summary>
 	/// Letters only, because file groups are told apart by the letters of their subjects.
 	/// </summary>
 	public static string Unique(string prefix)
@@ -68,7 +83,8 @@ static class SupportBackend
 
 	/// <summary>
 	/// Posts data as a yEnc file in parts of partSize bytes, one article per part, with the
-	/// usual subject: title [n/m] - "name" yEnc (i/k). Returns the Message-IDs.
+	/// usual subject: title [n/m] - "name" yEnc (i/k), by a poster named after the title (file
+	/// groups are per poster). Returns the Message-IDs.
 	/// </summary>
 	public static List<string> PostFile(string group, string title, int fileNum, int fileCount, string name, byte[] data, int partSize)
 	{
@@ -100,12 +116,12 @@ static class SupportBackend
 			if (line.Length > 0) body.Add(line.ToString());
 			body.Add("=yend size=" + len + " part=" + p + " pcrc32=" + Crc32(data, begin, len).ToString("x8"));
 			string subject = title + " [" + fileNum + "/" + fileCount + "] - \"" + name + "\" yEnc (" + p + "/" + parts + ")";
-			ids.Add(Post(group, subject, body));
+			ids.Add(Post(group, title + " <tests@backend-tests.invalid>", subject, body));
 		}
 		return ids;
 	}
 
-	public static string Post(string group, string subject, List<string> body)
+	public static string Post(string group, string from, string subject, List<string> body)
 	{
 		string id = "<" + Guid.NewGuid().ToString("N") + "@backend-tests.invalid>";
 		Encoding latin1 = Encoding.GetEncoding("iso-8859-1");
@@ -123,7 +139,7 @@ static class SupportBackend
 			command("MODE READER", "2");
 			command("POST", "340");
 			StringBuilder article = new StringBuilder();
-			article.Append("From: Backend Tests <tests@backend-tests.invalid>\r\nNewsgroups: " + group + "\r\nSubject: " + subject
+			article.Append("From: " + from + "\r\nNewsgroups: " + group + "\r\nSubject: " + subject
 				+ "\r\nMessage-ID: " + id + "\r\n\r\n");
 			foreach (string line in body)
 				article.Append(line.StartsWith(".") ? "." + line : line).Append("\r\n");

@@ -33,6 +33,7 @@ static class SupportUsenet
 			DownloadFolder = Path.Combine(Program.CfgPath, "download");
 			AppConfig.Instance.SetDownloadFolder(DownloadFolder);
 			NewsServerList.Instance.Init();
+			NewsServerList.Instance.GetList(false, false, false);
 			TaskDownloadScheduler.Instance.Init();
 			DownloadHistory.Instance.Init();
 		}
@@ -162,14 +163,13 @@ static class SupportUsenet
 }
 
 /// <summary>
-/// A SOCKS5 proxy on a loopback port that answers CONNECT with a domain-name address and
-/// relays to 127.0.0.1:119; it can drop the first connections after the reply.
+/// A SOCKS5 proxy on a loopback port that answers CONNECT with a domain-name address and relays;
+/// it can drop the first connections to the news server after the reply.
 /// </summary>
 class Socks5Listener
 {
 	TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-	public int Connections;
-	public string LastHost;
+	public List<string> Targets = new List<string>();
 	public int Drop;
 
 	public Socks5Listener()
@@ -191,6 +191,8 @@ class Socks5Listener
 
 	public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
+	public int NewsConnections { get { lock (Targets) return Targets.FindAll(t => t == "127.0.0.1:119").Count; } }
+
 	public void Stop() { listener.Stop(); }
 
 	void Serve(TcpClient client)
@@ -204,13 +206,14 @@ class Socks5Listener
 			s.Write(new byte[] { 5, 0 }, 0, 2);
 			StreamUtil.ReadFully(s, b, 0, 5);
 			StreamUtil.ReadFully(s, b, 5, b[4] + 2);
-			LastHost = Encoding.ASCII.GetString(b, 5, b[4]);
-			int n = Interlocked.Increment(ref Connections);
+			string host = Encoding.ASCII.GetString(b, 5, b[4]);
+			int port = b[5 + b[4]] << 8 | b[6 + b[4]];
+			lock (Targets) Targets.Add(host + ":" + port);
 			byte[] reply = new byte[] { 5, 0, 0, 3, 9, (byte)'l', (byte)'o', (byte)'c', (byte)'a', (byte)'l', (byte)'h', (byte)'o', (byte)'s', (byte)'t', 0, 119 };
 			s.Write(reply, 0, reply.Length);
-			if (n <= Drop)
+			if (port == 119 && NewsConnections <= Drop)
 				return;
-			using (TcpClient server = new TcpClient("127.0.0.1", 119))
+			using (TcpClient server = new TcpClient(host, port))
 			{
 				NetworkStream t = server.GetStream();
 				Thread up = new Thread(delegate () { try { s.CopyTo(t); } catch (Exception) { } server.Client.Shutdown(SocketShutdown.Send); }) { IsBackground = true };

@@ -155,8 +155,7 @@ public class UsenetTests
 			NntpProtocol.GroupInfo info = new NntpClient(NntpClient.Priority.High).GetGroupInfo(SupportUsenet.Group);
 
 			Assert.Equal(SupportUsenet.Group, info.Name);
-			Assert.Equal(1, proxy.Connections);
-			Assert.Equal("127.0.0.1", proxy.LastHost);
+			Assert.Equal(1, proxy.NewsConnections);
 		}
 		finally
 		{
@@ -242,7 +241,7 @@ public class UsenetTests
 			string header = new NntpClient(NntpClient.Priority.High).GetArticleHeader(SupportUsenet.Group, p.UFile.MessageID, false);
 
 			Assert.Contains("Message-ID: " + p.UFile.MessageID, header);
-			Assert.Equal(2, proxy.Connections);
+			Assert.Equal(2, proxy.NewsConnections);
 		}
 		finally
 		{

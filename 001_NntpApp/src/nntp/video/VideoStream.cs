@@ -54,7 +54,7 @@ public class VideoStream {
 			if (contentType == null && items.Count > 0 && items[0].Exists) {
 				try {
 					using (Stream s = File.OpenRead(items[0].Path))
-					using (RarReader r = RarReader.Open(s, new ReaderOptions())) {
+					using (RarReader r = RarReader.Open(new Stream[] { s }, new ReaderOptions())) {
 						if (MoveToVideo(r)) {
 							contentType = MimeType.GetByFilename(r.Entry.Key);
 							contentLength = r.Entry.Size;

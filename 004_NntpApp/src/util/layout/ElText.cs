@@ -101,7 +101,7 @@ namespace NntpApp.util.layout {
             Color color = GetTextColor(control);
             using (Brush brush = new SolidBrush(color)) {
                 foreach (Fragment f in fragments) {
-                    if (f.Bounds.Bottom + OffsetY < control.paintArea.Top || f.Bounds.Top > control.paintArea.Bottom) {
+                    if (f.Bounds.Bottom + OffsetY < control.PaintArea.Top || f.Bounds.Top > control.PaintArea.Bottom) {
                         continue;
                     }
                     bool selected = control.IsSelected(f.Seq);

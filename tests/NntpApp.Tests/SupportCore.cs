@@ -1,0 +1,28 @@
+using System;
+
+/// <summary>
+/// Runs code in its own AppDomain, so the program's static state (config, language, services)
+/// stays there; the code reads "arg" and leaves its answer with Result.
+/// </summary>
+static class SupportCore
+{
+	public static object InDomain(CrossAppDomainDelegate run, string arg)
+	{
+		AppDomain domain = AppDomain.CreateDomain("core-" + Guid.NewGuid().ToString("N"), null, AppDomain.CurrentDomain.SetupInformation);
+		try
+		{
+			domain.SetData("arg", arg);
+			domain.DoCallBack(run);
+			return domain.GetData("result");
+		}
+		finally
+		{
+			try { AppDomain.Unload(domain); } catch (Exception) { }
+		}
+	}
+
+	public static void Result(object result)
+	{
+		AppDomain.CurrentDomain.SetData("result", result);
+	}
+}
