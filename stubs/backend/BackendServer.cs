@@ -68,7 +68,7 @@ namespace NntpApp.Stubs.Backend
 			public RpcStream Str;
 			public string Login, Nick;
 			public long Room;
-			public bool InChat;
+			public bool InChat, Replied;
 			public Queue<ChatMsg> Queue = new Queue<ChatMsg>();
 		}
 
@@ -195,13 +195,17 @@ namespace NntpApp.Stubs.Backend
 					string method = Read(s);
 					if (s.Str.GetBool()) return;
 					Log(s.Login + ": " + method, null);
+					s.Replied = false;
 					try
 					{
 						if (!Handle(s, method)) return;
 					}
-					catch (RpcException ex)
+					catch (Exception ex)
 					{
-						s.Str.SendInt(ex.ErrorCode);
+						// Only a call that has not begun its reply can still get the error.
+						if (s.Replied) throw;
+						if (!(ex is RpcException)) Log(method, ex);
+						s.Str.SendInt(ex is RpcException ? ((RpcException)ex).ErrorCode : RpcException.ErrGeneral);
 						Write(s, ex.Message);
 					}
 					s.Str.Flush();
@@ -260,6 +264,7 @@ namespace NntpApp.Stubs.Backend
 
 		static void Ok(Session s)
 		{
+			s.Replied = true;
 			s.Str.SendInt(0);
 		}
 

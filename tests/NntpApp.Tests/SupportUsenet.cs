@@ -22,12 +22,11 @@ static class SupportUsenet
 	public const string Group = "alt.binaries.test";
 	public static string DownloadFolder;
 
+	/// <summary>Called by each test, since other tests change the account and settings.</summary>
 	public static void Start()
 	{
 		lock (typeof(SupportUsenet))
 		{
-			if (DownloadFolder != null)
-				return;
 			SupportBackend.Server.SetAccountPaid("testuser", true);
 			SetAccount("testpass");
 			DownloadFolder = Path.Combine(Program.CfgPath, "download");

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using NntpApp;
+using NntpApp.forms;
 using NntpApp.nntp;
 using NntpApp.nntp.codec;
 using NntpApp.nntp.newzbin;
@@ -59,11 +60,18 @@ public class UsenetTests
 	public void HeadersOfPostedFilesAreDownloadedIntoTheDownloadFolder()
 	{
 		Posted p = posted.Value;
-		SpoolMaintenance.CheckUpdate(SupportUsenet.Group, true);
-		SupportUsenet.WaitFor(() => SpoolMaintenance.GetCurrentUpdateTask(SupportUsenet.Group) == HeaderUpdateCommand.Idle);
-		Filegroup fg = SpoolFile.Instance.LoadGroupSummary(SupportUsenet.Group, false).Threads.Single(t => t.Title.Contains(p.Tag));
-		List<Article> articles = SpoolFile.Instance.GetThreadArticles(SupportUsenet.Group, fg);
-		Assert.Equal(2, articles.Count);
+		SupportUsenet.Start();
+		Filegroup fg = null;
+		List<Article> articles = null;
+		// updated until inn2's overview lists both files
+		SupportUsenet.WaitFor(() =>
+		{
+			SpoolMaintenance.CheckUpdate(SupportUsenet.Group, true);
+			SupportUsenet.WaitFor(() => SpoolMaintenance.GetCurrentUpdateTask(SupportUsenet.Group) == HeaderUpdateCommand.Idle);
+			fg = SpoolFile.Instance.LoadGroupSummary(SupportUsenet.Group, false).Threads.SingleOrDefault(t => t.Title.Contains(p.Tag));
+			articles = fg == null ? null : SpoolFile.Instance.GetThreadArticles(SupportUsenet.Group, fg);
+			return articles != null && articles.Count == 2;
+		});
 		Assert.Equal(3, articles.Single(a => a.IsMultipart()).CountParts());
 
 		Dictionary<string, string> files = Download(fg, articles, false);
@@ -79,6 +87,7 @@ public class UsenetTests
 	public void NzbWrittenForPostedFilesDownloadsThemAgain()
 	{
 		Posted p = posted.Value;
+		SupportUsenet.Start();
 		string nzb = Path.Combine(Program.CfgPath, p.Tag + ".nzb");
 		List<NewzbinFile.NFile> list = new List<NewzbinFile.NFile> { NewzbinUtil.Convert(p.YFile, SupportUsenet.Group), NewzbinUtil.Convert(p.UFile, SupportUsenet.Group) };
 		new NewzbinFileCreate().Export(list, nzb);
@@ -167,6 +176,24 @@ public class UsenetTests
 	}
 
 	[Fact]
+	public void MessageWrittenInTheComposeFormIsPosted()
+	{
+		SupportUsenet.Start();
+		string subject = SupportBackend.Unique("compose");
+		WriteMessageForm form = new WriteMessageForm("alt.test", subject, null);
+		form.Show();
+		form.Controls["textFrom"].Text = "Tester <tester@usenet.test>";
+		form.Controls["textBody"].Text = "Hello\r\n.dot line";
+		((System.Windows.Forms.Button)form.Controls["buttonSend"]).PerformClick();
+		SupportUsenet.WaitFor(() => { System.Windows.Forms.Application.DoEvents(); return form.IsDisposed; });
+
+		NntpClient client = new NntpClient(NntpClient.Priority.High);
+		NntpProtocol.GroupInfo info = client.GetGroupInfo("alt.test");
+		NntpProtocol.MessageInfo posted = client.GetOverviewAsList("alt.test", Math.Max(info.First, info.Last - 20) + "-" + info.Last, null).Single(m => m.Subject == subject);
+		Assert.EndsWith("Hello\r\n.dot line", client.GetArticleComplete("alt.test", posted.MessageID, false));
+	}
+
+	[Fact]
 	public void DecoderIsChosenByTheFormatOfTheLines()
 	{
 		byte[] data = SupportUsenet.RandomBytes(100, 3);
@@ -205,6 +232,7 @@ public class UsenetTests
 	public void PipelinedRequestsShareAConnectionAndADroppedOneIsRetried()
 	{
 		Posted p = posted.Value;
+		SupportUsenet.Start();
 		int max = Settings.MaxConnections;
 		Settings.MaxConnections = 1;
 		try

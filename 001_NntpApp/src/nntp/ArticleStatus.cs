@@ -24,7 +24,12 @@ namespace NntpApp.nntp {
 
 		private ArticleStatus() {
 			saveDelayed = new DelayedTask(PlatformSpecific.Instance.GetDelayedSaveWait(DelayedSaveFile.ArticleStatus), new ThreadStart(Save));
-			SerializeUtil.Load(this, Path.Combine(Program.CfgPath, FileName), false);
+			try {
+				SerializeUtil.Load(this, Path.Combine(Program.CfgPath, FileName), false);
+			}
+			catch(Exception e) {
+				AppLog.Log("ArticleStatus", e);
+			}
 		}
 
 		/// <summary>

@@ -120,7 +120,10 @@ namespace NntpApp.nntp {
 					NewsgroupEncoding.GetEncodingForNewsgroup(group));
 				lock(summary) {
 					Merge(group, summary, headers);
-					summary.CurMessageIndex = Math.Max(summary.CurMessageIndex, to);
+					// only as far as XOVER answered: inn2 lists a new article a moment after GROUP counts it
+					foreach(NntpProtocol.MessageInfo msg in headers) {
+						summary.CurMessageIndex = Math.Max(summary.CurMessageIndex, msg.Number);
+					}
 					summary.FirstMessageIndex = summary.FirstMessageIndex < 0 ? from : Math.Min(summary.FirstMessageIndex, from);
 				}
 				AppEvents.FireThreadUpdated(null);
@@ -213,7 +216,7 @@ namespace NntpApp.nntp {
 		private static Filegroup FindFilegroup(string group, List<Filegroup> threads, Article article) {
 			QGram q = GetQGram(group, article.Subject, article.Author);
 			foreach(Filegroup fg in threads) {
-				if(fg.User == article.Author && fg.QGram != null && q.Equals(fg.QGram, 2) > 0) {
+				if(fg.User == article.Author && fg.QGram != null && q.Equals(fg.QGram, 1) > 0) {
 					return fg;
 				}
 			}

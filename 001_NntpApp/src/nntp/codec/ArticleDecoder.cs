@@ -14,6 +14,7 @@ namespace NntpApp.nntp.codec
 	/// same decoder carrying on from part to part; then the file is renamed without ".tmp" (made
 	/// unique), and the article is marked downloaded. A part that is missing or fails to decode
 	/// is skipped: the file keeps ".tmp" (PAR repair can use it) and the first error is thrown.
+	/// A canceled download leaves no file.
 	/// </summary>
 	public class ArticleDecoder
 	{
@@ -138,6 +139,13 @@ namespace NntpApp.nntp.codec
 					if (ProgressTask != null)
 						ProgressTask.Progress = i * 100 / total;
 				}
+			}
+			catch (OperationCanceledException)
+			{
+				output.Close();
+				file.Close();
+				File.Delete(path);
+				throw;
 			}
 			finally
 			{

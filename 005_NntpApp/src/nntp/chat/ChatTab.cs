@@ -7,8 +7,7 @@ using NntpApp.controls;
 using NntpApp.util;
 using NntpApp.nntp;
 using NntpApp.nntp.server;
-using NntpApp.nntp.server.RpcClient;
-using NntpApp.nntp.dat;
+using static NntpApp.nntp.server.RpcClient;
 using NntpApp.nntp.config;
 
 namespace NntpApp.nntp.chat

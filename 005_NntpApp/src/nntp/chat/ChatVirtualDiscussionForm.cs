@@ -5,9 +5,8 @@ using System.ComponentModel;
 using System.Threading;
 using System.Windows.Forms;
 using NntpApp.nntp.server;
-using NntpApp.win.controls;
 using NntpApp.util;
-using NntpApp.nntp.server.RpcClient;
+using static NntpApp.nntp.server.RpcClient;
 using NntpApp.controls;
 using NntpApp.forms;
 

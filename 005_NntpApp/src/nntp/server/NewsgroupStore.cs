@@ -1,4 +1,3 @@
-using NntpApp.nntp.server.binary;
 using NntpApp.util;
 
 namespace NntpApp.nntp.server

@@ -8,7 +8,6 @@ using System.Threading;
 using NntpApp.controls;
 using NntpApp.nntp;
 using NntpApp.nntp.audio;
-using NntpApp.nntp.download;
 using NntpApp.forms;
 using NntpApp.nntp.bookmark;
 using NntpApp.util;

@@ -5,7 +5,6 @@ using NntpApp.forms;
 using NntpApp.util;
 using NntpApp.nntp;
 using NntpApp.nntp.server;
-using NntpWeb.rpc;
 
 namespace NntpApp.nntp.update {
 

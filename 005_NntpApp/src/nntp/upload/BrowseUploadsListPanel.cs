@@ -8,7 +8,6 @@ using NntpApp.forms;
 using NntpApp.nntp;
 using NntpApp.nntp.server;
 using NntpApp.util;
-using NntpWeb.rpc;
 using NntpApp.nntp.upload;
 
 namespace NntpApp.nntp.upload {
