@@ -191,7 +191,7 @@ namespace NntpApp.nntp.chat
             if (ChatUtil.IsValidNickname()) return true;
 
             MessageBox.Show(parent, resources["username"], resources["username_title"]);
-            ConfigForm.DoShow(ConfigTarget.Options);
+            ConfigForm.DoShow(ConfigTarget.Nick);
             return false;
         }
 

@@ -187,9 +187,12 @@ namespace NntpApp.nntp.server
 			errorDiagnosis.OnMessage += new ErrorDiagnosis.MessageDlg(errorDiagnosis_OnMessage);
 			errorDiagnosis.Finished += new ErrorDiagnosis.FinishedDlg(errorDiagnosis_Finished);
 
-			errorDiagnosis.AddTestServer("search.server.example", 443, true);
-			errorDiagnosis.AddTestServer("news.server.example", 119, true);
-			errorDiagnosis.AddTestServer("www.server.example", 80, false);
+			string host;
+			int port;
+			ZalraDorSettings.GetRpcServerForType(RpcClient.ServerType.Search, out host, out port);
+			errorDiagnosis.AddTestServer(host, port, true);
+			errorDiagnosis.AddTestServer(ZalraDorSettings.GetHost("news.server.example"), 119, true);
+			errorDiagnosis.AddTestServer(ZalraDorSettings.GetHost("www.server.example"), 80, false);
 
 			errorDiagnosis.Start();
 		}

@@ -87,7 +87,7 @@ namespace NntpApp.nntp.server {
 			this.textBoxServer.Name = "textBoxServer";
 			this.textBoxServer.Size = new System.Drawing.Size(196, 20);
 			this.textBoxServer.TabIndex = 1;
-			this.textBoxServer.Text = "search.example";
+			this.textBoxServer.Text = ZalraDorSettings.GetHost("search.example");
 			this.textBoxServer.KeyDown += new System.Windows.Forms.KeyEventHandler(this.textBoxServer_KeyDown);
 			//
 			// buttonConnect

@@ -229,12 +229,14 @@ namespace NntpApp.nntp.server
 						using (RpcClient client = new RpcClient(RpcClient.ServerType.Files))
 						{
 							_Run(client, this.name);
+							ActionLog.Add(GetType().Name, this.name, false);
 
 							break;
 						}
 					}
-					catch (Exception)
+					catch (Exception e)
 					{
+						ActionLog.Add(GetType().Name, this.name + ": " + e.Message, true);
 						System.Threading.Thread.Sleep(new TimeSpan(0, 0, 30));
 					}
 				}

@@ -137,6 +137,7 @@ namespace NntpApp.nntp.upload
 			// only when the dialog ends with OK.
 			if (!Program.UploadAllowed)
 				return false;
+			InfoUploadForm.Show(true, false, false);
 			using (NewUploadForm form = new NewUploadForm (upload, title, url, isRSS)) {
 				return form.ShowDialog (ZalraDor.Instance) == DialogResult.OK;
 			}
