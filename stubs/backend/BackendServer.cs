@@ -1065,7 +1065,8 @@ namespace NntpApp.Stubs.Backend
 						a.BannedUntil = DateTime.Now.AddDays(days);
 						a.BanComment = comment;
 					}
-					if (kickVote || !silent)
+					// Votes cast on a kick vote come silent and start no new one.
+					if (!silent)
 					{
 						ChatMsg m = new ChatMsg();
 						m.Type = kickVote ? ChatMessage.MessageTypeEnum.KickVote : ChatMessage.MessageTypeEnum.Ban;

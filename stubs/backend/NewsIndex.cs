@@ -165,7 +165,7 @@ namespace NntpApp.Stubs.Backend
 		void AddToFilegroup(NGroup g, NFile file)
 		{
 			QGram q = SpoolMaintenance.GetQGram(g.Name, file.Subject, file.Author);
-			FGroup fg = g.Filegroups.Find(x => !x.Deleted && x.User == file.Author && x.QGram != null && q.Equals(x.QGram, 2) > 0);
+			FGroup fg = g.Filegroups.Find(x => !x.Deleted && x.User == file.Author && x.QGram != null && q.Equals(x.QGram, 1) > 0);
 			if (fg == null)
 			{
 				fg = NewFilegroup(g, file.Subject, file.Author);

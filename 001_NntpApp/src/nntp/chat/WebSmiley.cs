@@ -74,6 +74,14 @@ namespace NntpApp.nntp.chat
     }
 
     /// <summary>
+    /// The first code of each image, in the order they were added.
+    /// </summary>
+    public List<string> GetCodes()
+    {
+      return new List<string>(imageToCode.Values);
+    }
+
+    /// <summary>
     /// Scans left to right and returns the image of the first code found. When nothing is found, it
     /// returns null with off and len at 0.
     /// </summary>

@@ -71,7 +71,7 @@ namespace NntpApp.nntp.chat
 			// SmileySelectForm
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
-			this.ClientSize = new System.Drawing.Size(200, 136);
+			this.ClientSize = new System.Drawing.Size(200, 146);
 			this.Controls.Add(this.panelSmileys);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
 			this.KeyPreview = true;

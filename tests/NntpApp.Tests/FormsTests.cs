@@ -1,0 +1,192 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using NntpApp;
+using NntpApp.controls;
+using NntpApp.forms;
+using NntpApp.nntp;
+using NntpApp.nntp.config;
+using Xunit;
+
+/// <summary>
+/// The program started as a run starts it, through ProgramWindows.Main, on its own thread with
+/// its config folder in a temporary folder and the backend stand-in; the tests then work its
+/// window on the window's thread.
+/// </summary>
+[Collection("global")]
+public class FormsTests
+{
+	static Thread mainThread;
+
+	static void StartProgram()
+	{
+		lock (typeof(FormsTests))
+		{
+			if (mainThread != null)
+				return;
+			var unused = SupportBackend.Server;
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "zalrador-forms-" + Guid.NewGuid().ToString("N")));
+			mainThread = new Thread(() => ProgramWindows.Main(new string[0]));
+			mainThread.SetApartmentState(ApartmentState.STA);
+			mainThread.IsBackground = true;
+			mainThread.Start();
+			Wait(() => ZalraDor.Instance != null && ZalraDor.Instance.IsHandleCreated && ZalraDor.Instance.Visible);
+
+			// A first start opens the newsgroup wizard, modal, after 3 s; it is closed before the tests.
+			Form wizard = null;
+			if (Wait(() => (wizard = Application.OpenForms.OfType<NewsgroupWizardForm>().FirstOrDefault()) != null, 15))
+				wizard.Invoke((Action)wizard.Close);
+		}
+	}
+
+	static bool Wait(Func<bool> condition, int seconds = 60)
+	{
+		DateTime end = DateTime.Now.AddSeconds(seconds);
+		while (!condition())
+		{
+			if (DateTime.Now > end)
+			{
+				Assert.True(seconds < 60, "timed out");
+				return false;
+			}
+			Thread.Sleep(100);
+		}
+		return true;
+	}
+
+	/// <summary>Runs on the window's thread; a modal box left open fails here instead of hanging.</summary>
+	static T UI<T>(Func<T> f)
+	{
+		IAsyncResult r = ZalraDor.Instance.BeginInvoke(f);
+		Assert.True(r.AsyncWaitHandle.WaitOne(30000), "UI thread blocked");
+		return (T)ZalraDor.Instance.EndInvoke(r);
+	}
+
+	static ConfigForm OpenSettings(ConfigTarget target)
+	{
+		return UI(() => { ConfigForm.DoShow(target); return (ConfigForm)Application.OpenForms["ConfigForm"]; });
+	}
+
+	static Type VisiblePage(ConfigForm form)
+	{
+		return UI(() => form.Controls.OfType<ConfigTab>().Single(t => t.Visible).GetType());
+	}
+
+	/// <summary>A second start of the program, as its own process with this config folder.</summary>
+	static void SecondStart(string commandLine)
+	{
+		var info = new ProcessStartInfo("mono", "\"" + typeof(ProgramWindows).Assembly.Location + "\" " + commandLine);
+		info.UseShellExecute = false;
+		using (Process p = Process.Start(info))
+			Assert.True(p.WaitForExit(60000));
+	}
+
+	[Fact]
+	public void MainStartsWindowServicesAndHandsSecondStartToFirst()
+	{
+		StartProgram();
+		Assert.StartsWith(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), Program.CfgPath);
+		Assert.True(File.Exists(Path.Combine(Program.CfgPath, "port.dat")));
+		Assert.Equal(4, UI(() => ZalraDor.Instance.Controls.OfType<Control>().Count(c =>
+			c is ZalraDorMainMenu || c is ZalradorToolbar || c is XTabControl || c is NntpApp.forms.StatusBarPanel)));
+		Assert.True(UI(() => ZalraDor.Instance.IsTabOfType(typeof(GroupListPanel))));
+
+		// AppEvents.Init: the log in the config folder, the server list from the backend.
+		Assert.True(File.Exists(Path.Combine(Program.CfgPath, "log.txt")));
+		Wait(() => NewsServerList.Instance.GetListNoWait().Count > 0);
+
+		// A second start hands its command line to the first and ends.
+		SecondStart("pause");
+		Wait(() => AppEvents.IsPaused);
+		SecondStart("start");
+		Wait(() => !AppEvents.IsPaused);
+	}
+
+	[Fact]
+	public void SettingsOpensEachPageAndKeepsWhatIsSaved()
+	{
+		StartProgram();
+		ConfigForm form = OpenSettings(ConfigTarget.Account);
+		Type[] pages = { typeof(ConfigTabServer), typeof(ConfigTabDownload), typeof(ConfigTabChat), typeof(ConfigTabApplication),
+			typeof(ConfigTabWatch), typeof(ConfigTabProxy), typeof(ConfigTabWeb) };
+		var items = UI(() => form.Controls.OfType<XToolbar>().Single().Items.ToList());
+		Assert.Equal(pages.Length, items.Count);
+		for (int i = 0; i < pages.Length; i++)
+		{
+			UI(() => { items[i].OnClick(form, EventArgs.Empty); return 0; });
+			Assert.Equal(pages[i], VisiblePage(form));
+			Assert.True(items[i].Checked);
+		}
+
+		bool confirm = !AppConfig.Instance.GetConfirmExit();
+		Assert.True(UI(() => {
+			((CheckBox)form.Controls.Find("checkBoxConfirmClose", true).Single()).Checked = confirm;
+			return form.Save();
+		}));
+		UI(() => { form.Close(); return 0; });
+		Assert.Equal(confirm, AppConfig.Instance.GetConfirmExit());
+
+		form = OpenSettings(ConfigTarget.OPTIONS);
+		Assert.Equal(typeof(ConfigTabApplication), VisiblePage(form));
+		Assert.Equal(confirm, UI(() => ((CheckBox)form.Controls.Find("checkBoxConfirmClose", true).Single()).Checked));
+		UI(() => { form.Close(); return 0; });
+	}
+
+	[Fact]
+	public void SettingsTargetsOfTabsAndMenuOpenTheirPage()
+	{
+		StartProgram();
+		var targets = new[] {
+			Tuple.Create(ConfigTarget.Queue, typeof(ConfigTabDownload)),
+			Tuple.Create(ConfigTarget.FilesTab, typeof(ConfigTabDownload)),
+			Tuple.Create(ConfigTarget.Watch, typeof(ConfigTabWatch)),
+			Tuple.Create(ConfigTarget.TabCommentHistory, typeof(ConfigTabChat)),
+		};
+		foreach (var t in targets)
+		{
+			ConfigForm form = OpenSettings(t.Item1);
+			Assert.Equal(t.Item2, VisiblePage(form));
+			UI(() => { form.Close(); return 0; });
+		}
+
+		// Server > Configure opens the account page.
+		UI(() => {
+			var server = (ToolStripMenuItem)ZalraDor.Instance.Controls.OfType<ZalraDorMainMenu>().Single().Items[1];
+			server.DropDownItems[0].PerformClick();
+			return 0;
+		});
+		ConfigForm f = UI(() => (ConfigForm)Application.OpenForms["ConfigForm"]);
+		Assert.Equal(typeof(ConfigTabServer), VisiblePage(f));
+		UI(() => { f.Close(); return 0; });
+	}
+
+	[Fact]
+	public void ToolbarButtonsOpenTheirTabs()
+	{
+		StartProgram();
+		var items = UI(() => ZalraDor.Instance.Controls.OfType<ZalradorToolbar>().Single()
+			.Controls.OfType<XToolbar>().Single().Items.ToList());
+		var expected = new[] {
+			Tuple.Create(0, typeof(GroupListPanel)),
+			Tuple.Create(2, typeof(SearchForm)),
+			Tuple.Create(3, typeof(TransferListPanel)),
+			Tuple.Create(4, typeof(NntpApp.nntp.autodl.AutoDownloadTab)),
+			Tuple.Create(6, typeof(DownloadHistoryPanel)),
+			Tuple.Create(7, typeof(NntpApp.nntp.chat.ChatTab)),
+		};
+		foreach (var e in expected)
+		{
+			Type content = UI(() => { items[e.Item1].OnClick(null, EventArgs.Empty); return ZalraDor.Instance.GetCurrentTab().Content.GetType(); });
+			Assert.Equal(e.Item2, content);
+		}
+
+		bool paused = AppEvents.IsPaused;
+		UI(() => { items[5].OnClick(null, EventArgs.Empty); return 0; });
+		Wait(() => AppEvents.IsPaused != paused && items[5].Checked == AppEvents.IsPaused);
+		UI(() => { items[5].OnClick(null, EventArgs.Empty); return 0; });
+		Wait(() => AppEvents.IsPaused == paused);
+	}
+}
