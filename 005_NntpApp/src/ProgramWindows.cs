@@ -88,6 +88,8 @@ namespace NntpApp
                 }
                 else
                 {
+                    // The web GUI calls AppCommands.Instance, which the main window creates otherwise.
+                    AppCommandsWindows.Init();
                     Program.RunWebGUI();
                 }
             }

@@ -104,7 +104,6 @@ public class CoreStartTests
 	static void Exit()
 	{
 		AppEventsWindows.Exit();
-		ThreadUtil.StopAllThreads();
 	}
 
 	static string NewConfigFolder()

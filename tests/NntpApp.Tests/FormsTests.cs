@@ -94,9 +94,9 @@ public class FormsTests
 			c is ZalraDorMainMenu || c is ZalradorToolbar || c is XTabControl || c is NntpApp.forms.StatusBarPanel)));
 		Assert.True(UI(() => ZalraDor.Instance.IsTabOfType(typeof(GroupListPanel))));
 
-		// AppEvents.Init: the log in the config folder, the server list from the backend.
+		// AppEvents.Init: the log in the config folder, the account status shown in the status bar.
 		Assert.True(File.Exists(Path.Combine(Program.CfgPath, "log.txt")));
-		Wait(() => NewsServerList.Instance.GetListNoWait().Count > 0);
+		Wait(() => NntpApp.nntp.server.ServerStatus.Instance.GetStatistics().AccountStatus != null);
 
 		// A second start hands its command line to the first and ends.
 		SecondStart("pause");
@@ -124,10 +124,12 @@ public class FormsTests
 		bool confirm = !AppConfig.Instance.GetConfirmExit();
 		Assert.True(UI(() => {
 			((CheckBox)form.Controls.Find("checkBoxConfirmClose", true).Single()).Checked = confirm;
+			form.Controls.Find("textBoxName", true).Single().Text = "Tester";
 			return form.Save();
 		}));
 		UI(() => { form.Close(); return 0; });
 		Assert.Equal(confirm, AppConfig.Instance.GetConfirmExit());
+		Assert.Equal("Tester", NntpApp.nntp.chat.ChatUtil.GetNickname());
 
 		form = OpenSettings(ConfigTarget.OPTIONS);
 		Assert.Equal(typeof(ConfigTabApplication), VisiblePage(form));
@@ -171,6 +173,7 @@ public class FormsTests
 			.Controls.OfType<XToolbar>().Single().Items.ToList());
 		var expected = new[] {
 			Tuple.Create(0, typeof(GroupListPanel)),
+			Tuple.Create(1, typeof(NntpApp.nntp.upload.UploadTab)),
 			Tuple.Create(2, typeof(SearchForm)),
 			Tuple.Create(3, typeof(TransferListPanel)),
 			Tuple.Create(4, typeof(NntpApp.nntp.autodl.AutoDownloadTab)),

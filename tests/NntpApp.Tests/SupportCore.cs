@@ -8,17 +8,11 @@ static class SupportCore
 {
 	public static object InDomain(CrossAppDomainDelegate run, string arg)
 	{
+		// not unloaded: Mono 6.8 aborts on threads that an unload aborts
 		AppDomain domain = AppDomain.CreateDomain("core-" + Guid.NewGuid().ToString("N"), null, AppDomain.CurrentDomain.SetupInformation);
-		try
-		{
-			domain.SetData("arg", arg);
-			domain.DoCallBack(run);
-			return domain.GetData("result");
-		}
-		finally
-		{
-			try { AppDomain.Unload(domain); } catch (Exception) { }
-		}
+		domain.SetData("arg", arg);
+		domain.DoCallBack(run);
+		return domain.GetData("result");
 	}
 
 	public static void Result(object result)
