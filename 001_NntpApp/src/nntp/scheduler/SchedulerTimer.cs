@@ -16,7 +16,7 @@ namespace NntpApp.nntp.scheduler
 
 		static readonly TimeSpan MaxGap = new TimeSpan(0, 2, 0);
 
-		Timer timer;
+		bool started;
 		DateTime lastCheck = DateTime.MinValue;
 
 		private SchedulerTimer()
@@ -27,14 +27,31 @@ namespace NntpApp.nntp.scheduler
 		{
 			lock (this)
 			{
-				if (timer == null)
+				if (!started)
 				{
-					timer = new Timer(new TimerCallback(Check), null, 0, 10000);
+					started = true;
+					ThreadUtil.StartThread("Scheduler", new ThreadStart(Run));
 				}
 			}
 		}
 
-		void Check(object state)
+		void Run()
+		{
+			while (true)
+			{
+				try
+				{
+					Check();
+				}
+				catch (Exception e)
+				{
+					AppLog.Log(e);
+				}
+				Thread.Sleep(10000);
+			}
+		}
+
+		void Check()
 		{
 			DateTime now = DateTime.Now;
 			DateTime prev;
