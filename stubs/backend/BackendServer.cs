@@ -1,9 +1,9 @@
 // Stand-in for the maker's backend, the servers that RpcClient talks to (accounts, server list,
 // search, file groups, comments, chat, watch, uploads, update). It is not that service: it speaks
 // RpcClient's protocol, lists the one news server it is given, builds its files and file groups
-// from that server's overview, and keeps everything else in memory while it runs. Every login is
-// unpaid (not valid) until a test calls SetAccountPaid; trial accounts are refused; the update
-// check never offers a newer version. Replies are never compressed.
+// from that server's overview, scales its image files into thumbnails, and keeps everything else
+// in memory while it runs. Every login is unpaid (not valid) until a test calls SetAccountPaid;
+// trial accounts are refused; the update check never offers a newer version. Replies are never compressed.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -14,6 +14,7 @@ using System.Threading;
 using NntpApp.nntp;
 using NntpApp.nntp.chat;
 using NntpApp.nntp.server;
+using NntpApp.nntp.thumbnail;
 using NntpApp.nntp.upload;
 using NntpApp.nntp.watch;
 
@@ -717,23 +718,82 @@ namespace NntpApp.Stubs.Backend
 				return true;
 			}
 			case "get_thumbnail_overview":
-				ReadStrings(s);
+			{
+				List<string> groups = ReadStrings(s);
+				SortedDictionary<int, List<NFile>> days = new SortedDictionary<int, List<NFile>>();
+				lock (this)
+				{
+					foreach (NFile f in Images(groups, null))
+					{
+						int day = ThumbnailOverview.FromDateTime(f.Date);
+						if (!days.ContainsKey(day)) days[day] = new List<NFile>();
+						days[day].Add(f);
+					}
+				}
 				Ok(s);
-				s.Str.SendBool(false);
+				WriteList(s, days, d => {
+					s.Str.SendLong(0);
+					s.Str.SendInt(d.Key);
+					s.Str.SendLong(d.Value[0].ID);
+					s.Str.SendLong(d.Value[d.Value.Count - 1].ID);
+					s.Str.SendInt(d.Value.Count);
+				});
 				return true;
+			}
 			case "get_thumbnails":
 			case "search_thumbnails":
 			case "get_thread_thumbnails":
-				if (method == "get_thumbnails") ReadStrings(s);
-				else if (method == "search_thumbnails") Read(s);
-				else s.Str.GetLong();
-				s.Str.GetInt();
-				s.Str.GetInt();
-				if (method == "get_thumbnails") s.Str.GetInt();
+			{
+				List<NFile> images;
+				lock (this)
+				{
+					if (method == "get_thumbnails")
+					{
+						List<string> groups = ReadStrings(s);
+						int day = s.Str.GetInt();
+						images = Images(groups, f => ThumbnailOverview.FromDateTime(f.Date) == day);
+					}
+					else if (method == "search_thumbnails")
+					{
+						string query = Read(s);
+						images = Images(null, f => Matches(query, f.Subject));
+					}
+					else
+					{
+						long id = s.Str.GetLong();
+						images = Images(null, f => f.Filegroup.ID == id);
+					}
+				}
+				int start = Math.Max(0, s.Str.GetInt()), end = Math.Min(images.Count, s.Str.GetInt());
 				Ok(s);
-				s.Str.SendInt(0);
+				s.Str.SendInt(images.Count);
+				for (int i = start; i < end; i++)
+				{
+					NFile f = images[i];
+					int[] size = new int[4];
+					byte[] thumb = Thumb(f, size);
+					s.Str.SendBool(true);
+					s.Str.SendLong(f.ID);
+					s.Str.SendLong(0);
+					s.Str.SendLong(f.Filegroup.ID);
+					Write(s, f.FileName);
+					Write(s, System.IO.Path.GetExtension(f.FileName).TrimStart('.').ToUpperInvariant());
+					s.Str.SendInt((int)f.Size);
+					s.Str.SendDate(f.Date);
+					foreach (int n in size) s.Str.SendInt(n);
+					s.Str.SendBool(false);
+					s.Str.SendInt(0);
+					Write(s, f.Subject);
+					Write(s, f.Author);
+					s.Str.SendLong(0);
+					s.Str.SendInt(f.Total);
+					Write(s, FirstPart(f).MessageID);
+					Write(s, f.Group.Name);
+					s.Str.SendByteArray(thumb, 0, thumb != null ? thumb.Length : 0);
+				}
 				s.Str.SendBool(false);
 				return true;
+			}
 			case "query_rar_password":
 			{
 				string hash = Read(s);
@@ -963,8 +1023,9 @@ namespace NntpApp.Stubs.Backend
 					Write(s, "");
 					Write(s, "");
 					s.Str.SendBool(false);
-					s.Str.SendBool(false);
-					s.Str.SendBool(false);
+					// Its news server logins are the stand-in's own accounts, open while paid.
+					s.Str.SendBool(true);
+					s.Str.SendBool(a.Paid);
 					s.Str.SendBool(false);
 					s.Str.SendLong(a.BytesDownloaded);
 					s.Str.SendLong(a.Paid ? 100L * 1024 * 1024 * 1024 - a.BytesDownloaded : 0);
@@ -1284,6 +1345,62 @@ namespace NntpApp.Stubs.Backend
 		/// <summary>
 		/// The program's own newsgroup filter decides which groups a search category covers.
 		/// </summary>
+		static readonly Regex ImageName = new Regex(@"\.(jpe?g|png|gif|bmp)$", RegexOptions.IgnoreCase);
+		readonly Dictionary<long, KeyValuePair<byte[], int[]>> thumbs = new Dictionary<long, KeyValuePair<byte[], int[]>>();
+
+		/// <summary>
+		/// The complete image files of the groups (all when null) that pass the filter, oldest first.
+		/// </summary>
+		List<NFile> Images(List<string> groups, Predicate<NFile> filter)
+		{
+			index.Refresh(groups);
+			List<NFile> images = new List<NFile>();
+			foreach (NGroup g in index.Groups.Values)
+				if (groups == null || groups.Contains(g.Name))
+					images.AddRange(g.Files.FindAll(f => !f.Deleted && f.Complete && ImageName.IsMatch(f.FileName) && (filter == null || filter(f))));
+			images.Sort((a, b) => a.Date != b.Date ? a.Date.CompareTo(b.Date) : a.ID.CompareTo(b.ID));
+			return images;
+		}
+
+		/// <summary>
+		/// The image fetched from the news server and scaled into 160x160 as JPEG; size gets the
+		/// original and the thumbnail's width and height. Null when it can't be read as an image.
+		/// </summary>
+		byte[] Thumb(NFile f, int[] size)
+		{
+			KeyValuePair<byte[], int[]> t;
+			lock (thumbs)
+				if (thumbs.TryGetValue(f.ID, out t))
+				{
+					t.Value.CopyTo(size, 0);
+					return t.Key;
+				}
+			byte[] jpeg = null;
+			try
+			{
+				using (System.Drawing.Image image = System.Drawing.Image.FromStream(new System.IO.MemoryStream(index.Fetch(f))))
+				{
+					double scale = Math.Min(1.0, 160.0 / Math.Max(image.Width, image.Height));
+					size[0] = image.Width;
+					size[1] = image.Height;
+					size[2] = Math.Max(1, (int)(image.Width * scale));
+					size[3] = Math.Max(1, (int)(image.Height * scale));
+					using (System.Drawing.Bitmap small = new System.Drawing.Bitmap(image, size[2], size[3]))
+					{
+						System.IO.MemoryStream m = new System.IO.MemoryStream();
+						small.Save(m, System.Drawing.Imaging.ImageFormat.Jpeg);
+						jpeg = m.ToArray();
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Log("thumbnail " + f.FileName, ex);
+			}
+			lock (thumbs) thumbs[f.ID] = new KeyValuePair<byte[], int[]>(jpeg, (int[])size.Clone());
+			return jpeg;
+		}
+
 		static bool InCategory(string group, string category)
 		{
 			NewsgroupFilter filter = category == "MUSIC" ? NewsgroupFilter.Music : category == "MOVIE" ? NewsgroupFilter.Movies

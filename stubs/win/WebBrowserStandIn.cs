@@ -19,7 +19,6 @@ namespace NntpApp.Stubs.Win
 		{
 			link.Dock = DockStyle.Top;
 			link.Height = 40;
-			link.TextAlign = ContentAlignment.MiddleCenter;
 			link.LinkClicked += delegate { if (Url != null) WinUtil.OpenURL(Url); };
 			Controls.Add(link);
 		}

@@ -315,13 +315,14 @@ namespace NntpApp.util
 		public static extern IntPtr ShellExecute(IntPtr hwnd, string verb, string file, string parameters, string directory, int showCmd);
 
 		/// <summary>
-		/// Opens the URL (or mail address) with the user's program for it.
+		/// Opens the URL (or mail address) with the user's program for it, through the shell (Mono's
+		/// Process.Start finds no program for a URL or document).
 		/// </summary>
 		public static void OpenURL(string url)
 		{
 			try
 			{
-				Process.Start(url);
+				ShellExecute(IntPtr.Zero, "open", url, null, null, 1);
 			}
 			catch (Exception e)
 			{
@@ -344,7 +345,7 @@ namespace NntpApp.util
 		{
 			try
 			{
-				Process.Start(path);
+				ShellExecute(IntPtr.Zero, "open", path, null, null, 1);
 			}
 			catch (Exception e)
 			{
