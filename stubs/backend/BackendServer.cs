@@ -53,6 +53,7 @@ namespace NntpApp.Stubs.Backend
 			public List<Session> Users;
 			public Dictionary<string, FGroup> Links = new Dictionary<string, FGroup>();
 			public FGroup Rename;
+			public Comment Comment;
 		}
 
 		class Transfer
@@ -307,7 +308,8 @@ namespace NntpApp.Stubs.Backend
 			long size = 0;
 			foreach (NFile f in files) size += f.Size;
 			s.Str.SendLong(fg.ID);
-			Write(s, files.Count > 0 ? FirstPart(files[0]).MessageID : "");
+			// The program opens a server's file group by this ID (ZalraDorUtil.OpenFilegroup).
+			Write(s, fg.ID.ToString());
 			Write(s, fg.Title);
 			Write(s, fg.User);
 			Write(s, fg.Group.Name);
@@ -349,7 +351,15 @@ namespace NntpApp.Stubs.Backend
 				Write(s, l.Key);
 				WriteFilegroup(s, l.Value);
 			});
-			s.Str.SendBool(false);
+			s.Str.SendBool(m.Comment != null);
+			if (m.Comment != null)
+			{
+				s.Str.SendLong(m.Comment.ID);
+				Write(s, m.Comment.User);
+				Write(s, m.Comment.Text);
+				s.Str.SendInt(0);
+				WriteFilegroup(s, m.Comment.Filegroup);
+			}
 			s.Str.SendBool(m.Rename != null);
 			if (m.Rename != null) WriteFilegroup(s, m.Rename);
 		}
@@ -1083,8 +1093,10 @@ namespace NntpApp.Stubs.Backend
 					m.Text = text;
 					m.IsColor = isColor;
 					m.Color = color;
-					AddLinks(m, s.Nick);
-					Send(m, sessions.FindAll(u => u.InChat && u.Room == s.Room));
+					List<ChatMsg> added = AddLinks(m, s.Nick);
+					List<Session> room = sessions.FindAll(u => u.InChat && u.Room == s.Room);
+					Send(m, room);
+					foreach (ChatMsg c in added) Send(c, room);
 				}
 				return true;
 			}
@@ -1481,8 +1493,12 @@ namespace NntpApp.Stubs.Backend
 		/// Thread links in a chat message are resolved and the message kept as a comment of each
 		/// file group it links.
 		/// </summary>
-		void AddLinks(ChatMsg m, string user)
+		/// <summary>
+		/// A message that links a file group is a comment on it; the room gets each comment too.
+		/// </summary>
+		List<ChatMsg> AddLinks(ChatMsg m, string user)
 		{
+			List<ChatMsg> added = new List<ChatMsg>();
 			foreach (string word in m.Text.Split(' '))
 			{
 				if (!word.StartsWith("zalrador:")) continue;
@@ -1497,7 +1513,13 @@ namespace NntpApp.Stubs.Backend
 				c.Text = m.Text;
 				c.Date = DateTime.Now;
 				comments.Add(c);
+				ChatMsg cm = new ChatMsg();
+				cm.Type = ChatMessage.MessageTypeEnum.Comment;
+				cm.User = user;
+				cm.Comment = c;
+				added.Add(cm);
 			}
+			return added;
 		}
 
 		void Send(ChatMsg m, List<Session> to)

@@ -23,7 +23,7 @@ namespace NntpApp.nntp.chat
 			PrivateMessage, Private = PrivateMessage,
 			RenameFilegroup, RENAME = RenameFilegroup,
 			KickVote, BAN_VOTE_START = KickVote,
-			PrivateFile, Notify, InfoConnect, InfoDisconnect, Info, Comment, Thread, ForwardThread,
+			PrivateFile, Notify, InfoConnect, InfoDisconnect, Info, Comment, Thread = Comment, ForwardThread,
 			ChatBroadcast, Kick, Ban, IGNORE, PING, PM_PLEASE_REQUEST_OTHER
 		}
 
