@@ -4,8 +4,8 @@ namespace NntpApp.util
 {
 	/// <summary>
 	/// Loads the sections of the language file "lang/&lt;two-letter language&gt;.txt" of
-	/// Settings.Language through XResourceFile, once per language. Without a file every section is
-	/// empty, so XResource shows its keys.
+	/// Settings.Language through XResourceFile, once per language; a language without a file
+	/// uses "lang/en.txt". What no file holds XResource shows as its key.
 	/// </summary>
 	public class XResourceLoader
 	{
@@ -29,6 +29,8 @@ namespace NntpApp.util
 				if (sections == null || lang != language)
 				{
 					string file = "lang/" + lang + ".txt";
+					if (ResourceData.Instance.GetData(file) == null)
+						file = "lang/en.txt";
 					language = lang;
 					sections = ResourceData.Instance.GetData(file) != null ? XResourceFile.Load(file) : new Map<string, Map<string, string>>();
 				}

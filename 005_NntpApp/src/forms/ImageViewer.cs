@@ -161,7 +161,10 @@ namespace NntpApp.forms
 				// check file type
 				if (FileTypeIdentifier.IsImageType(FileTypeIdentifier.GetFileType(path)))
 				{
-					Image img = Image.FromFile(path);
+					// A decoded copy: Mono paints a JPEG straight from FromFile black after the first one.
+					Image img;
+					using (Image file = Image.FromFile(path))
+						img = new Bitmap(file);
 					
 					try
 					{
