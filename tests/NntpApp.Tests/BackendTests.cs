@@ -189,6 +189,48 @@ public class BackendTests
 	}
 
 	[Fact]
+	public void FilegroupLinkInTheChatIsACommentTheRoomSeesAndCommentUtilDeletes()
+	{
+		_ = SupportBackend.Server;
+		string title = SupportBackend.Unique("Comment");
+		SupportBackend.PostFile(Group, title, 1, 1, title + ".bin", new byte[300], 1000);
+		Filegroup fg;
+		bool more;
+		using (RpcClient rpc = new RpcClient(RpcClient.ServerType.Search))
+			fg = SupportBackend.Until(() => rpc.SearchFilegroups(title, "ALL", true, out more, false), l => l.Count > 0)[0];
+		string link = ZalraDorLink.NewThreadLink(fg.FilegroupID, false).ToString();
+		ChatMessage comment = null;
+		ManualResetEvent inRoom = new ManualResetEvent(false);
+
+		ChatUtil.SetNickname(SupportBackend.Unique("b").Substring(0, 8));
+		RpcClient receiver = RpcClient.Chat();
+		Thread thread = new Thread(() => receiver.ChatReceive(m => {
+			inRoom.Set();
+			// The type ChatTab shows as a comment.
+			if (m.MessageType == ChatMessage.MessageTypeEnum.Thread && m.CommentThreadID == fg.FilegroupID)
+				comment = m;
+			return comment == null;
+		}));
+		thread.Start();
+		Assert.True(inRoom.WaitOne(10000));
+
+		string alice = SupportBackend.Unique("a").Substring(0, 8);
+		ChatUtil.SetNickname(alice);
+		using (RpcClient sender = RpcClient.Chat())
+			Assert.Null(sender.ChatSendMessage("nice " + link));
+		Assert.True(thread.Join(20000));
+		Assert.Equal(alice, comment.CommentUser);
+		Assert.Contains(link, comment.CommentText);
+
+		using (RpcClient rpc = new RpcClient(RpcClient.ServerType.Comment))
+		{
+			Assert.Contains(rpc.GetComments(fg.FilegroupID), c => c.CommentID == comment.CommentID);
+			CommentUtil.DeleteComment(comment.CommentID);
+			Assert.Empty(SupportBackend.Until(() => rpc.GetComments(fg.FilegroupID), l => l.Count == 0));
+		}
+	}
+
+	[Fact]
 	public void GroupThreadsListThePostedFileGroups()
 	{
 		_ = SupportBackend.Server;

@@ -1,14 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using NntpApp;
 using NntpApp.forms;
 using NntpApp.nntp;
 using NntpApp.nntp.chat;
 using NntpApp.nntp.server;
+using NntpApp.nntp.thumbnail;
 using NntpApp.nntp.upload;
 using NntpApp.util;
 using Xunit;
@@ -71,6 +76,74 @@ public class FormsBackendTests
 		finally
 		{
 			SupportBackend.SetAccount(oldLogin, oldPassword);
+		}
+	}
+
+	class Thumbs : IThumbnailPanel
+	{
+		public readonly List<Thumbnail> List = new List<Thumbnail>();
+		readonly Control control = new Control();
+		public void SetupPages(int curPage, int numPages, int totalCount) { }
+		public void AddThumbnails(List<Thumbnail> thumbnails) { List.AddRange(thumbnails); }
+		public Control GetControl() { return control; }
+	}
+
+	[Fact]
+	public void SearchFindsThePostedFilegroupThatOpensAndItsImage()
+	{
+		_ = SupportBackend.Server;
+		string title = SupportBackend.Unique("Search");
+		using (Bitmap image = new Bitmap(320, 200))
+		using (MemoryStream png = new MemoryStream())
+		{
+			image.Save(png, ImageFormat.Png);
+			SupportBackend.PostFile("alt.binaries.test", title, 1, 1, title + ".png", png.ToArray(), 100000);
+		}
+		ServerSearchThread search = SupportBackend.Until(() => {
+			ServerSearchThread s = new ServerSearchThread { SearchQuery = title, SearchCategory = "ALL" };
+			ManualResetEvent done = new ManualResetEvent(false);
+			s.Start((r, finished) => done.Set());
+			done.WaitOne(20000);
+			return s;
+		}, s => s.FoundFilesgroups.Count > 0);
+		Filegroup fg = search.FoundFilesgroups[0];
+		// ZalraDorUtil.OpenFilegroup opens a server's file group by the number in its MessageID.
+		Assert.Equal(fg.FilegroupID, StringUtil.ToLong(fg.MessageID, 0));
+
+		Thumbs panel = new Thumbs();
+		ManualResetEvent loaded = new ManualResetEvent(false);
+		new ThumbnailSearchLoader(panel, 1, title).Finished += (l, canceled) => loaded.Set();
+		Assert.True(loaded.WaitOne(30000));
+		Thumbnail t = Assert.Single(panel.List);
+		Assert.Equal(new[] { 320, 200, 160, 100 }, new[] { t.OrigWidth, t.OrigHeight, t.ThumbWidth, t.ThumbHeight });
+		using (Image thumb = Image.FromStream(new MemoryStream(t.Content)))
+			Assert.Equal(160, thumb.Width);
+	}
+
+	[Fact]
+	public void AdminRolesComeFromTheModeSettingOnlyWithAnAccount()
+	{
+		string oldLogin = AppConfig.Instance.GetLogin(), oldPassword = PlatformSpecific.Instance.GetUser(), oldMode = AppConfig.Instance.GetMode();
+		try
+		{
+			AppConfig.Instance.Set("Account.Mode", "admin");
+			SupportBackend.SetAccount("", "");
+			Program.SetAdminPermissions(AppConfig.Instance.GetMode());
+			Assert.False(Program.IsAdmin || Program.IsChatAdmin || Program.IsFreezoneAdmin);
+
+			SupportBackend.SetAccount("avi" + SupportBackend.Unique("adm"), "testpass");
+			Program.SetAdminPermissions(AppConfig.Instance.GetMode());
+			Assert.True(Program.IsAdmin && Program.IsChatAdmin && Program.IsFreezoneAdmin);
+
+			AppConfig.Instance.Set("Account.Mode", "chat_admin");
+			Program.SetAdminPermissions(AppConfig.Instance.GetMode());
+			Assert.True(Program.IsChatAdmin && !Program.IsAdmin && !Program.IsFreezoneAdmin);
+		}
+		finally
+		{
+			AppConfig.Instance.Set("Account.Mode", oldMode);
+			SupportBackend.SetAccount(oldLogin, oldPassword);
+			Program.SetAdminPermissions(oldMode);
 		}
 	}
 

@@ -368,6 +368,15 @@ namespace NntpApp.forms
                 }
 
                 tabControl.SelectedTab = tab;
+                // The tab shown can stand in for the one asked for: its own panel is opened too.
+                if (tabControl.TabPages.Contains(tab))
+                {
+                    if (tab == tabArticles) InitFiles();
+                    else if (tab == tabThumbs) InitThumbs();
+                    else if (tab == tabThreads) InitThreads();
+                    else if (tab == tabThreads2) InitThreads2();
+                    else InitDFiles();
+                }
 
                 // The whole panel is hidden when no tab applies.
                 Visible = tabControl.TabPages.Count > 0;
