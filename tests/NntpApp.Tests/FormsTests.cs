@@ -192,4 +192,73 @@ public class FormsTests
 		UI(() => { items[5].OnClick(null, EventArgs.Empty); return 0; });
 		Wait(() => AppEvents.IsPaused == paused);
 	}
+
+	static T Find<T>(Control parent) where T : Control
+	{
+		foreach (Control c in parent.Controls)
+		{
+			T found = c as T ?? Find<T>(c);
+			if (found != null)
+				return found;
+		}
+		return null;
+	}
+
+	static void OpenGroupTabs(string group, int tabs)
+	{
+		UI(() => { AppCommandsWindows.Instance.OpenNewsgroup(group); return 0; });
+		Wait(() => UI(() => Find<SmallTabControl>(ZalraDor.Instance.GetCurrentTab().Content).TabPages.Count) == tabs);
+	}
+
+	[Fact]
+	public void NewsgroupShowsItsViewsAndItsArticlesViewPostsToIt()
+	{
+		StartProgram();
+		string oldLogin = AppConfig.Instance.GetLogin(), oldPassword = NntpApp.util.PlatformSpecific.Instance.GetUser();
+		SupportBackend.Server.SetAccountPaid("avitestuser", true);
+		SupportBackend.SetAccount("avitestuser", "testpass");
+		try
+		{
+			// Latest and top file groups, files, images and, with an account, articles.
+			OpenGroupTabs("alt.binaries.test", 5);
+
+			// alt.test has no files view: the articles view stands in for the stored one and is opened for the group.
+			AppConfig.Instance.Set("alt.test:view", "dfiles");
+			OpenGroupTabs("alt.test", 1);
+			UI(() => { Find<ThreadListPanel>(ZalraDor.Instance.GetCurrentTab().Content).Controls.OfType<XToolbar>().Single().Items[3].OnClick(null, EventArgs.Empty); return 0; });
+			WriteMessageForm form = null;
+			Wait(() => (form = UI(() => Application.OpenForms.OfType<WriteMessageForm>().FirstOrDefault())) != null);
+			Assert.EndsWith(" - alt.test", UI(() => form.Text));
+			UI(() => { form.Close(); return 0; });
+		}
+		finally
+		{
+			SupportBackend.SetAccount(oldLogin, oldPassword);
+		}
+	}
+
+	[Fact]
+	public void HelpSupportHandsItsAddressToTheDesktop()
+	{
+		StartProgram();
+		string dir = Path.Combine(Path.GetTempPath(), "zalrador-open-" + Guid.NewGuid().ToString("N")), opened = Path.Combine(dir, "opened");
+		Directory.CreateDirectory(dir);
+		File.WriteAllText(Path.Combine(dir, "xdg-open"), "#!/bin/sh\necho \"$1\" > '" + opened + "'\n");
+		Process.Start("chmod", "+x " + Path.Combine(dir, "xdg-open")).WaitForExit();
+		string path = Environment.GetEnvironmentVariable("PATH");
+		Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+		try
+		{
+			UI(() => {
+				var help = (ToolStripMenuItem)ZalraDor.Instance.Controls.OfType<ZalraDorMainMenu>().Single().Items[4];
+				help.DropDownItems[5].PerformClick();
+				return 0;
+			});
+			Wait(() => File.Exists(opened) && File.ReadAllText(opened).Trim() == Settings.UrlSupport);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("PATH", path);
+		}
+	}
 }

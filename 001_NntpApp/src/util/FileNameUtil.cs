@@ -63,7 +63,7 @@ namespace NntpApp.util
 		}
 
 		/// <summary>
-		/// RAR volumes: ".rar" and ".r00" to ".r99".
+		/// RAR volumes: ".rar" and ".r00" to ".r99"; split parts ".000" to ".999".
 		/// </summary>
 		public static bool IsArchiveFile(string path)
 		{
@@ -72,7 +72,7 @@ namespace NntpApp.util
 
 		private static bool IsArchiveExtension(string ext)
 		{
-			return ext == ".rar" || (ext.Length == 4 && ext[1] == 'r' && Char.IsDigit(ext[2]) && Char.IsDigit(ext[3]));
+			return ext == ".rar" || (ext.Length == 4 && (ext[1] == 'r' || Char.IsDigit(ext[1])) && Char.IsDigit(ext[2]) && Char.IsDigit(ext[3]));
 		}
 
 		/// <summary>
