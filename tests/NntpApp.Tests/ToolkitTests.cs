@@ -27,6 +27,7 @@ public class ToolkitTests
 		public void Drag(int x, int y) { OnMouseMove(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
 		public void Key(Keys key) { OnKeyDown(new KeyEventArgs(key)); }
 		public void Type(char ch) { OnKeyPress(new KeyPressEventArgs(ch)); }
+		public void Hover(bool over) { if (over) OnMouseEnter(EventArgs.Empty); else OnMouseLeave(EventArgs.Empty); }
 	}
 
 	static TestTable NewTable() { Table<string>.Column name; return NewTable(out name); }
@@ -86,6 +87,26 @@ public class ToolkitTests
 		Table<string>.Column name;
 		NewTable(out name).LoadConfig("ToolkitTests");
 		Assert.Equal(150, name.Width);
+	}
+
+	[Fact]
+	public void TableUnderTheMouseScrollsWithTheWheelSentToTheFocus()
+	{
+		var table = NewTable();
+		var rows = new List<string>();
+		for (int i = 0; i < 50; i++) rows.Add("row" + i);
+		table.Items = rows;
+		List<string> reported = null;
+		table.SelectionChanged += selection => reported = selection;
+
+		// Mono addresses the wheel to the focused window (none here), not to the table under the mouse.
+		table.Hover(true);
+		Message wheel = Message.Create(IntPtr.Zero, 0x20A, (IntPtr)(-120 << 16), IntPtr.Zero);
+		Assert.True(Application.FilterMessage(ref wheel));
+		table.Hover(false);
+		Assert.False(Application.FilterMessage(ref wheel));
+		table.Press(10, 18 + 8);                      // the top row is now the fourth
+		Assert.Equal(new[] { "row3" }, reported);
 	}
 
 	class TestToolbar : XToolbar

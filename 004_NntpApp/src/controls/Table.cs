@@ -15,7 +15,7 @@ namespace NntpApp.controls
 	/// sorts Items itself; the table repaints after it. Selection changes made by the user raise
 	/// SelectionChanged, those made through the Set* methods do not.
 	/// </summary>
-	public class Table<T> : UserControl
+	public class Table<T> : UserControl, IMessageFilter
 	{
 		public delegate string GetText(T item);
 		public delegate XTextStyle GetTextStyle(T item);
@@ -516,6 +516,29 @@ namespace NntpApp.controls
 			topIndex -= e.Delta / 120 * 3;
 			UpdateScrollBar();
 			Invalidate();
+		}
+
+		// Mono sends the wheel to the focused control; while the mouse is over the table, the table
+		// takes it, as Windows sends it to the control under the mouse.
+		protected override void OnMouseEnter(EventArgs e)
+		{
+			base.OnMouseEnter(e);
+			Application.RemoveMessageFilter(this);
+			Application.AddMessageFilter(this);
+		}
+
+		protected override void OnMouseLeave(EventArgs e)
+		{
+			base.OnMouseLeave(e);
+			Application.RemoveMessageFilter(this);
+		}
+
+		bool IMessageFilter.PreFilterMessage(ref Message m)
+		{
+			if (m.Msg != 0x20A || IsDisposed || !Visible || m.HWnd == Handle)
+				return false;
+			OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, 0, 0, (short)((long)m.WParam >> 16)));
+			return true;
 		}
 
 		#endregion

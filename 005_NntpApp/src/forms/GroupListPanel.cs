@@ -461,6 +461,8 @@ namespace NntpApp.forms
       labelTitle.Visible = true;
       openedGroup = group;
 
+      // Mono leaves hidden anchored controls at their old size: the panel fills to its margins here.
+      groupContentPanel.Size = new Size(ClientSize.Width - groupContentPanel.Left - 3, ClientSize.Height - groupContentPanel.Top - 10);
       groupContentPanel.Visible = true;
       groupContentPanel.Open(group);
     }

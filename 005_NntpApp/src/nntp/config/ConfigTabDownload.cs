@@ -354,7 +354,6 @@ namespace NntpApp.nntp.config {
       // comboBoxUnit
       // 
       this.comboBoxUnit.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-      this.comboBoxUnit.ItemHeight = 13;
       this.comboBoxUnit.Location = new System.Drawing.Point(76, 236);
       this.comboBoxUnit.Name = "comboBoxUnit";
       this.comboBoxUnit.Size = new System.Drawing.Size(60, 21);
@@ -391,7 +390,6 @@ namespace NntpApp.nntp.config {
       // comboBoxConnections
       // 
       this.comboBoxConnections.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-      this.comboBoxConnections.ItemHeight = 13;
       this.comboBoxConnections.Location = new System.Drawing.Point(220, 272);
       this.comboBoxConnections.Name = "comboBoxConnections";
       this.comboBoxConnections.Size = new System.Drawing.Size(48, 21);
@@ -411,7 +409,6 @@ namespace NntpApp.nntp.config {
       // comboBoxSpeed
       // 
       this.comboBoxSpeed.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-      this.comboBoxSpeed.ItemHeight = 13;
       this.comboBoxSpeed.Location = new System.Drawing.Point(24, 180);
       this.comboBoxSpeed.MaxDropDownItems = 12;
       this.comboBoxSpeed.Name = "comboBoxSpeed";
@@ -433,7 +430,6 @@ namespace NntpApp.nntp.config {
       // 
       this.comboBoxPort.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
       this.comboBoxPort.Enabled = false;
-      this.comboBoxPort.ItemHeight = 13;
       this.comboBoxPort.Location = new System.Drawing.Point(224, 304);
       this.comboBoxPort.Name = "comboBoxPort";
       this.comboBoxPort.Size = new System.Drawing.Size(52, 21);

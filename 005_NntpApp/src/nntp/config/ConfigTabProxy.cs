@@ -331,7 +331,6 @@ namespace NntpApp.nntp.config
 			// comboProxyType
 			// 
 			this.comboProxyType.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-			this.comboProxyType.ItemHeight = 13;
 			this.comboProxyType.Location = new System.Drawing.Point(24, 48);
 			this.comboProxyType.Name = "comboProxyType";
 			this.comboProxyType.Size = new System.Drawing.Size(128, 21);

@@ -100,7 +100,6 @@ namespace NntpApp.nntp.config
 			// 
 			this.comboBoxHour.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.comboBoxHour.Enabled = false;
-			this.comboBoxHour.ItemHeight = 13;
 			this.comboBoxHour.Items.AddRange(new object[] {
 															  "0",
 															  "1",

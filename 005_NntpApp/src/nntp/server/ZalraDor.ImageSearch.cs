@@ -194,7 +194,6 @@ namespace NntpApp.nntp.server
             // 
             // textBoxSearch
             // 
-            this.textBoxSearch.ItemHeight = 13;
             this.textBoxSearch.Location = new System.Drawing.Point(88, 16);
             this.textBoxSearch.Name = "textBoxSearch";
             this.textBoxSearch.Size = new System.Drawing.Size(256, 21);

@@ -488,7 +488,6 @@ namespace NntpApp.nntp.server
             // comboCategory
             // 
             this.comboCategory.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.comboCategory.ItemHeight = 13;
             this.comboCategory.Location = new System.Drawing.Point(88, 48);
             this.comboCategory.Name = "comboCategory";
             this.comboCategory.Size = new System.Drawing.Size(120, 21);
@@ -552,7 +551,6 @@ namespace NntpApp.nntp.server
             // 
             // textBoxSearch
             // 
-            this.textBoxSearch.ItemHeight = 13;
             this.textBoxSearch.Location = new System.Drawing.Point(88, 16);
             this.textBoxSearch.Name = "textBoxSearch";
             this.textBoxSearch.Size = new System.Drawing.Size(256, 21);

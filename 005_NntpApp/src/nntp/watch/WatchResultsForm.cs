@@ -306,7 +306,6 @@ namespace NntpApp.nntp.watch {
 			// comboBoxFilter
 			// 
 			comboBoxFilter.DropDownStyle = ComboBoxStyle.DropDownList;
-			comboBoxFilter.ItemHeight = 13;
 			comboBoxFilter.Location = new Point(308, 8);
 			comboBoxFilter.Name = "comboBoxFilter";
 			comboBoxFilter.Size = new Size(144, 21);
