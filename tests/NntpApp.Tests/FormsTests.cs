@@ -261,4 +261,25 @@ public class FormsTests
 			Environment.SetEnvironmentVariable("PATH", path);
 		}
 	}
+
+	[Fact]
+	public void FilesTabCtrlAEnablesTheButtonsOfTheSelection()
+	{
+		StartProgram();
+		string dir = Path.Combine(Program.CfgPath, "files-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		string[] files = { Path.Combine(dir, "a.wav"), Path.Combine(dir, "b.wav") };
+		foreach (string f in files)
+		{
+			File.WriteAllBytes(f, new byte[10]);
+			AppEvents.FireFileDownloaded(f);
+		}
+		var panel = (DownloadHistoryPanel)UI(() => { AppCommandsWindows.Instance.OpenDownloadHistoryTab(); return ZalraDor.Instance.GetCurrentTab().Content; });
+		var table = UI(() => Find<Table<string>>(panel));
+		Wait(() => UI(() => files.All(table.Items.Contains)));
+		UI(() => typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.Invoke(table, new object[] { new KeyEventArgs(Keys.Control | Keys.A) }));
+		var play = (XToolbarItem)typeof(DownloadHistoryPanel).GetField("bPlay", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(panel);
+		Assert.True(UI(() => play.Enabled));
+	}
 }

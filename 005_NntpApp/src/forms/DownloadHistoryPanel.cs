@@ -1346,6 +1346,7 @@ namespace NntpApp.forms
             {
                 e.Handled = true;
                 this.table.SelectAll();
+                this.table_SelectionChanged(this.table.GetSelectedItems());
             }
             if (e.KeyCode == Keys.Delete)
             {
