@@ -20,9 +20,9 @@ public class BackendTests
 	/// </summary>
 	static void WithAccount(string login, bool paid, Action run)
 	{
+		SupportBackend.Server.SetAccountPaid(login, paid);
 		string oldLogin = AppConfig.Instance.GetLogin();
 		string oldPassword = PlatformSpecific.Instance.GetUser();
-		SupportBackend.Server.SetAccountPaid(login, paid);
 		SupportBackend.SetAccount(login, "testpass");
 		try
 		{

@@ -123,6 +123,7 @@ public class FormsBackendTests
 	[Fact]
 	public void AdminRolesComeFromTheModeSettingOnlyWithAnAccount()
 	{
+		_ = SupportBackend.Server;
 		string oldLogin = AppConfig.Instance.GetLogin(), oldPassword = PlatformSpecific.Instance.GetUser(), oldMode = AppConfig.Instance.GetMode();
 		try
 		{

@@ -39,6 +39,10 @@ public class FormsTests
 			Form wizard = null;
 			if (Wait(() => (wizard = Application.OpenForms.OfType<NewsgroupWizardForm>().FirstOrDefault()) != null, 15))
 				wizard.Invoke((Action)wizard.Close);
+
+			// The run's end aborts Application.Run, and Main's Application.Exit then closes the window
+			// as the program's own Exit does, without the confirm box that would keep the process.
+			ZalraDor.Instance.CloseConfirmation = false;
 		}
 	}
 

@@ -30,6 +30,7 @@ static class SupportUsenet
 			SupportBackend.Server.SetAccountPaid("testuser", true);
 			SetAccount("testpass");
 			DownloadFolder = Path.Combine(Program.CfgPath, "download");
+			Directory.CreateDirectory(DownloadFolder); // as a folder the settings page picks
 			AppConfig.Instance.SetDownloadFolder(DownloadFolder);
 			NewsServerList.Instance.Init();
 			NewsServerList.Instance.GetList(false, false, false);
