@@ -60,6 +60,15 @@ namespace NntpApp.web
 				filegroups[fg.FilegroupID] = fg;
 		}
 
+		public Filegroup GetFilegroup(long filegroupID)
+		{
+			lock (filegroups)
+			{
+				Filegroup fg;
+				return filegroups.TryGetValue(filegroupID, out fg) ? fg : null;
+			}
+		}
+
 		public List<Comment> GetFilegroupComments(long filegroupID)
 		{
 			lock (comments)

@@ -18,6 +18,7 @@ namespace NntpApp.web
 		private const string CmdPrefix = "/cmd/";
 		private const string NewsgroupPrefix = "/newsgroup/";
 		private const string CategoryPrefix = "/category/";
+		private const string FilegroupPrefix = "/filegroup/";
 		private const string LinkPrefix = "/link/";
 		private const string RedirectPrefix = "/redirect/";
 
@@ -88,6 +89,12 @@ namespace NntpApp.web
 				return new ViewWizard();
 			if (path == "/transferlist")
 				return new ViewTransferlist();
+			if (path == "/settings")
+				return new ViewSettings();
+			if (path == "/chat")
+				return new ViewChat();
+			if (path.StartsWith(FilegroupPrefix))
+				return new ViewFilegroup(StringUtil.ToLong(path.Substring(FilegroupPrefix.Length), -1));
 			if (path.StartsWith(NewsgroupPrefix))
 				return GetNewsgroupPage(ctx, new ViewNewsgroup(path.Substring(NewsgroupPrefix.Length)), path.Substring(NewsgroupPrefix.Length));
 			if (path.StartsWith(CategoryPrefix))

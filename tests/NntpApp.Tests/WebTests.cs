@@ -9,6 +9,8 @@ using System.Windows.Forms;
 using NntpApp;
 using NntpApp.nntp;
 using NntpApp.nntp.autodl;
+using NntpApp.nntp.chat;
+using NntpApp.nntp.server;
 using NntpApp.util;
 using Xunit;
 
@@ -27,7 +29,8 @@ public class WebTests
 	{
 		SupportUsenet.Start();
 		string tag = SupportBackend.Unique("Web");
-		SupportBackend.PostFile(SupportUsenet.Group, tag, 1, 1, tag + ".bin", new byte[3000], 2000);
+		SupportBackend.PostFile(SupportUsenet.Group, tag, 1, 2, tag + ".bin", new byte[3000], 2000);
+		SupportBackend.PostFile(SupportUsenet.Group, tag, 2, 2, tag + ".nfo", Encoding.ASCII.GetBytes("nfo of " + tag), 2000);
 		string cfg = Path.Combine(Path.GetTempPath(), "web-" + Guid.NewGuid().ToString("N"));
 		string downloads = Path.Combine(cfg, "dl");
 		Directory.CreateDirectory(downloads);
@@ -41,9 +44,19 @@ public class WebTests
 
 			Assert.Contains("name=\"do_search\"", Get("/", 200));
 			Assert.Contains("Location: /search?q=a%26b&category=&type=filegroup", Get("/?q=a%26b", 302));
-			SupportBackend.Until(() => Get("/search?q=" + tag + "&search", 200), page => page.Contains(tag));
-			string files = Get("/search?type=file&q=" + tag + "&search", 200);
-			string id = Regex.Match(files, "name=\"ID\" id=\"(\\d+)\"").Groups[1].Value;
+			string found = SupportBackend.Until(() => Get("/search?q=" + tag + "&search", 200), page => page.Contains(tag));
+			string fg = Regex.Match(found, "/filegroup/(\\d+)").Groups[1].Value;
+			string files = SupportBackend.Until(() => Get("/filegroup/" + fg, 200), page => page.Contains(tag + ".nfo"));
+			string id = Regex.Match(files, "name=\"ID\" id=\"(\\d+)\"[^&]*&quot;" + tag + ".bin").Groups[1].Value;
+			Assert.Contains("id=\"" + id + "\"", Get("/search?type=file&q=" + tag + "&search", 200));
+			Assert.Contains("nfo of " + tag, Get("/filegroup/" + fg + "?view=info", 200));
+			// a comment as the window's chat makes it: text with the file group's link
+			ChatUtil.SetNickname(SupportBackend.Unique("w").Substring(0, 8));
+			using (RpcClient chat = RpcClient.Chat())
+				chat.ChatSendMessage("comment of " + tag + " " + ZalraDorLink.NewThreadLink(long.Parse(fg), false));
+			Assert.Contains("comment of " + tag, Get("/filegroup/" + fg + "?view=comments", 200));
+			Get("/settings?theme=2&save", 302);
+			Assert.Contains("/res/2/style.css", Get("/chat", 200));
 			Assert.Contains(tag, Get("/newsgroup/" + SupportUsenet.Group + "?view=new_filegroups", 200));
 
 			Assert.Contains("Location: /transferlist", Get("/cmd/pause_on?r=%2Ftransferlist", 302));
