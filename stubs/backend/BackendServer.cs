@@ -319,7 +319,8 @@ namespace NntpApp.Stubs.Backend
 			s.Str.SendDate(fg.LastDate);
 			s.Str.SendInt(list.Count);
 			s.Str.SendInt(-1);
-			s.Str.SendInt(0);
+			// The thumbnails tab is shown for a group that holds an image get_thread_thumbnails can scale.
+			s.Str.SendInt(new Filegroup { FlagContainsThumbnails = files.Exists(f => f.Complete && ImageName.IsMatch(f.FileName) && Thumb(f, new int[4]) != null) }.Flags);
 			s.Str.SendInt(0);
 			s.Str.SendBool(files.Exists(f => f.FileName.ToLower().EndsWith(".nfo")));
 			s.Str.SendBool(false);

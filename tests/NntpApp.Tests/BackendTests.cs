@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Threading;
 using NntpApp;
@@ -252,6 +254,28 @@ public class BackendTests
 			Assert.Equal(2, fg.CountFiles);
 		}
 		Assert.True(result.NumThreads >= result.Threads.Count);
+	}
+
+	[Fact]
+	public void OnlyAFileGroupOfAnImageThatScalesHasThumbnails()
+	{
+		_ = SupportBackend.Server;
+		string image = SupportBackend.Unique("Image"), broken = SupportBackend.Unique("Broken");
+		using (Bitmap bitmap = new Bitmap(40, 30))
+		using (MemoryStream png = new MemoryStream())
+		{
+			bitmap.Save(png, ImageFormat.Png);
+			SupportBackend.PostFile(Group, image, 1, 1, image + ".png", png.ToArray(), 100000);
+		}
+		SupportBackend.PostFile(Group, broken, 1, 1, broken + ".jpg", new byte[300], 1000);
+		RpcClient.GroupThreadsResult result;
+		using (RpcClient rpc = new RpcClient(RpcClient.ServerType.Client))
+			result = SupportBackend.Until(() => rpc.GetGroupThreads(Group, "last", 0, 1000, true),
+				r => r.Threads.Exists(t => t.Title.Contains(image)) && r.Threads.Exists(t => t.Title.Contains(broken)));
+
+		// FilegroupTab shows its thumbnails tab by this flag.
+		Assert.True(result.Threads.Find(t => t.Title.Contains(image)).FlagContainsThumbnails);
+		Assert.False(result.Threads.Find(t => t.Title.Contains(broken)).FlagContainsThumbnails);
 	}
 
 	[Fact]
