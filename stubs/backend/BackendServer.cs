@@ -1303,9 +1303,18 @@ namespace NntpApp.Stubs.Backend
 				return true;
 			}
 			case "upload_websites":
+			{
+				// upload-websites.txt beside the stand-in: a website a line, by tabs the fields
+				// GetUploadWebsites reads (ID, name, link, link patterns, category, language).
+				string[] lines = System.IO.File.ReadAllLines(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(BackendServer).Assembly.Location), "upload-websites.txt"));
 				Ok(s);
-				s.Str.SendBool(false);
+				WriteList(s, lines, l => {
+					string[] f = l.Split('\t');
+					s.Str.SendLong(long.Parse(f[0]));
+					for (int i = 1; i < 6; i++) Write(s, f[i]);
+				});
 				return true;
+			}
 			case "wishlist_create":
 			{
 				UploadWishlist w = new UploadWishlist();

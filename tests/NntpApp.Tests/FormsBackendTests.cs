@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using NntpApp;
+using NntpApp.controls;
 using NntpApp.forms;
 using NntpApp.nntp;
 using NntpApp.nntp.chat;
@@ -72,6 +74,46 @@ public class FormsBackendTests
 			Assert.Equal(upload.Title, listed.Title);
 			Assert.Equal(upload.Links, listed.Links);
 			Assert.Equal(Upload.StateNew, listed.State);
+		}
+		finally
+		{
+			SupportBackend.SetAccount(oldLogin, oldPassword);
+		}
+	}
+
+	/// <summary>
+	/// Next on the upload wizard's first page with the link; the warning box it may show is closed.
+	/// </summary>
+	static bool PassesFirstUploadPage(string link)
+	{
+		using (NewUploadForm form = new NewUploadForm(null, "Title", link, false))
+		using (System.Windows.Forms.Timer close = new System.Windows.Forms.Timer { Interval = 200 })
+		{
+			form.Show();
+			TableUploadWebsite websites = form.Controls.OfType<NewUploadPanel1>().Single().Controls.OfType<TableUploadWebsite>().Single();
+			SupportBackend.Until(() => { Application.DoEvents(); return websites.Items; }, l => l != null && l.Count > 0);
+			close.Tick += (a, b) => { foreach (Form f in Application.OpenForms.OfType<Form>().Where(f => f.Owner == form).ToList()) f.Close(); };
+			close.Start();
+			form.AcceptButton.PerformClick();
+			return form.Controls.OfType<NewUploadPanel2>().Single().Visible;
+		}
+	}
+
+	[Fact]
+	public void FirstUploadPagePassesOnlyLinksOfTheListedWebsite()
+	{
+		_ = SupportBackend.Server;
+		string oldLogin = AppConfig.Instance.GetLogin();
+		string oldPassword = PlatformSpecific.Instance.GetUser();
+		string login = "avi" + SupportBackend.Unique("web");
+		SupportBackend.SetAccount(login, "testpass");
+		SupportBackend.Server.SetAccountPaid(login, true);
+		ChatUtil.SetNickname(SupportBackend.Unique("n").Substring(0, 8));
+		try
+		{
+			Assert.False(Program.IsFreezoneAdmin);
+			Assert.True(PassesFirstUploadPage("http://files.example/one"));
+			Assert.False(PassesFirstUploadPage("http://other.example/one"));
 		}
 		finally
 		{
