@@ -237,6 +237,9 @@ public class FormsTests
 		}
 		finally
 		{
+			// The articles views started header updates: they end here, not among a later test's connections.
+			Wait(() => SpoolMaintenance.GetCurrentUpdateTask("alt.binaries.test") == HeaderUpdateCommand.Idle
+				&& SpoolMaintenance.GetCurrentUpdateTask("alt.test") == HeaderUpdateCommand.Idle);
 			SupportBackend.SetAccount(oldLogin, oldPassword);
 		}
 	}
