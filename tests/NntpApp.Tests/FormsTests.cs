@@ -197,6 +197,25 @@ public class FormsTests
 		Wait(() => AppEvents.IsPaused == paused);
 	}
 
+	[Fact]
+	public void EnterInTheSearchBoxOfEitherPageSearches()
+	{
+		StartProgram();
+		SearchForm form = UI(() => AppCommandsWindows.Instance.OpenSearchTab());
+		foreach (string page in new[] { "textSearch", "imageSearch" })
+		{
+			string text = SupportBackend.Unique("Enter");
+			string title = UI(() => {
+				Control box = form.Controls.Find(page, true).Single().Controls["textBoxSearch"];
+				box.Text = text;
+				typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+					.Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
+				return ZalraDor.Instance.GetCurrentTab().Text;
+			});
+			Assert.EndsWith(" " + text, title);
+		}
+	}
+
 	static T Find<T>(Control parent) where T : Control
 	{
 		foreach (Control c in parent.Controls)

@@ -36,6 +36,15 @@ namespace NntpApp.forms
       {
         panel.Init(this);
         panel.SetCloseCommand(delegate { ZalraDor.Instance.CloseTab(this); });
+        // Enter in the page's search box searches, as its button does, but not with an empty box.
+        panel.Controls["textBoxSearch"].KeyDown += delegate(object sender, KeyEventArgs e)
+        {
+          if (e.KeyCode == Keys.Enter && StringUtil.IsNotEmpty(panel.GetSearchText()))
+          {
+            e.Handled = e.SuppressKeyPress = true;
+            panel.CmdStartSearch();
+          }
+        };
       }
       GetCurrentPanel().CmdSelected();
     }
