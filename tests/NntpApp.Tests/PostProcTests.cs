@@ -270,6 +270,36 @@ public class PostProcTests
 	}
 
 	[Fact]
+	public void ExtractFormAnswersABlankFolderWithThePathErrorAndStays()
+	{
+		string first = Path.Combine(Folder(), "set.part1.rar");
+		File.Copy(Data("rar/set.part1.rar"), first);
+		string error = null;
+		using (UnRarExtractForm form = new UnRarExtractForm(first, 2))
+		using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 })
+		{
+			// closes the error box, then the form, as a user would
+			timer.Tick += delegate {
+				Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+				if (box == null)
+				{
+					form.Close();
+					return;
+				}
+				error = (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box);
+				box.Close();
+			};
+			form.Shown += delegate {
+				form.Controls["textFolder"].Text = " ";
+				timer.Start();
+				form.AcceptButton.PerformClick();
+			};
+			Assert.Equal(DialogResult.Cancel, form.ShowDialog());
+		}
+		Assert.EndsWith("\nPath is empty", error);
+	}
+
+	[Fact]
 	public async Task Par1SetIsRepairedAndAZeroLengthPar2PacketEndsTheScan()
 	{
 		string dir = Folder();

@@ -41,6 +41,17 @@ namespace NntpApp.nntp.rar {
 			return checkDelete.Checked;
 		}
 
+		/// <summary>
+		/// An empty or blank folder gets JoinFilesForm's error for an empty path, and the form stays.
+		/// </summary>
+		private void buttonOK_Click(object sender, EventArgs e) {
+			if (StringUtil.IsEmpty(textFolder.Text)) {
+				MessageBox.Show(this, resources["error"] + "\nPath is empty", Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				return;
+			}
+			DialogResult = DialogResult.OK;
+		}
+
 		private void buttonBrowse_Click(object sender, EventArgs e) {
 			using (FolderBrowserDialog dialog = new FolderBrowserDialog()) {
 				dialog.SelectedPath = textFolder.Text;
@@ -93,12 +104,12 @@ namespace NntpApp.nntp.rar {
 			// 
 			// buttonOK
 			// 
-			this.buttonOK.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.buttonOK.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.buttonOK.Location = new System.Drawing.Point(252, 96);
 			this.buttonOK.Name = "buttonOK";
 			this.buttonOK.Size = new System.Drawing.Size(76, 23);
 			this.buttonOK.TabIndex = 3;
+			this.buttonOK.Click += new System.EventHandler(this.buttonOK_Click);
 			// 
 			// buttonCancel
 			// 
