@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using NntpApp;
@@ -42,6 +43,39 @@ public class CoreStartTests
 		{
 			Assert.Equal("fr-FR|False|True|3", SupportCore.InDomain(SaveDelayed, cfg + "||"));
 		});
+	}
+
+	/// <summary>
+	/// A standby entry saved for the minute of the start brings up the countdown once the main
+	/// window's constructor has made the program's commands (AppCommandsWindows.Init).
+	/// </summary>
+	[Fact]
+	public void SchedulerEntryOfTheStartMinuteRunsOnceTheCommandsAreThere()
+	{
+		string cfg = NewConfigFolder();
+		if (DateTime.Now.Second > 45)
+			Thread.Sleep((61 - DateTime.Now.Second) * 1000);
+		Assert.Equal(true, SupportCore.InDomain(StartWithSchedulerEntry, cfg + "||"));
+	}
+
+	static void StartWithSchedulerEntry()
+	{
+		Program.CfgPath = ((string)AppDomain.CurrentDomain.GetData("arg")).Split('|')[0];
+		NntpApp.nntp.scheduler.SchedulerManager.Instance.SetActions(new System.Collections.Generic.List<NntpApp.nntp.scheduler.SchedulerAction> {
+			new NntpApp.nntp.scheduler.SchedulerAction { Enabled = true, Action = "standby", Time = DateTime.Now.Hour * 60 + DateTime.Now.Minute } });
+		Start(false);
+		// the window comes a moment after the services
+		Thread.Sleep(2000);
+		AppCommandsWindows.Init();
+		Form countdown = null;
+		for (int i = 0; i < 200 && countdown == null; i++)
+		{
+			Thread.Sleep(100);
+			countdown = Application.OpenForms.OfType<NntpApp.forms.ShutdownCountDownForm>().FirstOrDefault();
+		}
+		if (countdown != null)
+			countdown.Invoke((MethodInvoker)countdown.Close);
+		SupportCore.Result(countdown != null);
 	}
 
 	static void StartChangeExit()

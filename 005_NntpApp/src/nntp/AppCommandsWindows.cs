@@ -63,6 +63,9 @@ namespace NntpApp.nntp
         public static void Init()
         {
             AppCommands.Instance = Instance = new AppCommandsWindows();
+            // Started here, not with the other services, because its first check runs the
+            // actions of the current minute through AppCommands.Instance.
+            SchedulerTimer.Instance.Init();
         }
 
         #region Provider Info Form

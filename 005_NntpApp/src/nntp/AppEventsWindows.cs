@@ -168,7 +168,6 @@ public static class AppEventsWindows
 			 new ThreadStart(() => {nntp.autodl.AutoDownloadManager.Instance.Init();}),
 			 new ThreadStart(() => {util.DeleteEmptyFoldersThread.Instance.Init();}),
 			 new ThreadStart(() => {web.WebServer.Instance.Init();}),
-			 new ThreadStart(() => {nntp.scheduler.SchedulerTimer.Instance.Init();}),
 			 new ThreadStart(() => {AppEvents.AppError += new AppError(OnAppError);})
 			);
 	}
