@@ -8,7 +8,9 @@ using NntpApp;
 using NntpApp.controls;
 using NntpApp.forms;
 using NntpApp.nntp;
+using NntpApp.nntp.chat;
 using NntpApp.nntp.config;
+using NntpApp.nntp.server;
 using Xunit;
 
 /// <summary>
@@ -307,5 +309,35 @@ public class FormsTests
 			.Invoke(table, new object[] { new KeyEventArgs(Keys.Control | Keys.A) }));
 		var play = (XToolbarItem)typeof(DownloadHistoryPanel).GetField("bPlay", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(panel);
 		Assert.True(UI(() => play.Enabled));
+	}
+
+	[Fact]
+	public void FirstPrivateMessageOpensTheReceiversWindowShowingIt()
+	{
+		StartProgram();
+		string bob = SupportBackend.Unique("b").Substring(0, 8);
+		string alice = SupportBackend.Unique("a").Substring(0, 8);
+		string text = "hello " + SupportBackend.Unique("");
+		// A chat tab of another test keeps the connection under its name; closed, the connection ends.
+		UI(() => { if (ZalraDor.Instance.SelectTab(typeof(ChatTab))) ZalraDor.Instance.CloseCurrentTab(); return 0; });
+		Wait(() => !ChatServerConnection.Instance.IsConnected);
+		ChatUtil.SetNickname(bob);
+		UI(() => { AppCommandsWindows.Instance.OpenChatTab(); return 0; });
+		Wait(() => ChatServerConnection.Instance.GetUserList().Any(u => u.Nickname == bob));
+
+		// alice's client takes its name when it connects; bob has no private window open.
+		ChatUtil.SetNickname(alice);
+		using (RpcClient sender = RpcClient.Chat())
+		{
+			ChatUtil.SetNickname(bob);
+			Assert.True(sender.ChatSendPrivateMessage(text, bob));
+		}
+		ChatPrivateMessageForm form = null;
+		Wait(() => (form = UI(() => Application.OpenForms.OfType<ChatPrivateMessageForm>().FirstOrDefault(f => f.User == alice))) != null);
+		var shown = (System.Collections.Generic.List<ChatMessage>)typeof(ChatMessageControl).GetField("listMessages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.GetValue(UI(() => Find<ChatMessageControl>(form)));
+		Wait(() => UI(() => shown.Count(m => m.Message == text)) == 1);
+		// The window refuses to close within 1.5 s of a message.
+		Wait(() => UI(() => { form.Close(); return form.IsDisposed; }));
 	}
 }

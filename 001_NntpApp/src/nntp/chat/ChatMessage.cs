@@ -20,11 +20,11 @@ namespace NntpApp.nntp.chat
 			AddUser, CONNECT = AddUser, Enter = AddUser,
 			RemoveUser, DISCONNECT = RemoveUser, Leave = RemoveUser, Part = RemoveUser, Quit = RemoveUser,
 			ChangeNickname, NickChanged = ChangeNickname,
-			PrivateMessage, Private = PrivateMessage,
+			PrivateMessage, Private = PrivateMessage, PM_PLEASE_REQUEST_OTHER = PrivateMessage,
 			RenameFilegroup, RENAME = RenameFilegroup,
 			KickVote, BAN_VOTE_START = KickVote,
 			PrivateFile, Notify, InfoConnect, InfoDisconnect, Info, Comment, Thread = Comment, ForwardThread,
-			ChatBroadcast, Kick, Ban, IGNORE, PING, PM_PLEASE_REQUEST_OTHER
+			ChatBroadcast, Kick, Ban, IGNORE, PING
 		}
 
 		public MessageTypeEnum MessageType;
