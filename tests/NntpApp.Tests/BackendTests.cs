@@ -16,30 +16,10 @@ public class BackendTests
 {
 	const string Group = "alt.binaries.test";
 
-	/// <summary>
-	/// Runs with the given account configured and puts the one before back, since the other
-	/// tests share the configuration.
-	/// </summary>
-	static void WithAccount(string login, bool paid, Action run)
-	{
-		SupportBackend.Server.SetAccountPaid(login, paid);
-		string oldLogin = AppConfig.Instance.GetLogin();
-		string oldPassword = PlatformSpecific.Instance.GetUser();
-		SupportBackend.SetAccount(login, "testpass");
-		try
-		{
-			run();
-		}
-		finally
-		{
-			SupportBackend.SetAccount(oldLogin, oldPassword);
-		}
-	}
-
 	[Fact]
 	public void UnpaidAccountIsNotValidAndGetsNoServers()
 	{
-		WithAccount("avi" + SupportBackend.Unique("u"), false, delegate {
+		SupportBackend.WithAccount("avi" + SupportBackend.Unique("u"), false, delegate {
 			long bytesLeft;
 			bool rename;
 			using (RpcClient rpc = new RpcClient())
@@ -85,7 +65,7 @@ public class BackendTests
 	[Fact]
 	public void PaidAccountGetsTheServerListAndDownloadsASearchedFile()
 	{
-		WithAccount("avitestuser", true, delegate {
+		SupportBackend.WithAccount("avitestuser", true, delegate {
 			string title = SupportBackend.Unique("Download");
 			byte[] data = new byte[5000];
 			new Random().NextBytes(data);

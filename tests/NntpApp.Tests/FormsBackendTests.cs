@@ -51,13 +51,8 @@ public class FormsBackendTests
 	[Fact]
 	public void UploadOfTheWizardIsListedInMyUploadsAndNeedsAPaidAccount()
 	{
-		_ = SupportBackend.Server;
-		string oldLogin = AppConfig.Instance.GetLogin();
-		string oldPassword = PlatformSpecific.Instance.GetUser();
 		string login = "avi" + SupportBackend.Unique("up");
-		SupportBackend.SetAccount(login, "testpass");
-		try
-		{
+		SupportBackend.WithAccount(login, false, delegate {
 			Upload upload = new Upload();
 			upload.Title = SupportBackend.Unique("Upload");
 			upload.Links = new string[] { "http://www.example.org/" + upload.Title };
@@ -74,11 +69,7 @@ public class FormsBackendTests
 			Assert.Equal(upload.Title, listed.Title);
 			Assert.Equal(upload.Links, listed.Links);
 			Assert.Equal(Upload.StateNew, listed.State);
-		}
-		finally
-		{
-			SupportBackend.SetAccount(oldLogin, oldPassword);
-		}
+		});
 	}
 
 	/// <summary>
@@ -102,23 +93,12 @@ public class FormsBackendTests
 	[Fact]
 	public void FirstUploadPagePassesOnlyLinksOfTheListedWebsite()
 	{
-		_ = SupportBackend.Server;
-		string oldLogin = AppConfig.Instance.GetLogin();
-		string oldPassword = PlatformSpecific.Instance.GetUser();
-		string login = "avi" + SupportBackend.Unique("web");
-		SupportBackend.SetAccount(login, "testpass");
-		SupportBackend.Server.SetAccountPaid(login, true);
 		ChatUtil.SetNickname(SupportBackend.Unique("n").Substring(0, 8));
-		try
-		{
+		SupportBackend.WithAccount("avi" + SupportBackend.Unique("web"), true, delegate {
 			Assert.False(Program.IsFreezoneAdmin);
 			Assert.True(PassesFirstUploadPage("http://files.example/one"));
 			Assert.False(PassesFirstUploadPage("http://other.example/one"));
-		}
-		finally
-		{
-			SupportBackend.SetAccount(oldLogin, oldPassword);
-		}
+		});
 	}
 
 	class Thumbs : IThumbnailPanel

@@ -56,6 +56,26 @@ static class SupportBackend
 	}
 
 	/// <summary>
+	/// Runs with the given account configured and puts the one before back, since the other
+	/// tests share the configuration.
+	/// </summary>
+	public static void WithAccount(string login, bool paid, Action run)
+	{
+		Server.SetAccountPaid(login, paid);
+		string oldLogin = AppConfig.Instance.GetLogin();
+		string oldPassword = PlatformSpecific.Instance.GetUser();
+		SetAccount(login, "testpass");
+		try
+		{
+			run();
+		}
+		finally
+		{
+			SetAccount(oldLogin, oldPassword);
+		}
+	}
+
+	/// <summary>
 	/// Asks again for up to 10 s until the answer is as wanted, because the news server lists
 	/// new articles in its overview a moment after taking them.
 	/// </summary>
