@@ -135,7 +135,7 @@ namespace NntpApp.nntp
 		/// </summary>
 		public static void FireThreadUpdated(String threadID)
 		{
-			if (ThreadUpdated != null)
+			if (ThreadUpdated != null && EnableThreadUpdated)
 			{
 				ThreadUpdated(threadID);
 			}
@@ -146,9 +146,9 @@ namespace NntpApp.nntp
 		/// </summary>
 		public static void FireQueueUpdated()
 		{
-			// QueueUpdated is also gated by EnableThreadUpdated, so turning that flag off silences
-			// queue notifications too.
-			if (QueueUpdated != null && EnableThreadUpdated)
+			// QueueUpdated is not gated by EnableThreadUpdated, so turning that flag off leaves
+			// queue notifications active.
+			if (QueueUpdated != null)
 			{
 				QueueUpdated();
 			}
