@@ -346,10 +346,10 @@ namespace NntpApp.nntp
 		{
 			lock(this)
 			{
-				// Removing first lets Map.Add accept a name that is already present, so adding it
-				// again replaces the old entry instead of duplicating it.
-				Remove(group);
-				map.Add(group.Name, group);
+				// An entry with the same name is replaced in list and map without touching the
+				// categories, so adding it again does not duplicate it.
+				list.RemoveAll(delegate(Newsgroup grp) { return grp.Name.Equals(group.Name); });
+				map[group.Name] = group;
 				list.Add(group);
 				list.Sort(new Newsgroup.SortName());
 			}
