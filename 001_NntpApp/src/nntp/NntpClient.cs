@@ -115,6 +115,9 @@ namespace NntpApp.nntp {
 			Status<T> status = new Status<T>();
 			if(singleServer != null) {
 				do {
+					if(AppEvents.ClosingApp) {
+						throw new AppException(ErrorCode.ErrConnectionClosed);
+					}
 					if(TryRun(cmd, newsgroup, singleServer, 2000, status, null)) {
 						return status.Result;
 					}
