@@ -53,6 +53,7 @@ namespace NntpApp.nntp
       GroupName = null;
       ThreadID = null;
       Articles = new List<Article>();
+      MessageIDToArticle = new Map<string, Article>();
     }
 
   }
