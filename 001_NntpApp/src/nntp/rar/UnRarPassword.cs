@@ -249,6 +249,7 @@ namespace NntpApp.nntp.rar
                     password = FindPassword(main.GetServerPassword());
                     if (password != null)
                     {
+                        main.allowSubmitPassword = password;
                         return password;
                     }
                 }
@@ -265,15 +266,13 @@ namespace NntpApp.nntp.rar
 
             private string FindPassword(string[] pwds)
             {
-                // local is cleared on the first loop pass, before the return, so any password this
-                // returns is marked as allowed to submit, whether it came from the cache or the
-                // service.
+                // A password this returns is not marked as allowed to submit; the caller marks
+                // passwords that came from the service.
                 bool local = true;
                 if (pwds != null)
                 {
                     foreach (string p in pwds)
                     {
-                        local = false;
                         if (StringUtil.IsNotEmpty(p) && !main.triedPasswords.Contains(p))
                         {
                             main.allowSubmitPassword = local ? null : p;
