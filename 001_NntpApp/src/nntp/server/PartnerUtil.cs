@@ -52,7 +52,7 @@ namespace NntpApp.nntp.server
         else
         {
           str = str.Substring(0, pos) + newAppName + str.Substring(pos + search.Length);
-          pos += search.Length;
+          pos += newAppName.Length;
         }
       }
 
