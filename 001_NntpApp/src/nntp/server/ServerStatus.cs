@@ -316,7 +316,7 @@ namespace NntpApp.nntp.server {
                 // This is the first update that is near finish.
                 // We should start the progress window now.
 
-                percent = -1;
+                percent = 0;
                 windowBytesStarted = bytesFinished;
                 windowBytesFinished = bytesFinished + sizeLeft;
             } else if (sizeLeft <= 0) {
@@ -341,14 +341,14 @@ namespace NntpApp.nntp.server {
                 }
             }
 
+            if (percent != windowPercent) {
+                windowPercent = percent;
+            }
+
             // 0% represents "newly created progress bar" -> takes away 1% value
             if (percent == 0) {
                 // Any 0 becomes -1, which hides the bar. A real 0 % step is never shown.
                 percent = -1;
-            }
-
-            if (percent != windowPercent) {
-                windowPercent = percent;
             }
 
             return percent;
