@@ -297,6 +297,8 @@ namespace NntpApp.util
 					{
 						// Where both differing chars are digits the whole numbers are compared, so
 						// "a9" sorts before "a10".
+						while (posA > 1 && Char.IsDigit(a[posA-2])) posA--;
+						while (posB > 1 && Char.IsDigit(b[posB-2])) posB--;
 						long numA = ExtractNum(a,ref posA);
 						long numB = ExtractNum(b,ref posB);
 						// The long difference is cut to int, so very large numbers can flip the
