@@ -11,7 +11,7 @@ namespace NntpApp.util.bass
 	{
 		private const string BASS_DLL = "bass.dll";
 		[DllImport(BASS_DLL, EntryPoint = "BASS_Init")]
-		private static extern bool _Init(int device, int freq, int flags, IntPtr handle, Guid clsID);
+		private static extern bool _Init(int device, int freq, int flags, IntPtr handle, [MarshalAs(UnmanagedType.LPStruct)] Guid clsID);
 		/// <summary>
 		/// This overload lets a null CLSID be passed as a null pointer, which a Guid value cannot
 		/// express.
