@@ -271,9 +271,20 @@ namespace NntpApp.nntp {
                 return "zalrador:?q=" + URLEncoding.Encode(this.SearchText) + "&qt=i";
             else if (this.IsNewsgroup)
                 return "zalrador:?n=" + URLEncoding.Encode(this.Newsgroup);
-            else if (this.IsView)
-                return "zalrador:?v=" + URLEncoding.Encode(this.View);
-            else if (this.IsConfigAccount)
+            else if (this.IsView) {
+                String link = "zalrador:?v=" + URLEncoding.Encode(this.View);
+                if (this.ViewParams != null) {
+                    foreach (String key in this.ViewParams.Keys) {
+                        if (key == "v")
+                            continue;
+                        String value = this.ViewParams[key];
+                        link += "&" + URLEncoding.Encode(key);
+                        if (!StringUtil.IsEmpty(value))
+                            link += "=" + URLEncoding.Encode(value);
+                    }
+                }
+                return link;
+            } else if (this.IsConfigAccount)
                 return "zalrador:?user=" + URLEncoding.Encode(this.User) + "&password=" + URLEncoding.Encode(this.Password);
             return null;
         }
