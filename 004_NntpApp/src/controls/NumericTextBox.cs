@@ -8,7 +8,7 @@ namespace NntpApp.controls
     /// </summary>
     public class NumericTextBox : TextBox 
     {
-        string lastText;
+        string lastText = "";
 
         public NumericTextBox() 
         {
@@ -18,8 +18,8 @@ namespace NntpApp.controls
         private void NumericTextBox_TextChanged(object sender, EventArgs e)
         {
             String newText = this.Text;
-            // The first text change is always accepted, because there is no earlier value to
-            // revert to. The caret is then moved to the end.
+            // An invalid change reverts to the last accepted value, which starts out empty.
+            // The caret is then moved to the end.
             if (!IsValid(newText) && lastText != null)
             {
                 this.Text = lastText;
