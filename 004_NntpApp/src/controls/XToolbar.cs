@@ -287,7 +287,7 @@ namespace NntpApp.controls
 					}
 					else if (item.Style == XToolbarStyle.Link)
 					{
-						width = width + textWidth;
+						if (isText) width = width + item.OffsetX + imageWidth + textWidth;
 					}
 				}
 			}
@@ -418,9 +418,12 @@ namespace NntpApp.controls
 			int imageWidth, int textWidth, int imageMaxHeight,
 			ref int x, int y)
 		{
-			// Links without text take no space and keep whatever bounds they had before.
+			// Links without text take no space and get empty bounds.
 			if (!isText)
+			{
+				item.Bounds = Rectangle.Empty;
 				return true; // ok
+			}
 
 			// OffsetX moves x through the ref parameter, so it also shifts every item after this
 			// one.
@@ -438,7 +441,7 @@ namespace NntpApp.controls
 			y = this.Height - this.MarginBottom - h - this.boundsSpacing + item.OffsetY;
 			int y2 = y;
 			if (isImage) y2 = y2 + (h - imageMaxHeight)/2;
-			item.Bounds = new Rectangle(x - this.boundsSpacing, y - this.boundsSpacing, w + this.boundsSpacing * 2, h + this.boundsSpacing * 2);
+			item.Bounds = new Rectangle(x - this.boundsSpacing, y - this.boundsSpacing, w + imageWidth + this.boundsSpacing * 2, h + this.boundsSpacing * 2);
 			
 			Color color = item.Color != Color.Transparent ? item.Color : Color.Black;
 			Font font = this.Font;
