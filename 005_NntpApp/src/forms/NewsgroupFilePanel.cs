@@ -92,8 +92,10 @@ namespace NntpApp.forms
 						WinUtil.SetBusy(false);
 					}
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					if (CheckCanceled()) return;
+					AppEvents.Error(ex);
 				}
 			}
 
