@@ -199,6 +199,11 @@ namespace NntpApp.forms
 
         private void LoadThreads(string mode, long index, int count, int page)
         {
+            if (this.InvokeRequired)
+            {
+                this.Invoke((MethodInvoker)(() => LoadThreads(mode, index, count, page)));
+                return;
+            }
             // The lock on this keeps the stop and replace of loader in one step when loads start
             // from several threads. StopLoading takes the same lock again, which is allowed
             // because Monitor locks are reentrant.
