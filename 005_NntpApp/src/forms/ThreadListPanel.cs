@@ -402,6 +402,7 @@ namespace NntpApp.forms {
 				// The static AppEvents source would otherwise keep this panel alive and call into
 				// it after disposal.
 				AppEvents.HeaderDownloadChanged -= myHeaderDownloadChanged;
+				AppEvents.ThreadUpdated -= new ThreadUpdatedHandler(AppEvents_ThreadUpdated);
 				if (components!=null)
 					components.Dispose();
 			}
@@ -934,8 +935,11 @@ namespace NntpApp.forms {
 			if (fg==null)
 				return;
 
+			List<Article> articles = GetCurrentArticles();
+			if (articles==null)
+				return;
 			List<NewzbinFile.NFile> selected = new List<NewzbinFile.NFile>();
-			foreach (Article a in GetCurrentArticles()) {
+			foreach (Article a in articles) {
 				// Text posts are left out of the NZB, so only binary articles are exported.
 				if (!NntpUtil.IsMaybeTextMessage(a))
 					selected.Add(NewzbinUtil.Convert(a, groupName));
