@@ -758,10 +758,11 @@ namespace NntpApp.nntp
                 {
                     folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 }
-                // The suggested name is the cleaned thread title cut to 50 characters, with ".nzb"
-                // added. It is saved in the folder used last time, or in the Personal folder when
-                // there is none.
-                string filename = StringUtil.Left(FileNameUtil.FixDownloadFilename(thread.Title), 50);
+                // The suggested name is the cleaned thread title (or first article subject when
+                // there is no thread) cut to 50 characters, with ".nzb" added. It is saved in the
+                // folder used last time, or in the Personal folder when there is none.
+                string title = (thread != null) ? thread.Title : articles[0].Subject;
+                string filename = StringUtil.Left(FileNameUtil.FixDownloadFilename(title), 50);
                 string pathSuggest = Path.Combine(folder, filename + ".nzb");
                 dialog.FileName = pathSuggest;
                 if (dialog.ShowDialog(ZalraDor.Instance) != DialogResult.OK)
