@@ -222,7 +222,7 @@ namespace NntpApp.nntp.autodl {
 
                 DoDownload(article, this.newsgroup);
                 string nzbFile = article.DownloadFile;
-                if (nzbFile == null)
+                if (nzbFile == null || !FileUtil.ExistsFile(nzbFile))
                     continue;
                 long articleThreadID = this.threadID;
                 if (article is ServerArticle)
