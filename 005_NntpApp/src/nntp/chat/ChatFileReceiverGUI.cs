@@ -75,7 +75,11 @@ namespace NntpApp.nntp.chat
 		{
 			try
 			{
-				form = new ChatReceiveFileForm(fileInfo);
+				ChatReceiveFileForm newForm = new ChatReceiveFileForm(fileInfo);
+				// The window handle is created before the form is published, so status updates
+				// from the network thread can always be invoked on it.
+				IntPtr handle = newForm.Handle;
+				form = newForm;
 				
 				lock (this)
 				{
