@@ -211,7 +211,12 @@ namespace NntpApp.nntp.chat
 			// PING messages never reach listeners.
 			if (msg.MessageType != ChatMessage.MessageTypeEnum.PING)
 			{
-				foreach (RpcClient.ChatMessageReceivedDlg listener in listeners)
+				RpcClient.ChatMessageReceivedDlg[] snapshot;
+				lock (this)
+				{
+					snapshot = listeners.ToArray();
+				}
+				foreach (RpcClient.ChatMessageReceivedDlg listener in snapshot)
 				{
 					listener(msg);
 				}
