@@ -579,7 +579,7 @@ namespace NntpApp.nntp.chat
 						if (possibleUser.StartsWith(u))
 						{
 							found = true;
-							if (this.AddUser(u))
+							if (this.AddUser(sender))
 							{
 								updateNames = true;
 							}
