@@ -458,7 +458,7 @@ namespace NntpApp.nntp.config {
 				OpenTab(tabDownload);
 			}
 			else if (target == ConfigTarget.General) {
-				OpenTab(tabChat);
+				OpenTab(tabMisc);
 			}
 			else if (target == ConfigTarget.OPTIONS) {
 				OpenTab(tabMisc);
