@@ -213,10 +213,12 @@ namespace NntpApp.nntp.config
 				// the local values stay.
 				for (int num = 0; num < 3; num ++) {
 					try {
+                        WatchConfig cfg;
                         using (RpcClient client = new RpcClient()) {
-							this.config = client.WatchGetCfg();
+							cfg = client.WatchGetCfg();
 						}
-						if (this.config != null) {
+						if (cfg != null) {
+							this.config = cfg;
                             AppConfig.Instance.Set("Notify.MailAddress", this.config.MailAddress);
                             AppConfig.Instance.SetBool("Notify.Daily", this.config.MailDaily);
                             AppConfig.Instance.Set("Notify.MailTime", this.config.MailTime);
