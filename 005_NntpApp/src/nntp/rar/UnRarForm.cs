@@ -383,6 +383,7 @@ namespace NntpApp.nntp.rar {
 				return;
 			}
 			
+			bool wasLocked = locked;
 			try {
 				if (destFolder == null) {
 					// On the first open, the archive is extracted modally to the suggested folder.
@@ -402,8 +403,10 @@ namespace NntpApp.nntp.rar {
 				AppCommandsWindows.Instance.OpenFile(file, false, allFiles);
 			} catch (Exception) {
 			} finally {
-				// Clears locked even when extracting or opening throws.
-				locked = false;
+				// Clears locked even when extracting or opening throws, unless another run already held it.
+				if (! wasLocked) {
+					locked = false;
+				}
 			}
 		}
 
