@@ -340,6 +340,8 @@ namespace NntpApp.nntp.server
 
 		private void ProviderInfoForm_Closed(object sender, EventArgs e)
 		{
+			this.timer.Stop();
+			this.timer.Dispose();
 			this.Dispose();
 		}
 
