@@ -203,7 +203,9 @@ namespace NntpApp.nntp.server {
 
 		private void buttonClear_Click(object sender, EventArgs e) {
 			listBoxItems.Items.Clear();
-			logEntries.Clear();
+			lock (logEntries) {
+				logEntries.Clear();
+			}
 		}
 
 		private void ZalraDorLogForm_Closed(object sender, EventArgs e) {
@@ -217,7 +219,9 @@ namespace NntpApp.nntp.server {
 			buttonConnect.Enabled = false;
 			buttonDisconnect.Enabled = true;
 			textBoxStatus.Text = "";
-			logEntries.Clear();
+			lock (logEntries) {
+				logEntries.Clear();
+			}
 			thread = new LogThread(this, textBoxServer.Text);
 		}
 
