@@ -775,15 +775,24 @@ namespace NntpApp.nntp.server
 			searchThread.SearchQuery = searchText;
 			searchThread.SearchCategory = searchCategory;
 			searchThread.SearchFiles = (GetSearchType() == SearchType.Files);
+			ServerSearchThread currentThread = searchThread;
 			searchThread.Start(
 				new ServerSearchThread.SearchFinishedDlg(
 					delegate (ServerSearchThread result, bool finished)
 					{
+						if (this.IsDisposed || !this.IsHandleCreated)
+							return;
 						// The search thread calls back off the UI thread, so every control update
 						// is marshalled onto the form's thread with BeginInvoke.
+						try
+						{
 						this.BeginInvoke(new ThreadStart(
 							delegate()
 							{		
+								// A callback from a search that is no longer the current one is ignored.
+								if (searchThread != currentThread)
+									return;
+
 								// The callback can also arrive with finished false, so the busy
 								// cursor and controls are restored only on the finishing call.
 								if (finished)
@@ -821,6 +830,11 @@ namespace NntpApp.nntp.server
 								}
 							}
 						));
+						}
+						catch (InvalidOperationException)
+						{
+							// The form was disposed before the call could be posted.
+						}
 					}
 				)
 			);
