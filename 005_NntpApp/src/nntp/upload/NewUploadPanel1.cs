@@ -55,6 +55,8 @@ namespace NntpApp.nntp.upload
     public override void Init(Upload upload)
     {
       this.upload = upload;
+      if (upload.Links == null)
+        upload.Links = new string[0];
 
       // A null title becomes "", so later checks and Trim calls see a string.
       if (StringUtil.IsNotEmpty(upload.Title))
