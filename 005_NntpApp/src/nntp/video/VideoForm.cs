@@ -68,6 +68,9 @@ namespace NntpApp.nntp.video {
                 // The form is not shown yet here, so a server that is already streaming starts the
                 // player synchronously rather than through BeginInvoke.
                 CheckStartPlayer();
+                if (this.IsDisposed) {
+                    return;
+                }
                 this.myServerStateHandler = new VideoServer.StateChangedHandler(CheckStartPlayer);
                 VideoServer.Instance.StateChanged += this.myServerStateHandler;
             }
@@ -160,6 +163,11 @@ namespace NntpApp.nntp.video {
         /// </summary>
         private void CheckStartPlayer() {
             if (this.IsDisposed) {
+                return;
+            }
+
+            if (this.InvokeRequired) {
+                this.BeginInvoke(new ThreadStart(CheckStartPlayer));
                 return;
             }
 
