@@ -92,7 +92,7 @@ namespace NntpApp.par
                     GetOnlyMissingFiles(fileDescriptions);
                     string query = ConstructQuery();
                     results = FindArticles(query);
-                    results = FilterMatchingArticles(results);
+                    results = (results != null) ? FilterMatchingArticles(results) : null;
 
                     // When the user has closed the tab during the search, the results are dropped.
                     if (tab.IsDisposed)
