@@ -701,7 +701,9 @@ namespace NntpApp.par {
 					Progress_Changed("", 0);
 					// wait for new files or cancel
 					lock (this) {
-						Monitor.Wait(this);
+						if (!cancel) {
+							Monitor.Wait(this);
+						}
 					}
 				}
 			} catch (Exception e) {
