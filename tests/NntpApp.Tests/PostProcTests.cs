@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using NntpApp.nntp;
 using NntpApp.nntp.rar;
+using NntpApp.nntp.server;
 using NntpApp.nntp.verify;
 using NntpApp.par;
 using NntpApp.util;
@@ -199,7 +200,7 @@ public class PostProcTests
 		public override string AskRarArchivePassword(out bool allowSubmitPassword)
 		{
 			Asked++;
-			allowSubmitPassword = true;
+			allowSubmitPassword = false;
 			return answers.Dequeue();
 		}
 		public override void ShowProviderInfo() { }
@@ -243,6 +244,11 @@ public class PostProcTests
 		File.Delete(secret);
 		Extract(rar, dir, new UnRarPassword(rar, false), null);
 		Assert.Equal("The password was taken.\n", File.ReadAllText(secret));
+
+		// the user did not agree to send it, so the backend gets it neither then nor from the cache
+		string hash = MD5Util.GetMD5String(MD5Util.GetMD5String(File.ReadAllBytes(rar)) + "|" + new FileInfo(rar).Length);
+		using (RpcClient rpc = new RpcClient())
+			Assert.Empty(rpc.QueryRarPassword(hash));
 	}
 
 	[Fact]
