@@ -14,7 +14,7 @@ namespace NntpApp.nntp
     /// </summary>
     public readonly static DownloadLimitUtil Instance = new DownloadLimitUtil();
 
-    private string limitInfoSeen = null;
+    private string limitInfoSeenLogin = null;
     private DateTime lastChecked = DateTime.MinValue;
 
     private DownloadLimitUtil()
@@ -67,9 +67,9 @@ namespace NntpApp.nntp
             }
             else
             {
-              if (limitInfoSeen != AppConfig.Instance.GetLogin())
+              if (limitInfoSeenLogin != AppConfig.Instance.GetLogin())
               {
-                limitInfoSeen = AppConfig.Instance.GetLogin();
+                limitInfoSeenLogin = AppConfig.Instance.GetLogin();
 
                 AppCommands.Instance.ShowDownloadLimitInfo();
               }

@@ -173,12 +173,12 @@ namespace NntpApp.nntp {
 		}
 
 		private List<NewsServer> GetServerList<T>(Command<T> cmd, bool uploadServer, int retry) {
-			List<NewsServer> temp = new List<NewsServer>();
+			List<NewsServer> servers = new List<NewsServer>();
 			foreach(NewsServer server in NewsServerList.Instance.GetList(cmd.UseFlatrate, uploadServer, cmd.UseStreaming)) {
-				temp.Add(server);
+				servers.Add(server);
 			}
-			temp = FilterServerList(temp, cmd.FilterServers, retry);
-			return temp;
+			servers = FilterServerList(servers, cmd.FilterServers, retry);
+			return servers;
 		}
 
 		private List<NewsServer> FilterServerList(List<NewsServer> servers, FilterServerEnum filter, int retry) {
