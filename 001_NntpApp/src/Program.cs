@@ -93,10 +93,9 @@ namespace NntpApp
 
             // Folks put ' ' around the command line. Java messes the order up.
             // Bypass normal application wrapper "app.exe" and return the rest
-            string commandLineLC = commandLine.ToLower(); ;
             // Everything after the first ".exe" is taken as the parameter, with one leading quote
             // dropped. If there is no ".exe", the arguments are joined with spaces.
-            int i = commandLineLC.IndexOf(".exe");
+            int i = commandLine.ToLower().IndexOf(".exe");
             if (i != -1)
             {
                 commandLine = commandLine.Substring(i + ".exe".Length);

@@ -129,7 +129,7 @@ namespace NntpApp.nntp
 		{
 			// The low 10 bits hold the base type; bit 1024 marks par files and is combined with
 			// it, so it is masked off here.
-			return ((int)ThreadType & 1023) == (int)type;
+			return (ThreadType & 1023) == (int)type;
 		}
 
 		public void SetSeen()
