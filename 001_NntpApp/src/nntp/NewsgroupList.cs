@@ -13,8 +13,8 @@ namespace NntpApp.nntp
 		/// Each instance loads its file in the constructor. The second argument is the lowest file
 		/// version Deserialize accepts.
 		/// </summary>
-		public static readonly NewsgroupList Subscribed = new NewsgroupList("subscribed.dat", 0);
-		public static readonly NewsgroupList AllGroups = new NewsgroupList("groups.dat", 7);
+		public static readonly NewsgroupList Subscribed = new NewsgroupList(PathSubscribed, 0);
+		public static readonly NewsgroupList AllGroups = new NewsgroupList(PathAllGroups, 7);
 
 		private const string PathSubscribed = "subscribed.dat";
 		private const string PathAllGroups = "groups.dat";
