@@ -78,25 +78,24 @@ namespace NntpApp.nntp.audio
                 // This makes playback more stable and allows stopping the playback without losing the
                 // already fetched message IDs. 
                 List<Article> pparts = new List<Article>();
-                int bytes = 0;
+                int partCount = 0;
                 lock (prefetchIgnoreIDs)
                 {
                     foreach (Article a in entry.allArticles)
                     {
-                        ServerArticle go = a as ServerArticle;
-                        if (go == null) continue;
-                        if (!ArticleNeedsPrefetching(go)) continue;
+                        ServerArticle serverArticle = a as ServerArticle;
+                        if (serverArticle == null) continue;
+                        if (!ArticleNeedsPrefetching(serverArticle)) continue;
 
-                        if (prefetchIgnoreIDs.Add(go.FileID))
+                        if (prefetchIgnoreIDs.Add(serverArticle.FileID))
                         {
                             pparts.Add(a);
-                            // bytes counts parts, not bytes.
-                            bytes += go.TotalParts;
-                            if (bytes >= 175) break;
+                            partCount += serverArticle.TotalParts;
+                            if (partCount >= 175) break;
                         }
                     }
                 }
-                if (bytes >= 30 && pparts.Count >= 2)
+                if (partCount >= 30 && pparts.Count >= 2)
                 {
                     Article.PrefetchMessageIDs(pparts);
                 }

@@ -152,10 +152,10 @@ namespace NntpApp.nntp.audio
                 }
 
                 NntpClient nntp = new NntpClient(NntpClient.Priority.High);
-                long articleID = 0, threadID = 0L;
+                long fileID = 0, threadID = 0L;
                 if (article is ServerArticle)
                 {
-                    articleID = ((ServerArticle)article).FileID;
+                    fileID = ((ServerArticle)article).FileID;
                     threadID = ((ServerArticle)article).ThreadID;
                 }
 
@@ -169,7 +169,7 @@ namespace NntpApp.nntp.audio
                         lines = nntp.GetArticleLines(newsgroup, firstArticle.MessageID,
                             article.IsUploadFile, firstArticle.Size,
                             new NntpProtocol.ProgressHandler(ReceiveFirstPartCallback),
-                            true, articleID, threadID, false, true);
+                            true, fileID, threadID, false, true);
                         break;
                     }
                     catch (Exception ex)
@@ -274,7 +274,7 @@ namespace NntpApp.nntp.audio
         {
             httpStream = new StreamBufferOutputStream(
                 new NoCloseStream(response.Stream), 10 * 1000 * 1000);
-            return new MyYStream(this, fileStream, httpStream, httpSentBytes);
+            return new TeeStream(this, fileStream, httpStream, httpSentBytes);
         }
 
         public override XImage GetIcon()
@@ -306,7 +306,7 @@ namespace NntpApp.nntp.audio
         /// Write-only tee: every byte goes to the file, and to HTTP after the first skipHttpBytes
         /// bytes. Length counts the bytes written to the file.
         /// </summary>
-        class MyYStream : System.IO.Stream
+        class TeeStream : System.IO.Stream
         {
             FileStreamTask task;
             System.IO.Stream file;
@@ -315,7 +315,7 @@ namespace NntpApp.nntp.audio
             DateTime started;
             int skipHttpBytes;
 
-            public MyYStream(FileStreamTask task, System.IO.Stream file, System.IO.Stream http,
+            public TeeStream(FileStreamTask task, System.IO.Stream file, System.IO.Stream http,
                 int skipHttpBytes)
             {
                 this.file = file;

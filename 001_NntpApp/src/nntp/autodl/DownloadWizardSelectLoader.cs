@@ -131,7 +131,7 @@ namespace NntpApp.nntp.autodl
 
                 // Budget for par downloads per filegroup, in bytes. Each downloaded par article is
                 // subtracted, so with 500000 a 200000-byte and a 250000-byte file leave 50000.
-                long totalSize = 500000;
+                long parBudget = 500000;
 
                 int numParFiles = 0;
 
@@ -145,10 +145,10 @@ namespace NntpApp.nntp.autodl
                         // Stop at the first par file that no longer fits the budget. With no par
                         // file processed yet, one file up to 3 MiB is still fetched even if it
                         // exceeds the budget, so every set gets at least one attempt.
-                        if (article.Size > totalSize && (numParFiles > 0 || article.Size > 3 * 1024 * 1024))
+                        if (article.Size > parBudget && (numParFiles > 0 || article.Size > 3 * 1024 * 1024))
                             break;
 
-                        totalSize -= article.Size;
+                        parBudget -= article.Size;
 
                         string path = NntpUtil.DownloadFile(article, thread, NntpClient.Priority.High);
                         if (cancel)
@@ -300,11 +300,11 @@ namespace NntpApp.nntp.autodl
                 // searched. The break then moves on to the next pass.
                 for (int m = 1; m <= 2; m++)
                 {
-                    bool flag = m == 1;
+                    bool archivePass = m == 1;
 
                     foreach (Article article in articles)
                     {
-                        if (flag == FileNameUtil.IsArchiveArticle(article))
+                        if (archivePass == FileNameUtil.IsArchiveArticle(article))
                         {
                             string par_query = ArticleCommandsUtil.GetFindParFilesQuery(article, articles);
                             if (par_query != null)

@@ -210,14 +210,14 @@ namespace NntpApp.nntp.bookmark
 		/// </summary>
 		private void ConvertOldVersion()
 		{
-			string text = Path.Combine(Program.CfgPath, "bookmarks.xml");
-			if (!File.Exists(text))
+			string xmlPath = Path.Combine(Program.CfgPath, "bookmarks.xml");
+			if (!File.Exists(xmlPath))
 			{
 				return;
 			}
 			lock (this)
 			{
-				BookmarkWrapper bookmarkWrapper = (BookmarkWrapper)XmlSerialize.Load(text, typeof(BookmarkWrapper));
+				BookmarkWrapper bookmarkWrapper = (BookmarkWrapper)XmlSerialize.Load(xmlPath, typeof(BookmarkWrapper));
 				if (bookmarkWrapper != null && bookmarkWrapper.List != null)
 				{
 					list = new List<Bookmark>(bookmarkWrapper.List);
@@ -226,7 +226,7 @@ namespace NntpApp.nntp.bookmark
 			// If Save throws, the XML file is kept and the conversion is tried again on the next
 			// start.
 			Save();
-			File.Delete(text);
+			File.Delete(xmlPath);
 		}
 		/// <summary>
 		/// Record layout: a true flag, link, name, type as int, a flagged filegroup and a flagged

@@ -108,7 +108,7 @@ namespace NntpApp.nntp.newzbin {
 		/// </summary>
 		private static string GetTitleFromFilename(string filename) {
 			// Extract everything from: msgid_<msgid>_<filename>.nzb
-			int pos = IsNewzbinFilename(filename);
+			int pos = FindNewzbinTitleStart(filename);
 			if(pos != -1) {
 				filename = filename.Substring(pos);
 			}
@@ -134,7 +134,7 @@ namespace NntpApp.nntp.newzbin {
 		/// that way. For "msgid_10_Name" it returns 9. At least one digit is required, and an
 		/// underscore in the last position is not accepted.
 		/// </summary>
-		private static int IsNewzbinFilename(string filename) {
+		private static int FindNewzbinTitleStart(string filename) {
 			if(!filename.StartsWith("msgid_")) {
 				return -1;
 			}

@@ -97,12 +97,12 @@ namespace NntpApp.nntp.rar
 			string myBasename = GetBaseName(path, false);
 			try
 			{
-				foreach (string parent in Directory.GetFiles(FileNameUtil.GetFolder(path)))
+				foreach (string file in Directory.GetFiles(FileNameUtil.GetFolder(path)))
 				{
-					string basename = FileNameUtil.GetFilenameWithoutFolder(parent);
-					if (string.Compare(GetBaseName(basename, false), myBasename, true) == 0)
+					string filename = FileNameUtil.GetFilenameWithoutFolder(file);
+					if (string.Compare(GetBaseName(filename, false), myBasename, true) == 0)
 					{
-						int no = GetPartNumber(basename);
+						int no = GetPartNumber(filename);
 						if (no != -1)
 						{
 							res.Add(no);

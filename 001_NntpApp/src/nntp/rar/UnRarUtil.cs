@@ -56,14 +56,14 @@ namespace NntpApp.nntp.rar
 
 			public string GetFile(int part)
 			{
-				string number;
+				string suffix;
 				if (scheme == 0)
-					number = ".part" + (part + 1).ToString().PadLeft(digits, '0') + ".rar";
+					suffix = ".part" + (part + 1).ToString().PadLeft(digits, '0') + ".rar";
 				else if (scheme == 1)
-					number = part == 0 ? ".rar" : ".r" + (part - 1).ToString("00");
+					suffix = part == 0 ? ".rar" : ".r" + (part - 1).ToString("00");
 				else
-					number = "." + (part + 1).ToString("000");
-				return Path.Combine(folder, BaseName + number);
+					suffix = "." + (part + 1).ToString("000");
+				return Path.Combine(folder, BaseName + suffix);
 			}
 		}
 

@@ -89,8 +89,8 @@ namespace NntpApp.nntp.server
           if (cancel)
             return;
 
-          bool pos = TestConnection(ts.Server, ts.Port);
-          if (!pos && ts.Required)
+          bool reachable = TestConnection(ts.Server, ts.Port);
+          if (!reachable && ts.Required)
             return;
         }
 

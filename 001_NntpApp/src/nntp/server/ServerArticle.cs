@@ -269,14 +269,14 @@ namespace NntpApp.nntp.server
                     while (r.ReadBoolean())
                     {
                         int num = r.ReadInt32();
-                        ServerArticlePart server = new ServerArticlePart();
+                        ServerArticlePart part = new ServerArticlePart();
                         // The newsgroup is set before Deserialize because the part's version may
                         // be below 5, and Deserialize would then set it to null.
-                        server.Newsgroup = Newsgroup;
+                        part.Newsgroup = Newsgroup;
                         int v = r.ReadInt32();
-                        server.Deserialize(r, v);
-                        server.IsUploadFile = IsUploadFile;
-                        Parts[num] = server;
+                        part.Deserialize(r, v);
+                        part.IsUploadFile = IsUploadFile;
+                        Parts[num] = part;
                     }
                 }
             }

@@ -46,7 +46,7 @@ namespace NntpApp.nntp.server
             // for that run alone. \n becomes \r\n and \r is dropped.
             StringBuilder sb = new StringBuilder();
 
-            Encoding unicode = Encoding.GetEncoding("ISO-8859-1");
+            Encoding latin1 = Encoding.GetEncoding("ISO-8859-1");
 
             for (int i = 0; i < data.Length; ++i)
             {
@@ -80,7 +80,7 @@ namespace NntpApp.nntp.server
                     else
                     {
                         // Most texts use pure ASCII, which ISO-8859-1 decodes as well.
-                        sb.Append(unicode.GetString(data, i, e - i));
+                        sb.Append(latin1.GetString(data, i, e - i));
                     }
                     // The for loop's ++i then continues at the whitespace byte that ended the run.
                     i = e - 1;

@@ -112,19 +112,19 @@ namespace NntpApp.nntp.server {
             // obtain statistics
 
             // extra bytes for statistics
-            long availableBytes = NntpProtocol.GetBytesReceived(true, false);
-            long availableBytes_Flat = NntpProtocol.GetBytesReceived(false, true);
+            long totalBytesNormal = NntpProtocol.GetBytesReceived(true, false);
+            long totalBytesFlat = NntpProtocol.GetBytesReceived(false, true);
 
             // The flatrate share is taken from this interval's deltas only, not from the totals.
-            long bytesNormal = availableBytes - lastBytesNormal;
-            long bytesFlat = availableBytes_Flat - lastBytesFlat;
+            long bytesNormal = totalBytesNormal - lastBytesNormal;
+            long bytesFlat = totalBytesFlat - lastBytesFlat;
             double flatrateRatio = 0;
             if (bytesFlat + bytesNormal > 0) {
                 flatrateRatio = bytesFlat / (double)(bytesFlat + bytesNormal);
             }
             stats.FlatrateRatio = flatrateRatio;
-            lastBytesNormal = availableBytes;
-            lastBytesFlat = availableBytes_Flat;
+            lastBytesNormal = totalBytesNormal;
+            lastBytesFlat = totalBytesFlat;
 
 
             stats.BytesReceived = SpeedLimitController.Instance.GetTotalBytes();

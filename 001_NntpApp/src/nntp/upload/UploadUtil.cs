@@ -202,11 +202,11 @@ namespace NntpApp.nntp.upload
         if (util.StringUtil.IsEmpty(website.LinkMatch))
           return false;
 
-        string[] tmp = website.LinkMatch.Split(' ');
-        if (tmp.Length == 0)
+        string[] patterns = website.LinkMatch.Split(' ');
+        if (patterns.Length == 0)
           return false;
 
-        foreach (string match in tmp)
+        foreach (string match in patterns)
         {
           string cur = match.Trim();
           bool expected = true;

@@ -19,18 +19,18 @@ namespace NntpApp.nntp.verify
 
 				// start of main packet
 				stream.Seek(8 + 8 + 16 + 16 + 8, SeekOrigin.Begin);
-				long sliceSize = ParUtil.ReadQWord(stream);
+				long fileCount = ParUtil.ReadQWord(stream);
 
 				// only small files allowed
-				if (sliceSize < 0 || sliceSize > 255)
+				if (fileCount < 0 || fileCount > 255)
 				{
-					throw new Exception("Invalid number of files: " + sliceSize);
+					throw new Exception("Invalid number of files: " + fileCount);
 				}
 
 				long fileDescriptionOffset = ParUtil.ReadQWord(stream);
 
 				List<VerifyFileInfo> res = new List<VerifyFileInfo>();
-				for (long i = 0; i < sliceSize; i++)
+				for (long i = 0; i < fileCount; i++)
 				{
 					// The offset is passed by ref because each entry has its own length and moves
 					// it on.

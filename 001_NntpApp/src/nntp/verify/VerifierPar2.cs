@@ -26,12 +26,12 @@ namespace NntpApp.nntp.verify
 			Stream stream = File.OpenRead(verifyFile);
 			try
 			{
-				long num = 0L;
+				long offset = 0L;
 				while (true)
 				{
 					// Ends at the first position that lacks the magic, including at end of file,
 					// so any damage cuts the list short without an error.
-					VerifierPar2.Packet packet = this.ReadPacket(stream, ref num);
+					VerifierPar2.Packet packet = this.ReadPacket(stream, ref offset);
 					if (packet == null)
 					{
 						break;
@@ -57,10 +57,10 @@ namespace NntpApp.nntp.verify
 			// Header layout: magic (8), length (8), packet hash and set id (32, skipped), type
 			// (16), 64 bytes in all.
 			stream.Seek(offset, SeekOrigin.Begin);
-			string text = "PAR2\0PKT";
-			for (int i = 0; i < text.Length; i++)
+			string magic = "PAR2\0PKT";
+			for (int i = 0; i < magic.Length; i++)
 			{
-				char c = text[i];
+				char c = magic[i];
 				if (stream.ReadByte() != (int)c)
 				{
 					return null;
@@ -100,8 +100,8 @@ namespace NntpApp.nntp.verify
 			StringBuilder stringBuilder = new StringBuilder();
 			// 56 = 16 + 16 + 16 + 8, the fixed fields. The remainder is the name, padded with NULs
 			// and cut at the first NUL.
-			int num = (int)(packet.LengthData - 56L);
-			for (int i = 0; i < num; i++)
+			int nameLength = (int)(packet.LengthData - 56L);
+			for (int i = 0; i < nameLength; i++)
 			{
 				// Each byte becomes one char, so only single-byte names come through unchanged.
 				char c = (char)stream.ReadByte();

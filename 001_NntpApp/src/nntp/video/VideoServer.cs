@@ -101,14 +101,14 @@ namespace NntpApp.nntp.video
 				this.server = new HttpServer();
 				this.server.AddServlet("/stream", VideoServlet.Instance);
 				this.server.AddServlet("/file", FileStreamServlet.Instance);
-				bool flag = false;
+				bool bound = false;
 				this.port = PortRangeStart;
 				while (this.port <= PortRangeEnd)
 				{
 					try
 					{
 						this.server.Bind(IPAddress.Loopback, this.port);
-						flag = true;
+						bound = true;
 						break;
 					}
 					catch (Exception ex)
@@ -119,7 +119,7 @@ namespace NntpApp.nntp.video
 					}
 					this.port++;
 				}
-				if (flag)
+				if (bound)
 				{
 					this.SetState(VideoServer.StateEnum.Running);
 					// Blocks this thread until the server stops. State is set beforehand so that
