@@ -336,8 +336,7 @@ namespace NntpApp.nntp.audio
                     break;
             }
 
-            int port = VideoServer.Instance.GetPort();
-            return port;
+            return VideoServer.Instance.GetPort();
         }
 
         private void FadeOut(TimeSpan time)
@@ -414,7 +413,7 @@ namespace NntpApp.nntp.audio
                             long downloaded = stream.GetFilePosition(BassFilePos.Download);
 
                             if (fileEnd > 0)
-                                info.DownloadedRatio = Math.Max((double)0, Math.Min((double)1, (double)downloaded / (double)fileEnd));
+                                info.DownloadedRatio = Math.Max(0.0, Math.Min(1.0, (double)downloaded / fileEnd));
                         }
                         catch
                         {

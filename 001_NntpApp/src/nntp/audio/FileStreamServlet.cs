@@ -249,7 +249,7 @@ namespace NntpApp.nntp.audio
             foreach (char c in subject)
             {
                 if ((c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z') || (c >= '0' && c <= '9')
-                    || ("_." as string).IndexOf(c) != -1)
+                    || "_.".IndexOf(c) != -1)
                 {
                     sb.Append(c);
                 }

@@ -214,8 +214,7 @@ namespace NntpApp.nntp.autodl {
             List<FileDescription> files = searchMissing ? missingFiles : allFiles;
             string[] filenames = new string[files.Count];
             for (int i = 0; i < files.Count; i++) {
-                FileDescription fd = files[i];
-                filenames[i] = fd.FileName;
+                filenames[i] = files[i].FileName;
             }
 
             if (filenames.Length == 0) {
@@ -422,8 +421,7 @@ namespace NntpApp.nntp.autodl {
             }
 
             foreach (Article article in articles) {
-                bool found = db.ProcessArticle(article);
-                if (found) {
+                if (db.ProcessArticle(article)) {
                     // The flag stays true once set. One new article is enough for it to remain
                     // true for the rest of this search.
                     FoundNewArticles = true;

@@ -166,7 +166,7 @@ namespace NntpApp.nntp.chat
         /// </summary>
         private Entry Get(String username, bool create)
         {
-            Entry entry = (Entry)usernameToMessages[username];
+            Entry entry = usernameToMessages[username];
             if (entry == null)
             {
                 if (create)
@@ -195,7 +195,7 @@ namespace NntpApp.nntp.chat
                     {
                         foreach (string username in new List<string>(usernameToMessages.Keys))
                         {
-                            Entry entry = (Entry)usernameToMessages[username];
+                            Entry entry = usernameToMessages[username];
                             if (entry != null)
                             {
                                 if ((DateTime.Now - entry.LastAccessed).TotalMinutes > 60)

@@ -135,8 +135,7 @@ namespace NntpApp.nntp.server
         // Nothing is sent.
         Socket s = SocketFactory.Instance.Connect(server, port,
           false, 5, false, null, SSLFlagsEnum.None);
-        System.IO.Stream str = s.GetStream();
-        str.Close();
+        s.GetStream().Close();
         s.Close();
 
         AddMsg(ErrorType.Success, resources["success_connectiontest", server, port]);

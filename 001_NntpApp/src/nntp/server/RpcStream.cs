@@ -169,7 +169,7 @@ namespace NntpApp.nntp.server
 			if (cached) 
 			{
 				int id = GetInt();
-				string s = (string)idToString[id];
+				string s = idToString[id];
 				if (s == null) throw new Exception("Internal error (string compression)");
 				return s;
 			}

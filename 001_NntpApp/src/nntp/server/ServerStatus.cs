@@ -199,10 +199,9 @@ namespace NntpApp.nntp.server {
                     } else if (timeLeft < 60 * 60) {
                         stats.TimeLeftText = Plural(timeLeft / 60, "time_min", "time_mins");
                     } else {
-                        string s = resources["time_min_short"];
                         // Hours, then the minutes that remain. For example, 3720 s gives 1 hour, 2
                         // min.
-                        stats.TimeLeftText = Plural(timeLeft / 60 / 60, "time_hour", "time_hours") + ", " + (timeLeft / 60 % 60) + " " + s;
+                        stats.TimeLeftText = Plural(timeLeft / 60 / 60, "time_hour", "time_hours") + ", " + (timeLeft / 60 % 60) + " " + resources["time_min_short"];
                     }
                 } else {
                     stats.TimeLeftText = null;

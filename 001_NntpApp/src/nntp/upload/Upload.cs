@@ -287,7 +287,7 @@ namespace NntpApp.nntp.upload
 		{
 			if (AvgRating < 0)
 			{
-				return (int)1000 + NumComments;
+				return 1000 + NumComments;
 			}
 			else if (AvgRating < 45)
 			{

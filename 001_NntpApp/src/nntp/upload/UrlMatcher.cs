@@ -47,9 +47,8 @@ namespace NntpApp.nntp.upload
                 return false;
             }
 
-            bool res = test.Length > 0 && match.Length > 0
+            return test.Length > 0 && match.Length > 0
                 && test[0] == match[0] && MatchesSub(test.Substring(1), match.Substring(1));
-            return res;
         }
 
         private static List<string> SplitUrl(string url)

@@ -50,14 +50,12 @@ namespace NntpApp.nntp.verify
 		 */
 		private void CheckHeader(Stream stream)
 		{
-			char ch;
 			// The file must start with these eight bytes; any other byte, or end of stream (-1),
 			// throws.
 			string correctHeader = "PAR\0\0\0\0\0";
 			foreach (char expectedChar in correctHeader)
 			{
-				ch = expectedChar;
-				if (stream.ReadByte() != ch)
+				if (stream.ReadByte() != expectedChar)
 				{
 					throw new Exception("Invalid Header");
 				}

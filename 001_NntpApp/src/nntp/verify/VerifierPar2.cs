@@ -60,8 +60,7 @@ namespace NntpApp.nntp.verify
 			string magic = "PAR2\0PKT";
 			for (int i = 0; i < magic.Length; i++)
 			{
-				char c = magic[i];
-				if (stream.ReadByte() != (int)c)
+				if (stream.ReadByte() != magic[i])
 				{
 					return null;
 				}
