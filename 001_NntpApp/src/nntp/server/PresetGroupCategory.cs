@@ -163,15 +163,15 @@ namespace NntpApp.nntp.server {
             if (category == BinaryGerman || category == TextGerman) {
                 // Each language category matches one fixed Settings.LanguageID. BinaryGerman and
                 // TextGerman both match 0.
-                return Settings.LanguageID != 0;
+                return Settings.LanguageID != Settings.LanguageID_German;
             } else if (category == BinaryFrench) {
-                return Settings.LanguageID != 2;
+                return Settings.LanguageID != Settings.LanguageID_French;
             } else if (category == BinaryDutch) {
-                return Settings.LanguageID != 4;
+                return Settings.LanguageID != Settings.LanguageID_Dutch;
             } else if (category == BinaryItalian) {
-                return Settings.LanguageID != 8;
+                return Settings.LanguageID != Settings.LanguageID_Italian;
             } else if (category == BinarySpanish) {
-                return Settings.LanguageID != 3;
+                return Settings.LanguageID != Settings.LanguageID_Spanish;
             }
 
             // Categories that are not language categories are never treated as a different

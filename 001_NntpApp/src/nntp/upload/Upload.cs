@@ -122,7 +122,7 @@ namespace NntpApp.nntp.upload
 			}
 			else
 			{
-				return resources.Get("REJECTED." + code, "");
+				return resources.Get(StateRejected + "." + code, "");
 			}
 		}
 

@@ -36,7 +36,7 @@ namespace NntpApp.nntp.verify
 					{
 						break;
 					}
-					if (packet.Type.Equals("PAR 2.0\0FileDesc"))
+					if (packet.Type.Equals(VerifierPar2.Packet.Type_FileDescription))
 					{
 						VerifyFileInfo verifyFileInfo = this.ReadFileInfo(stream, packet);
 						if (verifyFileInfo != null)
@@ -78,8 +78,8 @@ namespace NntpApp.nntp.verify
 				stringBuilder.Append((char)stream.ReadByte());
 			}
 			packet.Type = stringBuilder.ToString();
-			packet.OffsetData = offset + 64L;
-			packet.LengthData = packet.Length - 64L;
+			packet.OffsetData = offset + LengthHeader;
+			packet.LengthData = packet.Length - LengthHeader;
 			// The next packet begins at offset plus the declared length, at least the header.
 			offset += packet.Length;
 			return packet;

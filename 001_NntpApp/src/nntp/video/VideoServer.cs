@@ -56,7 +56,7 @@ namespace NntpApp.nntp.video
 				this.stateChanged -= value;
 			}
 		}
-		private int port = 42000;
+		private int port = PortRangeStart;
 		private VideoServer()
 		{
 		}
