@@ -125,8 +125,9 @@ namespace NntpApp.nntp.autodl
                 // Sort a copy so the article list stored on the filegroup keeps its order.
                 articles = new List<Article>(articles);
                 articles.Sort(new Article.SortSize());
-                // Reversing the ascending size sort gives largest first, so the first par fetched
-                // is the biggest one that passes the size check.
+                // Article.SortSize sorts largest first, so the reversed list starts with the
+                // smallest par file; the loop below stops at the first that no longer fits, since
+                // every later one is at least as large.
                 articles.Reverse();
 
                 // Budget for par downloads per filegroup, in bytes. Each downloaded par article is

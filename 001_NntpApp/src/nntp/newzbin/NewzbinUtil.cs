@@ -54,7 +54,7 @@ namespace NntpApp.nntp.newzbin {
 					newsgroup = file.Groups[0];
 				}
 				ArticleMultipart aMulti = new ArticleMultipart();
-				// The size stays 0 here and is presumably accumulated as parts are added.
+				// The size starts at 0; ArticleMultipart.Add adds up the part sizes.
 				aMulti.Size = 0;
 				aMulti.Subject = CleanupArticleSubject.Filter(file.Subject);
 				aMulti.TotalParts = file.Segments.Count;

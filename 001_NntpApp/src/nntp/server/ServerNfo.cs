@@ -12,7 +12,7 @@ namespace NntpApp.nntp.server
     public static class ServerNfo
     {
         /// <summary>
-        /// A resource handle named "Nfo"; it is not used by the code shown.
+        /// Resource section "Nfo" (currently unused).
         /// </summary>
         private static XResource resources = new XResource("Nfo");
 
