@@ -60,27 +60,27 @@ namespace NntpApp.web {
         SendNotFound(res);
         return;
       }
-      string result = "";
+      string threadName = "";
 
-      string nextViewer = "";
+      string threadID = "";
       
       // article with file
-      string insDownloadFile = article.DownloadFile;
+      string downloadFile = article.DownloadFile;
       // A file that has already been downloaded is served from disk, or shown inline unless the dl
       // parameter is present.
-      if (insDownloadFile != null) {
-        ViewHandler viewHandler = GetViewHandler(Path.GetFileName(insDownloadFile));
+      if (downloadFile != null) {
+        ViewHandler viewHandler = GetViewHandler(Path.GetFileName(downloadFile));
         if (viewHandler == null) {
           SendNotFound(res);
           return;
         }
 
         if (!download) {
-          if (SendInline(req, res, viewHandler, downloadLink, insDownloadFile, null)) {
+          if (SendInline(req, res, viewHandler, downloadLink, downloadFile, null)) {
             return;
           }
         }
-        SendFile(req, res, viewHandler.ContentType, insDownloadFile, viewHandler.SetContentDisposition);
+        SendFile(req, res, viewHandler.ContentType, downloadFile, viewHandler.SetContentDisposition);
         return;
       }
 
@@ -103,7 +103,7 @@ namespace NntpApp.web {
         return;
       }
 
-      string path = NntpUtil.GetDownloadPath(article, article.Newsgroup, decoder.FileName, result);
+      string path = NntpUtil.GetDownloadPath(article, article.Newsgroup, decoder.FileName, threadName);
       // A full decode is needed for single-part articles, and for inline viewers that read a
       // finished file. Streaming types skip it and are streamed below.
       if (article.CountParts() == 1 || (!download && (handler.View != null && !handler.Streaming))) {
@@ -126,7 +126,7 @@ namespace NntpApp.web {
       if (handler.SetContentDisposition) {
         res.Header["Content-Disposition"] = "attachment; filename=\"" + Path.GetFileName(decoder.FileName) + "\"";
       }
-      FileStreamTask task = new FileStreamTask(article.Newsgroup, result, nextViewer, article, res);
+      FileStreamTask task = new FileStreamTask(article.Newsgroup, threadName, threadID, article, res);
       task.ContentType = handler.ContentType;
       task.Run();
     }

@@ -54,7 +54,7 @@ namespace NntpApp.par
 		/// </summary>
 		public void Print() 
 		{
-			StringBuilder j = new StringBuilder();
+			StringBuilder sb = new StringBuilder();
 			for (int i = 0; i < Height; i++) 
 			{
 				for (int a = 0; a < Width; a++) 
@@ -62,11 +62,11 @@ namespace NntpApp.par
 					ushort v = Get(i, a);
 					if (v != 0) 
 					{
-						j.Append("m.Set("+i+","+a+",  (ushort) " + v + ");\r\n");
+						sb.Append("m.Set("+i+","+a+",  (ushort) " + v + ");\r\n");
 					}
 				}
 			}
-			FileUtil.SaveStringToFile(j.ToString(), "c:\\matrix.txt");
+			FileUtil.SaveStringToFile(sb.ToString(), "c:\\matrix.txt");
 		}
 
 		public bool IsSquare 

@@ -525,22 +525,22 @@ namespace NntpApp.util
         return false;
       }
 
-      int n1 = 0;
-      int n2 = 0;
+      int eroticCount = 0;
+      int otherCount = 0;
       foreach (string ng in category.Newsgroups)
       {
         if (IsEroticNewsgroup(ng))
         {
-          n1++;
+          eroticCount++;
         }
         else
         {
-          n2++;
+          otherCount++;
         }
       }
       // True only when strictly more than half of the listed groups are flagged; a tie counts as
       // not mainly.
-      return n1 > 0 && n1 > n2;
+      return eroticCount > 0 && eroticCount > otherCount;
     }
 
     public static List<string> RemoveEroticFiles(List<string> files)
@@ -553,7 +553,7 @@ namespace NntpApp.util
       List<string> newList = new List<string>(files.Count);
       foreach (string file in files)
       {
-        bool torrent = false;
+        bool erotic = false;
         const string alt = @"alt.";
         // Only the first "alt." in the path is examined. Each directory separator after it ends a
         // candidate group name, so for "x/alt.a.b/c" the name "alt.a.b" is tested.
@@ -566,13 +566,13 @@ namespace NntpApp.util
             {
               if (IsEroticNewsgroup(file.Substring(idx, i - idx)))
               {
-                torrent = true;
+                erotic = true;
                 break;
               }
             }
           }
         }
-        if (!torrent)
+        if (!erotic)
         {
           newList.Add(file);
         }

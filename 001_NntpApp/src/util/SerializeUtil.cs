@@ -18,9 +18,9 @@ namespace NntpApp.util
 
 			try
 			{
-				string temppath	= FileNameUtil.GetFolder(path);
-				if (Directory.Exists(temppath) == false)
-					Directory.CreateDirectory(temppath);
+				string folder	= FileNameUtil.GetFolder(path);
+				if (Directory.Exists(folder) == false)
+					Directory.CreateDirectory(folder);
 
 				// FileMode.Create truncates an existing file, so a save that fails part way leaves
 				// a partial file. Load then falls back to the ".bak" copy.

@@ -40,12 +40,12 @@ namespace NntpApp.util
 			byte[] array = new byte[16384];
 			while (true)
 			{
-				int num = streamIn.Read(array, 0, array.Length);
-				if (num <= 0)
+				int read = streamIn.Read(array, 0, array.Length);
+				if (read <= 0)
 				{
 					break;
 				}
-				streamOut.Write(array, 0, num);
+				streamOut.Write(array, 0, read);
 			}
 		}
 		/// <summary>
@@ -54,20 +54,20 @@ namespace NntpApp.util
 		/// </summary>
 		public static long Copy(Stream streamIn, Stream streamOut, long bytes)
 		{
-			long num = 0L;
+			long total = 0L;
 			byte[] array = new byte[16384];
 			while (bytes > 0L)
 			{
-				int num2 = streamIn.Read(array, 0, (int)Math.Min(bytes, (long)array.Length));
-				if (num2 <= 0)
+				int read = streamIn.Read(array, 0, (int)Math.Min(bytes, (long)array.Length));
+				if (read <= 0)
 				{
 					break;
 				}
-				streamOut.Write(array, 0, num2);
-				num += (long)num2;
-				bytes -= (long)num2;
+				streamOut.Write(array, 0, read);
+				total += (long)read;
+				bytes -= (long)read;
 			}
-			return num;
+			return total;
 		}
 		/// <summary>
 		/// For cleanup paths: a null stream and exceptions on close are both ignored.
@@ -91,19 +91,19 @@ namespace NntpApp.util
 		/// </summary>
 		public static int ReadFully(Stream stream, byte[] buf, int off, int len)
 		{
-			int num = 0;
+			int total = 0;
 			while (len > 0)
 			{
-				int num2 = stream.Read(buf, off, len);
-				if (num2 <= 0)
+				int read = stream.Read(buf, off, len);
+				if (read <= 0)
 				{
 					break;
 				}
-				off += num2;
-				len -= num2;
-				num += num2;
+				off += read;
+				len -= read;
+				total += read;
 			}
-			return num;
+			return total;
 		}
 	}
 }

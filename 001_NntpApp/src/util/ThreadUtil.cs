@@ -99,14 +99,14 @@ public static class ThreadUtil {
 					AppLog.Log("Stopping thread: " + x.Name);
 
 					try {
-						ThreadStop y = null;
+						ThreadStop stop = null;
 						lock (threadList) {
 							if (threadStopFunction.ContainsKey(x)) {
-								y = threadStopFunction[x];
+								stop = threadStopFunction[x];
 							}
 						}
-						if (y != null) {
-							y();
+						if (stop != null) {
+							stop();
 						}
 					} catch {
 					}

@@ -87,7 +87,7 @@ namespace NntpApp.util
 			{
 				// Each byte is tested on its own, so multi-byte UTF-8 sequences are always escaped
 				// byte by byte, e.g. a space becomes "%20".
-				if (IsUrlSave((char)b))
+				if (IsUrlSafe((char)b))
 				{
 					result.Append((char)b);
 				}
@@ -101,7 +101,7 @@ namespace NntpApp.util
 			return result.ToString();
 		}
 
-		private static bool IsUrlSave(char ch)
+		private static bool IsUrlSafe(char ch)
 		{
 			if (ch >= '0' && ch <= '9')
 			{

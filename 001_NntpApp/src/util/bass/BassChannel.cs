@@ -51,8 +51,8 @@ namespace NntpApp.util.bass
 		}
 		public TimeSpan GetLength()
 		{
-			long pos = Bass.ChannelGetLength(this);
-			return TimeSpan.FromSeconds(Bass.ChannelBytesToSeconds(this, pos));
+			long length = Bass.ChannelGetLength(this);
+			return TimeSpan.FromSeconds(Bass.ChannelBytesToSeconds(this, length));
 		}
 		public BassActive IsActive()
 		{
