@@ -287,7 +287,7 @@ namespace NntpApp.web
 			// The key holds view, group, offset and count, so each page of each view is cached
 			// separately.
 			string key = "newsgroup_filegroups:" + view + ":" + newsgroup + ":" + offset + ":" + count;
-			RpcClient.GroupThreadsResult result = WebCache.Instance.Get<RpcClient.GroupThreadsResult>(key, delegate
+			return WebCache.Instance.Get<RpcClient.GroupThreadsResult>(key, delegate
 			{
 				using (RpcClient rpc = new RpcClient(RpcClient.ServerType.NA3))
 				{
@@ -298,7 +298,6 @@ namespace NntpApp.web
 					return r;
 				}
 			});
-			return result;
 		}
 
 		private RpcClient.GroupThreadsResult GetFilegroupsVirtual(Newsgroup virtualNewsgroup, string view, int offset, int count)
@@ -317,7 +316,7 @@ namespace NntpApp.web
 			string key = "newsgroup_filegroups_v:" + view + ":" + virtualNewsgroup.Name + ":" + GetNewsgroupListHash(newsgroups) + ":" + offset + ":" + count;
 			bool sortDate = view == ViewNewFilegroups;
 
-			RpcClient.GroupThreadsResult result = WebCache.Instance.Get<RpcClient.GroupThreadsResult>(key, delegate
+			return WebCache.Instance.Get<RpcClient.GroupThreadsResult>(key, delegate
 			{
 				List<string> groupIDs = new List<string>();
 				foreach (Newsgroup ng in newsgroups)
@@ -332,7 +331,6 @@ namespace NntpApp.web
 					return r;
 				}
 			});
-			return result;
 		}
 
 		/// <summary>
@@ -352,9 +350,7 @@ namespace NntpApp.web
 				sb.Append(n.Name);
 				sb.Append('.');
 			}
-			string s = sb.ToString();
-
-			return h ^ s.GetHashCode();
+			return h ^ sb.ToString().GetHashCode();
 		}
 
 		private WebElement GetImages(WebContext ctx)
@@ -463,7 +459,7 @@ namespace NntpApp.web
 		public static ThumbnailResults GetThumbnails(string newsgroup, int date, int offset, int count)
 		{
 			string key = "newsgroup_thumbs:" + newsgroup + ":" + date + ":" + offset + ":" + count;
-			ThumbnailResults result = WebCache.Instance.Get<ThumbnailResults>(key, delegate
+			return WebCache.Instance.Get<ThumbnailResults>(key, delegate
 			{
 				ThumbnailResults results = new ThumbnailResults();
 
@@ -487,7 +483,6 @@ namespace NntpApp.web
 				return results;
 			}
 			);
-			return result;
 		}
 
 		public static ThumbnailResults GetThumbnailsVirtual(Newsgroup virtualNewsgroup, int date, int offset, int count)
@@ -504,9 +499,7 @@ namespace NntpApp.web
 
 			string key = "newsgroup_thumbs_v:" + virtualNewsgroup.Name + ":" + GetNewsgroupListHash(newsgroups) + ":" + date + ":" + offset + ":" + count;
 
-			ThumbnailResults result =
-
-				WebCache.Instance.Get<ThumbnailResults>(key, delegate
+			return WebCache.Instance.Get<ThumbnailResults>(key, delegate
 				{
 					ThumbnailResults results = new ThumbnailResults();
 
@@ -533,7 +526,6 @@ namespace NntpApp.web
 					return results;
 				}
 				);
-			return result;
 		}
 
 
@@ -572,7 +564,7 @@ namespace NntpApp.web
 		private FilesResult GetFiles(string newsgroup, int offset, int count)
 		{
 			string key = "newsgroup_files:" + newsgroup + ":" + offset + ":" + count;
-			FilesResult filesResult = WebCache.Instance.Get<FilesResult>(key, delegate
+			return WebCache.Instance.Get<FilesResult>(key, delegate
 			{
 				using (RpcClient rpc = new RpcClient(RpcClient.ServerType.NA3))
 				{
@@ -583,7 +575,6 @@ namespace NntpApp.web
 				}
 			}
 			);
-			return filesResult;
 		}
 	}
 }

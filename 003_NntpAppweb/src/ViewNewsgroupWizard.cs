@@ -48,8 +48,7 @@ namespace NntpApp.web
 		}
 		private WebElement GetCategoryList(WebContext ctx)
 		{
-			WebElement e = new CategoryList();
-			return e;
+			return new CategoryList();
 		}
 
 		class CategoryList : WebElement
@@ -66,9 +65,7 @@ namespace NntpApp.web
 					if (!PresetGroupCategory.IsDifferentLanguageCategory(cat)) {
 						ctx.Set("icon", GetIconForCategory(cat));
 						ctx.Set("name", ctx.GetResource("Newsgroup Wizard", "top10") + " " + cat.Name);
-						// The ID is cast to long before it is stored in the context for the
-						// template.
-						ctx.Set("id", (long)cat.ID);
+						ctx.Set("id", cat.ID);
 
 						item.Print(ctx);
 					}

@@ -45,7 +45,7 @@ namespace NntpApp.par
 		{
 			MD5Hash other = (obj as MD5Hash);
 			// Comparing the cached hashes first gives a cheap reject before the byte loop.
-			if (other == (MD5Hash)null || other.GetHashCode() != GetHashCode())
+			if (other == null || other.GetHashCode() != GetHashCode())
 			{
 				return false;
 			}

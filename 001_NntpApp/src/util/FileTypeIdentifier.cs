@@ -35,7 +35,7 @@ public class FileTypeIdentifier {
 		}
 		// BMP is matched on two bytes only, after the four-byte checks, so a longer signature wins
 		// first.
-		if (header[0] == (byte)'B' && header[1] == (byte) 'M') {
+		if (header[0] == 'B' && header[1] == 'M') {
 			return FileType.Bmp;
 		}
 		return FileType.Unknown;

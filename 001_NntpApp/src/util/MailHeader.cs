@@ -105,7 +105,7 @@ namespace NntpApp.util
 			else
 			{
 				// With several values, only the first one added is returned.
-				return (string)((List<string>)val)[0];
+				return ((List<string>)val)[0];
 			}
 		}
 

@@ -231,8 +231,7 @@ namespace NntpApp.util
 		}
 		public static string GetProgramVariantDescription(ProgramVariant variant)
 		{
-			ProgramVariant programVariant = variant;
-			switch (programVariant)
+			switch (variant)
 			{
 			case ProgramVariant.Windows:
 			{

@@ -111,8 +111,7 @@ public class QGram {
 				++i2;
 			}
 		}
-		int size = (int) (and*weightEquals - xor);
-		return size;
+		return (int) (and*weightEquals - xor);
 	}
 }
 }

@@ -58,14 +58,14 @@ namespace NntpApp.util
 			byte[] array = new byte[16384];
 			while (bytes > 0L)
 			{
-				int read = streamIn.Read(array, 0, (int)Math.Min(bytes, (long)array.Length));
+				int read = streamIn.Read(array, 0, (int)Math.Min(bytes, array.Length));
 				if (read <= 0)
 				{
 					break;
 				}
 				streamOut.Write(array, 0, read);
-				total += (long)read;
-				bytes -= (long)read;
+				total += read;
+				bytes -= read;
 			}
 			return total;
 		}

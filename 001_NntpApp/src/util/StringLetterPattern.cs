@@ -16,8 +16,7 @@ namespace NntpApp.util
 				return str;
 			}
 			StringBuilder stringBuilder = new StringBuilder();
-			char[] charArray = str.ToCharArray();
-			char[] array = charArray;
+			char[] array = str.ToCharArray();
 			for (int i = 0; i < array.Length; i++)
 			{
 				char c = array[i];

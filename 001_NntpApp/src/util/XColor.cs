@@ -58,7 +58,7 @@ namespace NntpApp.util {
 		/// Packs the four channels into one int, so equal colours always give equal hash codes.
 		/// </summary>
 		public override int GetHashCode() {
-			return (int)r + ((int)g << 8) + ((int)b << 16) + ((int)a << 24);
+			return r + (g << 8) + (b << 16) + (a << 24);
 		}
 
 		private static bool InternalAreEqual(XColor a, XColor b) {
@@ -85,9 +85,9 @@ namespace NntpApp.util {
 		/// </summary>
 		public static int EncodeChatColor(XColor color) {
 			return
-				((int)color.R & 0x000000ff) |
-				(((int)color.G & 0x000000ff) << 8) |
-				(((int)color.B & 0x000000ff) << 16);
+				(color.R & 0x000000ff) |
+				((color.G & 0x000000ff) << 8) |
+				((color.B & 0x000000ff) << 16);
 		}
 	}
 }

@@ -93,7 +93,7 @@ namespace NntpApp.util.bass
             try
             {
                 // For example, 75 becomes 0.75.
-                Bass.SetVolume((float)this.volume * 0.01f);
+                Bass.SetVolume(this.volume * 0.01f);
             }
             catch
             {
