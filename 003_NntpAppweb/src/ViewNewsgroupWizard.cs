@@ -81,46 +81,46 @@ namespace NntpApp.web
 		private static string GetIconForCategory(PresetGroupCategory cat)
 		{
 			if (object.ReferenceEquals(cat, PresetGroupCategory.BinaryBooks))
-				return "nw_b_books.gif";
+				return WebImages.NewsgroupBBooks;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.BinaryEroticImage))
-				return "nw_b_xxximages.gif";
+				return WebImages.NewsgroupBXXXImages;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.BinaryEroticVideo))
-				return "nw_b_xxxmovies.gif";
+				return WebImages.NewsgroupBXXXMovies;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.BinaryGames))
-				return "nw_b_games.gif";
+				return WebImages.NewsgroupBGames;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.BinaryGerman))
-				return "nw_b_german.gif";
+				return WebImages.NewsgroupBGerman;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.BinaryFrench))
-				return "nw_b_french.gif";
+				return WebImages.NewsgroupBFrench;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.BinaryDutch))
-				return "nw_b_dutch.gif";
+				return WebImages.NewsgroupBDutch;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.BinaryItalian))
-				return "nw_b_italian.gif";
+				return WebImages.NewsgroupBItalian;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.BinarySpanish))
-				return "nw_b_spanish.gif";
+				return WebImages.NewsgroupBSpanish;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.BinaryMusic))
-				return "nw_b_music.gif";
+				return WebImages.NewsgroupBMusic;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.BinarySoftware))
-				return "nw_b_software.gif";
+				return WebImages.NewsgroupBSoftware;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.BinaryVideos))
-				return "nw_b_movies.gif";
+				return WebImages.NewsgroupBMovies;
 
 			if (object.ReferenceEquals(cat, PresetGroupCategory.TextBusiness))
-				return "nw_t_economy2.gif";
+				return WebImages.NewsgroupTEconomy;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.TextComputer))
-				return "nw_t_computer2.gif";
+				return WebImages.NewsgroupTComputer;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.TextCulture))
-				return "nw_t_culture.gif";
+				return WebImages.NewsgroupTCulture;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.TextGerman))
-				return "nw_t_german.gif";
+				return WebImages.NewsgroupTGerman;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.TextPolitics))
-				return "nw_t_politics.gif";
+				return WebImages.NewsgroupTPolitics;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.TextRecreation))
-				return "nw_t_recreation.gif";
+				return WebImages.NewsgroupTRecreation;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.TextScience))
-				return "nw_t_science2.gif";
+				return WebImages.NewsgroupTScience;
 			if (object.ReferenceEquals(cat, PresetGroupCategory.TextSports))
-				return "nw_t_sports2.gif";
+				return WebImages.NewsgroupTSports;
 
 			return null;
 		}

@@ -137,19 +137,19 @@ namespace NntpApp.web
 		{
 			DownloadState state = task.State;
 			if (task.Pause) {
-				return "pause_small.gif";
+				return WebImages.PauseSmall;
 			}
 			if (state == DownloadState.Incomplete) {
-				return "incomplete3.gif";
+				return WebImages.Incomplete;
 			}
 			if (state == DownloadState.Requested || state == DownloadState.Started || state == DownloadState.Downloading) {
-				return "requested2.gif";
+				return WebImages.Requested;
 			}
 			if (state == DownloadState.Complete) {
-				return "folder.gif";
+				return WebImages.Folder;
 			}
 			if (state == DownloadState.Searching || state == DownloadState.Error || state == DownloadState.Unknown) {
-				return "search_small.gif";
+				return WebImages.SearchSmall;
 			}
 			// Returns null for any state not listed above, e.g. a paused flag takes precedence
 			// over every state.

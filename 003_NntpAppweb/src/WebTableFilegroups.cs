@@ -52,7 +52,7 @@ namespace NntpApp.web
 			    delegate(NntpApp.nntp.Filegroup fg) {
 				// Only groups flagged IsNfo get the info link; all others get an empty cell.
 				if (fg.IsNfo) {
-				    return "<a href=\"/filegroup/" + fg.FilegroupID + "?view=info\">" + WebUtil.Image("comment.gif") + "</a>";
+				    return "<a href=\"/filegroup/" + fg.FilegroupID + "?view=info\">" + WebUtil.Image(WebImages.Info) + "</a>";
 				}
 				return "";
 			    }

@@ -36,7 +36,7 @@ namespace NntpApp.web
                 int width = NntpUtil.GetNewsgroupSize(ng) * 75 / 100;
                 // The image path uses the current theme's ID, matching the "/res/{id}/" scheme of
                 // ResourceServlet.
-                return "<img src=\"/res/" + WebTheme.Current.ID + "/progressbar.png\" width=\"" + width + "\" height=\"12\">";
+                return "<img src=\"" + ResourceServlet.PathPrefix + WebTheme.Current.ID + "/progressbar.png\" width=\"" + width + "\" height=\"12\">";
             });
 
             base.Print(ctx);

@@ -18,8 +18,8 @@ namespace NntpApp.web
             AddColumnCheckbox("", delegate(Task task) { return task.ID.ToString(); });
             AddColumnImage("", "20px", delegate(Task task)
             {
-                return task.Canceled ? "delete2.gif" :
-                    (task.Paused ? "pause_small.gif" : WebImages.Get(task.GetIcon()));
+                return task.Canceled ? WebImages.Delete :
+                    (task.Paused ? WebImages.PauseSmall : WebImages.Get(task.GetIcon()));
             });
             AddColumn(GetRes(ctx, "col_queue"), delegate(Task task)
             {

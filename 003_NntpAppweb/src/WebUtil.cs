@@ -18,14 +18,14 @@ namespace NntpApp.web {
       if (StringUtil.IsEmpty(imgFile)) {
         return "";
       }
-      return "<img src=\"/res/" + WebTheme.Current.ID + "/" + imgFile + "\" border=\"0\"/>";
+      return "<img src=\"" + ResourceServlet.PathPrefix + WebTheme.Current.ID + "/" + imgFile + "\" border=\"0\"/>";
     }
 
     public static string Image(string imgFile, string altText) {
       if (StringUtil.IsEmpty(imgFile)) {
         return "";
       }
-      return "<img src=\"/res/" + WebTheme.Current.ID + "/" + imgFile + "\" alt=\"" + HttpUtil.Escape(altText) + "\" title=\"" + HttpUtil.Escape(altText) + "\" border=\"0\"/>";
+      return "<img src=\"" + ResourceServlet.PathPrefix + WebTheme.Current.ID + "/" + imgFile + "\" alt=\"" + HttpUtil.Escape(altText) + "\" title=\"" + HttpUtil.Escape(altText) + "\" border=\"0\"/>";
     }
 
     public static string Link(string link, string txt) {

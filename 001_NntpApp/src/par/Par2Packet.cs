@@ -27,14 +27,14 @@ namespace NntpApp.par
 		{
 			get
 			{
-				return this.Length - 64L;
+				return this.Length - LengthHeader;
 			}
 		}
 		public long OffsetBody
 		{
 			get
 			{
-				return this.Offset + 64L;
+				return this.Offset + LengthHeader;
 			}
 		}
 		public long OffsetEnd
@@ -57,23 +57,23 @@ namespace NntpApp.par
 		/// </summary>
 		public static Par2Packet New(string packetType)
 		{
-			if (packetType == "PAR 2.0\0FileDesc")
+			if (packetType == TypeFileDescription)
 			{
 				return new Par2PktFileDescription();
 			}
-			if (packetType == "PAR 2.0\0Main\0\0\0\0")
+			if (packetType == TypeMain)
 			{
 				return new Par2PktMain();
 			}
-			if (packetType == "PAR 2.0\0IFSC\0\0\0\0")
+			if (packetType == TypeIFSC)
 			{
 				return new Par2PktIFSC();
 			}
-			if (packetType == "PAR 2.0\0RecvSlic")
+			if (packetType == TypeRecoverySlice)
 			{
 				return new Par2PktRecoverySlice();
 			}
-			if (packetType == "PAR 2.0\0Creator\0")
+			if (packetType == TypeCreator)
 			{
 				return new Par2PktCreator();
 			}

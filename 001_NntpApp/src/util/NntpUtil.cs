@@ -1007,7 +1007,7 @@ namespace NntpApp.util
     public static XTextStyle FormatSizeStyle(long size)
     {
       XTextStyle style = new XTextStyle();
-      style.Align = 1;
+      style.Align = XTextStyle.Alignment.Center;
 
       long k = size / SizeFactor;
       if (k == 0 && size > 0)
