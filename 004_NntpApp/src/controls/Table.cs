@@ -946,7 +946,7 @@ namespace NntpApp.controls
 				ControlPaint.DrawFocusRectangle(g, row);
 		}
 
-		private void PaintCell(Graphics g, Column column, T item, Rectangle cell, Color selectedColor, bool selected)
+		private void PaintCell(Graphics g, Column column, T item, Rectangle cell, Color textColor, bool selected)
 		{
 			int x = cell.Left;
 			foreach (ImageElement element in column.images)
@@ -964,7 +964,7 @@ namespace NntpApp.controls
 				Rectangle r = new Rectangle(x + 2, cell.Top, cell.Right - x - 4, cell.Height);
 				if (style.Progress >= 0)
 					PaintProgress(g, r, style.Progress);
-				Color color = selected || style.Color == XColor.Black ? selectedColor : WinUtil.ToColor(style.Color);
+				Color color = selected || style.Color == XColor.Black ? textColor : WinUtil.ToColor(style.Color);
 				x += PaintText(g, style, r, color) + 4;
 			}
 		}

@@ -263,7 +263,7 @@ namespace NntpApp.forms
       bool hasPars = false;
 
       int count = 0;
-      int countAll = 0;
+      int imageCount = 0;
       long size = 0;
       long totalSize = 0;
 
@@ -287,11 +287,11 @@ namespace NntpApp.forms
 
         // Image testing stops once three image-like articles are found, because the slideshow only
         // needs to know whether there are at least three.
-        if (countAll < 3)
+        if (imageCount < 3)
         {
           if (NntpUtil.IsMaybeImageMessageRelaxed(article))
           {
-            countAll++;
+            imageCount++;
           }
         }
 
@@ -306,7 +306,7 @@ namespace NntpApp.forms
 
       // The slideshow needs at least three image-like articles among all articles, not just the
       // selected ones.
-      slideshowVisible = countAll >= 3;
+      slideshowVisible = imageCount >= 3;
 
       string info = "";
 

@@ -175,8 +175,8 @@ namespace NntpApp.forms
 			this.imageButtonStop.IsActive = info.IsStopped;
 
 			this.labelTitle.Text = info.Audio.GetTitle();
-			TimeSpan timeLeft = TimeSpan.Zero;
-			TimeSpan timeRight = TimeSpan.Zero;
+			TimeSpan elapsed = TimeSpan.Zero;
+			TimeSpan remaining = TimeSpan.Zero;
 
 			// Tracks shorter than one second get ratio 0, which also avoids dividing by a zero
 			// length.
@@ -209,23 +209,23 @@ namespace NntpApp.forms
 
 			// Clamp the elapsed time to 0..Length so that both labels stay non-negative and add up
 			// to the length.
-			timeLeft = info.Position;
-			if (timeLeft < TimeSpan.Zero)
+			elapsed = info.Position;
+			if (elapsed < TimeSpan.Zero)
 			{
-				timeLeft = TimeSpan.Zero;
+				elapsed = TimeSpan.Zero;
 			}
-			else if (timeLeft > info.Length)
+			else if (elapsed > info.Length)
 			{
-				timeLeft = info.Length;
+				elapsed = info.Length;
 			}
 
-			timeRight = info.Length - timeLeft;
-			if (timeRight < TimeSpan.Zero)
+			remaining = info.Length - elapsed;
+			if (remaining < TimeSpan.Zero)
 			{
-				timeRight = TimeSpan.Zero;
+				remaining = TimeSpan.Zero;
 			}
-			this.labelTimeLeft.Text = FormatTime(timeLeft);
-			this.labelTimeRight.Text = FormatTime(timeRight);
+			this.labelTimeLeft.Text = FormatTime(elapsed);
+			this.labelTimeRight.Text = FormatTime(remaining);
 		}
 
 		private static string FormatTime(TimeSpan time)

@@ -1479,20 +1479,19 @@ namespace NntpApp.forms
         {
             List<string> selectedFiles = this.GetSelectedFiles();
             bool one = selectedFiles.Count == 1;
-            // "many" means at least one file, so it is true whenever "one" is true.
-            bool many = selectedFiles.Count >= 1;
+            bool any = selectedFiles.Count >= 1;
             // When one file is selected, oneFile is that file. It is only used for checks that
             // also require "one".
-            string oneFile = many ? selectedFiles[0] : null;
+            string oneFile = any ? selectedFiles[0] : null;
 
-            this.miDeleteFile.Visible = many;
-            this.miMoveFile.Visible = many;
+            this.miDeleteFile.Visible = any;
+            this.miMoveFile.Visible = any;
             this.miExtractFile.Visible = PlatformSpecific.Instance.IsRarSupport && one && FileNameUtil.IsArchiveFile(oneFile);
             this.miPlay.Visible = CanPlayFiles(selectedFiles);
             this.miShowSeries.Visible = one;
             this.miOpenExternal.Visible = one && CanOpenExternalApp(oneFile);
             this.miSearchMore.Visible = one;
-            this.miPlaylist.Visible = many;
+            this.miPlaylist.Visible = any;
             this.miAutoDownload.Visible = one && Par2Util.IsParFile(oneFile);
             this.miRenameFile.Visible = one;
         }

@@ -936,7 +936,7 @@ namespace NntpApp.forms
 			{
 				return null;
 			}
-			var groups = new Dictionary<int, int>();
+			var countByCategoryId = new Dictionary<int, int>();
 			List<string> names = this.GetGroupsForCategory(cat);
 			if (names != null)
 			{
@@ -949,13 +949,13 @@ namespace NntpApp.forms
 					{
 						foreach (int id in group.CategoryIDs)
 						{
-							if (groups.ContainsKey(id))
+							if (countByCategoryId.ContainsKey(id))
 							{
-								groups[id] = groups[id] + 1;
+								countByCategoryId[id] = countByCategoryId[id] + 1;
 							}
 							else
 							{
-								groups[id] = 1;
+								countByCategoryId[id] = 1;
 							}
 						}
 					}
@@ -967,12 +967,12 @@ namespace NntpApp.forms
 			// count of zero means no group had IDs, and then null is returned.
 			int bestID = 0;
 			int bestCount = 0;
-			foreach(int id in groups.Keys)
+			foreach(int id in countByCategoryId.Keys)
 			{
-				if (groups[id] > bestCount)
+				if (countByCategoryId[id] > bestCount)
 				{
 					bestID = id;
-					bestCount = groups[id];
+					bestCount = countByCategoryId[id];
 				}
 			}
 
@@ -1086,13 +1086,13 @@ namespace NntpApp.forms
 			this.AddFilter("all_binary", new NewsgroupFilterAllBinary());
 			this.AddFilter("all_text", new NewsgroupFilterText());
 			string binDesc = resources["binary"];
-			bool erotic = AppConfig.Instance.GetFilterErotic();
+			bool filterErotic = AppConfig.Instance.GetFilterErotic();
 			this.AddFilter("empty", new NewsgroupFilterEmpty(""));
 			foreach (PresetGroupCategory cat in PresetGroupCategory.AllBinary)
 			{
 				if (!PresetGroupCategory.IsDifferentLanguageCategory(cat))
 				{
-					if (erotic)
+					if (filterErotic)
 					{
 						// When erotic groups are filtered out, their preset filters are left out
 						// of the combo box as well.
@@ -1166,13 +1166,13 @@ namespace NntpApp.forms
 		/// </summary>
 		private void ToggleNewsgroups(List<Newsgroup> newsgroups)
 		{
-			bool selectAll = true;
+			bool allSelected = true;
 			foreach (Newsgroup group in newsgroups)
 			{
 				if (!this.selected.Contains(group.Name))
-					selectAll = false;
+					allSelected = false;
 			}
-			bool sel = !selectAll;
+			bool sel = !allSelected;
 			if (sel)
 			{
 				foreach (Newsgroup group in newsgroups)

@@ -161,8 +161,8 @@ namespace NntpApp.forms
                                                                                               !(newsgroup is
                                                                                                 CategoryNewsgroup))
                                                                                           {
-                                                                                              SwitchToFiles();
-                                                                                              InitFiles();
+                                                                                              SwitchToArticles();
+                                                                                              InitArticles();
                                                                                           }
                                                                                           else
                                                                                               if (view == VIEW_THUMBS)
@@ -254,7 +254,7 @@ namespace NntpApp.forms
             SwitchTo(tabThumbs);
         }
 
-        private void SwitchToFiles()
+        private void SwitchToArticles()
         {
             SwitchTo(tabArticles);
         }
@@ -288,7 +288,7 @@ namespace NntpApp.forms
                 bool isCategory = newsgroup is CategoryNewsgroup;
                 // Categories never get the articles tab. If its presence does not match the
                 // category state, the tab set is rebuilt.
-                bool firstTab = !tabControl.TabPages.Contains(tabArticles);
+                bool articlesTabMissing = !tabControl.TabPages.Contains(tabArticles);
                 bool enableFileTab = !isCategory && newsgroup != null && newsgroup.NumFiles > 0;
                 // This requires a non-null newsgroup unless it is a category, because
                 // NumFileGroups is read directly.
@@ -326,7 +326,7 @@ namespace NntpApp.forms
 
                 // Pages are rebuilt only when the set of applicable tabs changed, so switching
                 // within the same set keeps the pages as they are.
-                if (enableThreadsTab != threadsTabActive || isCategory != firstTab
+                if (enableThreadsTab != threadsTabActive || isCategory != articlesTabMissing
                     || enableThumbnailTab != thumbTabActive || enableFileTab != fileTabActive ||
                     articleTabActive != enableArticlesTab)
                 {
@@ -371,7 +371,7 @@ namespace NntpApp.forms
                 // The tab shown can stand in for the one asked for: its own panel is opened too.
                 if (tabControl.TabPages.Contains(tab))
                 {
-                    if (tab == tabArticles) InitFiles();
+                    if (tab == tabArticles) InitArticles();
                     else if (tab == tabThumbs) InitThumbs();
                     else if (tab == tabThreads) InitThreads();
                     else if (tab == tabThreads2) InitThreads2();
@@ -619,7 +619,7 @@ namespace NntpApp.forms
         /// <summary>
         /// Each Init method opens its panel at most once per group. _Open resets the flags.
         /// </summary>
-        private void InitFiles()
+        private void InitArticles()
         {
             if (!initArticles)
             {
@@ -679,7 +679,7 @@ namespace NntpApp.forms
             // A tab picked by the user becomes the group's stored view for later opens.
             if (selected == tabArticles)
             {
-                DoInit(new System.Threading.ThreadStart(InitFiles));
+                DoInit(new System.Threading.ThreadStart(InitArticles));
                 SetPreferredView(newsgroup, VIEW_FILES);
                 groupContentPanel.TabSelected();
             }

@@ -421,11 +421,11 @@ namespace NntpApp.forms
       List<Newsgroup> groups = GetSelectedGroups();
       bool isFolder = (selectedGroup is CategoryNewsgroup) && (groups.Count == 1);
 
-      bool isForward = (!isFolder) && (selectedGroup != null) && (groups.Count == 1);
-      miCopyLink.Visible = isForward;
-      miOpenGroup.Visible = isForward ? true : isFolder;
+      bool isSingleGroup = (!isFolder) && (selectedGroup != null) && (groups.Count == 1);
+      miCopyLink.Visible = isSingleGroup;
+      miOpenGroup.Visible = isSingleGroup ? true : isFolder;
 
-      miRemoveNewsgroup.Visible = (isForward || (groups.Count >= 2));
+      miRemoveNewsgroup.Visible = (isSingleGroup || (groups.Count >= 2));
       miRemoveNewsgroup.Text = resources[groups.Count == 1 ? "miRemoveNewsgroup" : "miRemoveNewsgroups"];
     }
 

@@ -460,12 +460,12 @@ namespace NntpApp.forms
             try
             {
                 string s = this.GetSortKey(this.newsgroup.Name);
-                string a = NntpApp.nntp.AppConfig.Instance.GetString(s + ":sort");
+                string savedSort = NntpApp.nntp.AppConfig.Instance.GetString(s + ":sort");
                 // A group with no stored sort keeps the current sort, which is either the startup
                 // default or the last group's choice.
-                if (StringUtil.IsNotEmpty(a))
+                if (StringUtil.IsNotEmpty(savedSort))
                 {
-                    this.sort = a;
+                    this.sort = savedSort;
                     this.sortDown = NntpApp.nntp.AppConfig.Instance.GetBool(s + ":sortDown", true);
                 }
             }

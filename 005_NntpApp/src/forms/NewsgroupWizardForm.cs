@@ -550,20 +550,20 @@ namespace NntpApp.forms
 
             // Only categories that are ticked and were never edited are requested. Edited
             // categories keep the user's own selection.
-            List<int> inp = new List<int>();
+            List<int> categoryIds = new List<int>();
             
             foreach (PresetGroupCategory cat in PresetGroupCategory.All)
             {
                 Info info = categoryToInfo[cat];
                 
                 if (info != null && info.Checked && info.Subscribed == null)
-                    inp.Add(cat.ID);
+                    categoryIds.Add(cat.ID);
             }
 
             #endregion
 
             // only invoke if we have things to do
-            if (inp.Count > 0)
+            if (categoryIds.Count > 0)
             {
                 #region 2. get newsgroups from server
 
@@ -572,7 +572,7 @@ namespace NntpApp.forms
                 using (RpcClient client = new RpcClient(RpcClient.ServerType.Channel))
                 {
                     // 10 groups per category, matching the "top10" checkbox text.
-                    groups = client.GetPresetGroups(inp, 10);
+                    groups = client.GetPresetGroups(categoryIds, 10);
                 }
 
                 foreach (PresetGroupCategory cat in PresetGroupCategory.All)

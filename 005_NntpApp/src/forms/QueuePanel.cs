@@ -644,10 +644,10 @@ namespace NntpApp.forms {
 
                 // Invert pause state
                 List<Task> selectedItems = table.GetSelectedItems();
-                bool setPause = true;
+                bool allPaused = true;
                 foreach (Task task in selectedItems) {
                     if (task.CanBePaused && !task.Paused) {
-                        setPause = false;
+                        allPaused = false;
                         break;
                     }
                 }
@@ -655,7 +655,7 @@ namespace NntpApp.forms {
                 // Update state of all selected tasks
                 foreach (Task task in selectedItems) {
                     if (task.CanBePaused)
-                        task.Paused = !setPause;
+                        task.Paused = !allPaused;
                 }
             }
 

@@ -20,8 +20,8 @@ namespace NntpApp.forms {
 	/// </summary>
 	public class ThreadListPanel : UserControl, XTabControl.TabSelectedListener {
 		public event ThreadSelectedHandler ThreadSelected {
-			add { qu += value; }
-			remove { qu -= value; }
+			add { threadSelectedHandlers += value; }
+			remove { threadSelectedHandlers -= value; }
 		}
 		ThreadAnalyser threadInfo;
 		string sort;
@@ -51,7 +51,7 @@ namespace NntpApp.forms {
 		string strFinished;
 		string strWaiting;
 
-		ThreadSelectedHandler qu;
+		ThreadSelectedHandler threadSelectedHandlers;
 
 		static XResource resources = new XResource("Articles Tab: Filegroups");
 
@@ -288,8 +288,8 @@ namespace NntpApp.forms {
 					chkOnlyFiles.Checked = NewsgroupFilter.AllBinaries.Filter(group, true);
 				}
 				FillThreads(true);
-				if (qu!=null)
-					qu(group.Name, null);
+				if (threadSelectedHandlers!=null)
+					threadSelectedHandlers(group.Name, null);
 			});
 		}
 		#endregion
@@ -331,13 +331,13 @@ namespace NntpApp.forms {
 				if (changedGroup) {
 					newThreads.Clear();
 				}
-				bool filterAll = chkOnlyNew.Checked;
+				bool onlyNew = chkOnlyNew.Checked;
 				bool filterFiles = chkOnlyFiles.Checked;
 
 				// While a search is active, the "only new" filter is ignored, so matches are shown
 				// whatever their seen state. The checkbox is also disabled in find_TextChanged.
 				if (search!=null)
-					filterAll = false;
+					onlyNew = false;
 
 				foreach (Filegroup fg in all) {
 					if (search==null || search.Search(fg.Title)) {
@@ -361,7 +361,7 @@ namespace NntpApp.forms {
 						if (s==ViewState.Ignored)
 							accept = false;
 
-						if (!filterAll || accept) {
+						if (!onlyNew || accept) {
 							if (!filterFiles || IsThreadFiles(fg))
 								table.Items.Add(fg);
 						}
@@ -643,9 +643,9 @@ namespace NntpApp.forms {
 
 		#region Search
 		private void find_TextChanged(object sender, System.EventArgs e) {
-			bool x = StringUtil.IsNotEmpty(find.Text);
-			resetSearchButton.Visible = x;
-			chkOnlyNew.Enabled = !x;
+			bool hasSearchText = StringUtil.IsNotEmpty(find.Text);
+			resetSearchButton.Visible = hasSearchText;
+			chkOnlyNew.Enabled = !hasSearchText;
 			if (groupName!=null) {
 				table.ScrollTo(0);
 				FillThreads(true);
@@ -666,8 +666,8 @@ namespace NntpApp.forms {
 			// Watched and ignored marks are kept, because SetSeen would overwrite them.
 			if (s != ViewState.Watched && s != ViewState.Seen && s != ViewState.Ignored)
 				fg.SetSeen();
-			if (qu!=null)
-				qu(groupName, fg);
+			if (threadSelectedHandlers!=null)
+				threadSelectedHandlers(groupName, fg);
 
 			List<Article> list = SpoolFile.Instance.GetThreadArticles(groupName, fg);
 			// threadInfo decides the double-click action and which context menu entries are

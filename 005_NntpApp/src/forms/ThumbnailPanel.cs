@@ -145,25 +145,25 @@ namespace NntpApp.forms
 			overviews.Sort(new ThumbnailOverview.SortDate());
 			overviews.Reverse();
 
-			int min = 0;
+			int currentIndex = 0;
 			for (int i = 0; i < overviews.Count; ++i)
 			{
 				if (currentDate == overviews[i].Date)
 				{
-					min = i;
+					currentIndex = i;
 					break;
 				}
 			}
 			int start = 0;
 			int end = overviews.Count - 1;
 			int space = 5;
-			if (min - start > space)
+			if (currentIndex - start > space)
 			{
-				start = min - space;
+				start = currentIndex - space;
 			}
-			if (end - min > space)
+			if (end - currentIndex > space)
 			{
-				end = min + space;
+				end = currentIndex + space;
 			}
 
 			linkListDate.Clear();

@@ -731,7 +731,7 @@ public class ZalraDor : System.Windows.Forms.Form, IMessageFilter, MainWindow
     try
     {
       int formW = ClientRectangle.Width;
-      int statusH = statusBar.Top;
+      int statusTop = statusBar.Top;
 
       int y = 0;
 
@@ -758,7 +758,7 @@ public class ZalraDor : System.Windows.Forms.Form, IMessageFilter, MainWindow
       WinUtil.SetBounds(tabControl, 0, y, formW, int.MinValue);
       y += tabControl.Height;
 
-      int audioPlayerHeight = 0;
+      int bottomHeight = 0;
       int disclaimerH = GetDisclaimerHeight();
 
       bool showDisclaimer = false;
@@ -771,20 +771,20 @@ public class ZalraDor : System.Windows.Forms.Form, IMessageFilter, MainWindow
         if (disclaimerH > 0)
           SetDisclaimerHeight(0);
 
-        audioPlayerHeight = 85;
+        bottomHeight = 85;
       }
       else
       {
         // Without the audio player the disclaimer strip is at least 10 px high, so a stored 0
         // still leaves a 10 px strip.
         disclaimerH = Math.Max(disclaimerH, 10);
-        audioPlayerHeight = disclaimerH;
+        bottomHeight = disclaimerH;
         showDisclaimer = true;
       }
 
       // The content panel fills the space between the tab strip and the status bar, minus the
       // bottom strip. For example, statusBar.Top 609, y 173 and strip 80 give a height of 356.
-      WinUtil.SetBounds(this.contentPanel, 0, y, formW, statusH - y - audioPlayerHeight);
+      WinUtil.SetBounds(this.contentPanel, 0, y, formW, statusTop - y - bottomHeight);
       // Called after the panel has its new bounds, so the tab content is sized to the final area.
       tabControl.ContentAreaResized();
       y += contentPanel.Height;
@@ -795,7 +795,7 @@ public class ZalraDor : System.Windows.Forms.Form, IMessageFilter, MainWindow
       }
       else if (isAudioPlayer)
       {
-        WinUtil.SetBounds(this.audioPlayerControl, 0, y, formW, audioPlayerHeight);
+        WinUtil.SetBounds(this.audioPlayerControl, 0, y, formW, bottomHeight);
       }
 
       zalraDorDisclaimer.Visible = showDisclaimer;

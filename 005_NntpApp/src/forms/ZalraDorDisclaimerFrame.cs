@@ -13,7 +13,7 @@ namespace NntpApp.forms {
 	public class ZalraDorDisclaimerFrame : UserControl {
 		private static XResource resources = new XResource("Disclaimer");
 		public delegate void SizeChangedHandler(bool relative, int value);
-		private SizeChangedHandler mp;
+		private SizeChangedHandler frameSizeChanged;
 		private bool moving = false;
 		private int lastY;
 		private PanelSeperatorControl panelSeperatorControl;
@@ -23,11 +23,11 @@ namespace NntpApp.forms {
 		public event SizeChangedHandler FrameSizeChanged {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				mp += value;
+				frameSizeChanged += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				mp -= value;
+				frameSizeChanged -= value;
 			}
 		}
 		
@@ -53,7 +53,7 @@ namespace NntpApp.forms {
 						continue;
 				}
 				str = RewriteDisclaimer(str);
-				Add1(els, str);
+				AddWithLineBreaks(els, str);
 			}
 			layoutControl.AddElements(els);
 		}
@@ -70,39 +70,39 @@ namespace NntpApp.forms {
 		/// <summary>
 		/// Markup is parsed in this order: &lt;br&gt; first, then {links}, then &lt;b&gt;.
 		/// </summary>
-		private void Add1(List<Element> els, string str) {
+		private void AddWithLineBreaks(List<Element> els, string str) {
 			String pre, s;
 			while (Find("<br>", null, ref str, out pre, out s)) {
-				Add2(els, pre);
+				AddWithLinks(els, pre);
 				ElNewLine eln = new ElNewLine();
 				eln.ToTextStr = "\r\n\r\n";
 				els.Add(eln);
 			}
-			Add2(els, str);
+			AddWithLinks(els, str);
 		}
 
-		private void Add2(List<Element> els, string str) {
+		private void AddWithLinks(List<Element> els, string str) {
 			String pre, s;
 			// Whitespace on both sides of a link is trimmed because the link's text form already
 			// adds a space on each side.
 			while (Find("{", "}", ref str, out pre, out s)) {
-				Add3(els, pre.TrimEnd(null));
+				AddWithBold(els, pre.TrimEnd(null));
 				AddLink(els, s);
 				str = str.TrimStart(null);
 			}
-			Add3(els, str);
+			AddWithBold(els, str);
 		}
 
-		private void Add3(List<Element> els, string str) {
+		private void AddWithBold(List<Element> els, string str) {
 			String pre, s;
 			while (Find("<b>", "</b>", ref str, out pre, out s)) {
-				Add4(els, pre);
+				AddPlainText(els, pre);
 				els.Add(new ElText(this.layoutControl.Font, s));
 			}
-			Add4(els, str);
+			AddPlainText(els, str);
 		}
 
-		private void Add4(List<Element> els, string str) {
+		private void AddPlainText(List<Element> els, string str) {
 			if (str.Length > 0)
 				els.Add(new ElText(this.layoutControl.Font, str));
 		}
@@ -213,8 +213,8 @@ namespace NntpApp.forms {
 
 		private void ClosePanel() {
 			// (false, 0) asks listeners for an absolute size of zero.
-			if (mp != null)
-				mp(false, 0);
+			if (frameSizeChanged != null)
+				frameSizeChanged(false, 0);
 		}
 
 		private void ZalraDorDisclaimerFrame_MouseDown(object sender, MouseEventArgs e) {
@@ -296,8 +296,8 @@ namespace NntpApp.forms {
 				int y = MousePosition.Y;
 				int diff = (lastY - y);
 				lastY = y;
-				if (mp != null)
-					mp(true, diff);
+				if (frameSizeChanged != null)
+					frameSizeChanged(true, diff);
 			}
 		}
 

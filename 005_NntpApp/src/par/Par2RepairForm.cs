@@ -83,7 +83,7 @@ namespace NntpApp.par {
 			table.ContextMenu = null;
 
 			file = parfile;
-			delayUpdateProgress = new DelayedTask(300, new ThreadStart(UpdateProgress_2));
+			delayUpdateProgress = new DelayedTask(300, new ThreadStart(InvokeShowProgress));
 
 			if (Par2Util.IsPar2File(parfile)) {
 				fileBasename = Par2Util.GetPar2Basename(FileNameUtil.GetFilenameWithoutFolder(parfile));
@@ -446,14 +446,14 @@ namespace NntpApp.par {
 			delayUpdateProgress.Run();
 		}
 
-		private void UpdateProgress_2() {
+		private void InvokeShowProgress() {
 			if (cancel) {
 				return;
 			}
 			try {
 				// Invoke goes through the main window, so the update runs on the UI thread even
 				// though the call comes from the worker.
-				ZalraDor.Instance.Invoke(new ThreadStart(UpdateProgress_3));
+				ZalraDor.Instance.Invoke(new ThreadStart(ShowProgress));
 			} catch (Exception e) {
 				AppLog.Log(e);
 			}
@@ -464,7 +464,7 @@ namespace NntpApp.par {
 		/// statusChanged and fileDescriptions, so the table is rebuilt only once per new list even
 		/// if several debounced calls arrive.
 		/// </summary>
-		private void UpdateProgress_3() {
+		private void ShowProgress() {
 			if (cancel) {
 				return;
 			}
