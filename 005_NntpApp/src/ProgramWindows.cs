@@ -159,8 +159,7 @@ namespace NntpApp
         {
             try
             {
-                string tempPath = Path.GetTempPath();
-                string dst = FileNameUtil.MakeUnique(tempPath, FileNameUtil.GetFilenameWithoutFolder(srcFile));
+                string dst = FileNameUtil.MakeUnique(Path.GetTempPath(), FileNameUtil.GetFilenameWithoutFolder(srcFile));
                 File.Copy(srcFile, dst, true);
                 return dst;
             }

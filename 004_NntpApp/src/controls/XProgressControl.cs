@@ -47,8 +47,6 @@ namespace NntpApp.controls
             // Clamped to 0..100 so the bar never draws past either end.
             int value = Math.Max(0, Math.Min(100, this.value));
 
-            Color ca = ColorProgressA;
-            Color cb = ColorProgressB;
             GraphicsUtil.Draw3DBarVerticalGradient(g, WinUtil.ColorControlLight, WinUtil.ColorControl, 0, 0, this.Width, this.Height);
             GraphicsUtil.Draw3DFrame(g, 0, 0, this.Width - 1, this.Height - 1);
             // Fill width scales to the inner width, truncating; for example a width of 150 and a
@@ -57,7 +55,7 @@ namespace NntpApp.controls
             // At zero width no fill is drawn, leaving only the background and frame.
             if (w > 0)
             {
-                GraphicsUtil.Draw3DBarVerticalGradient(g, ca, cb, 1, 1, 3 + w, this.Height - 1);
+                GraphicsUtil.Draw3DBarVerticalGradient(g, ColorProgressA, ColorProgressB, 1, 1, 3 + w, this.Height - 1);
             }
         }
 

@@ -15,20 +15,20 @@ namespace NntpApp.controls
     {
         public delegate void TabsChangedHandler();
 
-        private static Image imgSelLeft = (Image)ImagesControls.TabSelLeft;
-        private static Image imgSelMiddle = (Image)ImagesControls.TabSelMiddle;
-        private static Image imgSelRight = (Image)ImagesControls.TabSelRight;
-        private static Image imgOverLeft = (Image)ImagesControls.TabOverLeft;
-        private static Image imgOverMiddle = (Image)ImagesControls.TabOverMiddle;
-        private static Image imgOverRight = (Image)ImagesControls.TabOverRight;
-        private static Image imgLeft = (Image)ImagesControls.TabLeft;
-        private static Image imgMiddle = (Image)ImagesControls.TabMiddle;
-        private static Image imgRight = (Image)ImagesControls.TabRight;
+        private static Image imgSelLeft = ImagesControls.TabSelLeft;
+        private static Image imgSelMiddle = ImagesControls.TabSelMiddle;
+        private static Image imgSelRight = ImagesControls.TabSelRight;
+        private static Image imgOverLeft = ImagesControls.TabOverLeft;
+        private static Image imgOverMiddle = ImagesControls.TabOverMiddle;
+        private static Image imgOverRight = ImagesControls.TabOverRight;
+        private static Image imgLeft = ImagesControls.TabLeft;
+        private static Image imgMiddle = ImagesControls.TabMiddle;
+        private static Image imgRight = ImagesControls.TabRight;
 
-        private static Image imgNormClose = (Image)ImagesControls.TabNormClose;
-        private static Image imgOverClose = (Image)ImagesControls.TabOverClose;
-        private static Image imgSelClose = (Image)ImagesControls.TabSelClose;
-        private static Image imgBackground = (Image)ImagesControls.TabBackground;
+        private static Image imgNormClose = ImagesControls.TabNormClose;
+        private static Image imgOverClose = ImagesControls.TabOverClose;
+        private static Image imgSelClose = ImagesControls.TabSelClose;
+        private static Image imgBackground = ImagesControls.TabBackground;
 
         /// <summary>
         /// Per-tab state. Bounds and BoundsCloseBox are rewritten on every paint, so hit tests use
@@ -390,7 +390,7 @@ namespace NntpApp.controls
             double curx = 0d;
             foreach (Tab tab in Tabs)
             {
-                tab.Bounds = new Rectangle((int)curx, top, (int)tabWidth, (int)height);
+                tab.Bounds = new Rectangle((int)curx, top, (int)tabWidth, height);
                 curx += tabWidth;
             }
         }

@@ -226,7 +226,7 @@ namespace NntpApp.forms
 
     private XTextStyle colSize(Article article)
     {
-      return NntpUtil.FormatSizeStyle((long)article.Size);
+      return NntpUtil.FormatSizeStyle(article.Size);
     }
 
     private string colDate(Article article)

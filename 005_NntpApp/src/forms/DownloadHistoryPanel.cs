@@ -981,7 +981,7 @@ namespace NntpApp.forms
             {
                 return;
             }
-            AutoDownloadManager.Instance.AddTask(path, 0, null as string, false);
+            AutoDownloadManager.Instance.AddTask(path, 0, null, false);
             AppCommandsWindows.Instance.OpenAutoDownloadTab();
         }
 
@@ -1105,7 +1105,7 @@ namespace NntpApp.forms
             }
             catch (Exception ex)
             {
-                MessageBox.Show((IWin32Window)this, ex.Message, resources.GetString("error"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(this, ex.Message, resources.GetString("error"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return false;
             }
         }

@@ -162,7 +162,7 @@ namespace NntpApp.forms {
 			XToolbarItem tbi;
 			if (StringUtil.IsNotEmpty(groupName)) {
 				tbi = tb.AddItem(groupName, Images.Folder, delegate {
-					((AppCommands)AppCommandsWindows.Instance).OpenNewsgroup(groupName);
+					AppCommandsWindows.Instance.OpenNewsgroup(groupName);
 				});
 				tbi.Style = XToolbarStyle.LINK;
             }

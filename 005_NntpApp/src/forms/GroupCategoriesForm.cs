@@ -182,8 +182,7 @@ namespace NntpApp.forms
 			buttonCancel.Text = resources.Cancel;
 			buttonOK.Text = resources.OK;
 			buttonDownloadList.Text = resources["downloadList"];
-			XResource r = new XResource("Article Context Menu");
-			miOpenNewsgroup.Text = r["miOpenNewsgroup"];
+			miOpenNewsgroup.Text = new XResource("Article Context Menu")["miOpenNewsgroup"];
 			miOpenNewsgroup.Image = Images.Newsgroup;
 
 			this.InitTableNewsgroups();
@@ -1172,8 +1171,7 @@ namespace NntpApp.forms
 				if (!this.selected.Contains(group.Name))
 					allSelected = false;
 			}
-			bool sel = !allSelected;
-			if (sel)
+			if (!allSelected)
 			{
 				foreach (Newsgroup group in newsgroups)
 				{

@@ -235,7 +235,7 @@ namespace NntpApp.forms
                 // The rating is files per file group. For example, 30 files in 10 groups gives 3,
                 // which picks the files tab, and 40 in 10 gives 4, which picks top-rated. With no
                 // groups the rating is 0, so the files tab is picked.
-                double rating = ov.NumThreads > 0 ? (double) ov.NumFiles/(double) ov.NumThreads : 0;
+                double rating = ov.NumThreads > 0 ? (double) ov.NumFiles/ov.NumThreads : 0;
                 return rating < 4 ? VIEW_DFILES : VIEW_THREADS2;
             }
             else

@@ -79,8 +79,7 @@ namespace NntpApp.forms
 			
 			UpdatePreviousNextEnabled();
 			
-			bool isFullScreen = AppConfig.Instance.GetImageFullscreen();
-			if (isFullScreen)
+			if (AppConfig.Instance.GetImageFullscreen())
 			{
 				ToggleFullscreen();
 			}
@@ -204,7 +203,7 @@ namespace NntpApp.forms
 			// picture.
 			int CAPTIONHEIGHT = SystemInformation.CaptionHeight  + SystemInformation.FrameBorderSize.Height*2;
 			// A zero height is treated as 1 so the ratio never divides by zero.
-			widthToHeight = ((double)img.Width) / ((double)(img.Height > 0 ? img.Height : 1));
+			widthToHeight = ((double)img.Width) / (img.Height > 0 ? img.Height : 1);
 			
 			int sw, sh;
 			if (IsFullScreen)
@@ -240,12 +239,12 @@ namespace NntpApp.forms
 			if (w > sw)
 			{
 				w = sw;
-				h = (int)((double)sw/widthToHeight);
+				h = (int)(sw/widthToHeight);
 			}
 			if (h > sh)
 			{
 				h = sh;
-				w = (int)((double)sh*widthToHeight);
+				w = (int)(sh*widthToHeight);
 			}
 			
 			// PictureBox anpassen

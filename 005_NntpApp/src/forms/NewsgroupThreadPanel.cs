@@ -684,8 +684,7 @@ namespace NntpApp.forms
             // threads, page 1 starts at 750 and page 4 at 0. On the last partial page the index
             // goes negative, for example 1100 threads on page 5 gives -150.
             long i = numThreads - page * PageSize;
-            int n = NewsgroupThreadPanel.PageSize;
-            LoadThreads("start", i, n, page);
+            LoadThreads("start", i, PageSize, page);
         }
 
         private void Reload()

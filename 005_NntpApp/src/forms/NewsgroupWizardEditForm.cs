@@ -395,8 +395,7 @@ namespace NntpApp.forms
 					ids.Add(categoryID);
 
 					// Get groups from database (max. groups pro category)
-					Map<int, List<Newsgroup>> test = PresetGroups.Instance.Get(ids, MaxNewsgroups);
-					newsgroups = test[categoryID];
+					newsgroups = PresetGroups.Instance.Get(ids, MaxNewsgroups)[categoryID];
 
 					if (AppConfig.Instance.GetFilterErotic())
 						newsgroups = NntpUtil.RemoveEroticNewsgroups(newsgroups);

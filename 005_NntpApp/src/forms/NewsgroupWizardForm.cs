@@ -533,7 +533,7 @@ namespace NntpApp.forms
                 {
                     AppLog.Log(error);
 
-                    MessageBox.Show((IWin32Window) this, error.Message, resources["error"]);
+                    MessageBox.Show(this, error.Message, resources["error"]);
                 }
             }
             catch (Exception ex) { AppLog.Log(ex); }

@@ -758,7 +758,6 @@ namespace NntpApp.forms {
                 sortDown = down;
             }
             IComparer<Task> comparer = null;
-            bool down2 = down;
 
             if (column == "size") {
                 comparer = new Task.SortSize();
@@ -774,7 +773,7 @@ namespace NntpApp.forms {
 
             // do the sort
             if (comparer != null) {
-                List<Task> sortedTasks = TaskDownloadScheduler.Instance.Sort(comparer, down2);
+                List<Task> sortedTasks = TaskDownloadScheduler.Instance.Sort(comparer, down);
                 lock (this) {
 
                     // Combine items not in scheduler such as preprocess tasks which go the last position

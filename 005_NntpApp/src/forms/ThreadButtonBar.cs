@@ -120,8 +120,7 @@ namespace NntpApp.forms
             {
                 // The dialog gets its own copy, so later changes to the caller's list do not reach
                 // it.
-                DownloadWizardSelectForm dlg = new DownloadWizardSelectForm(new List<Filegroup>(threads));
-                dlg.Show();
+                new DownloadWizardSelectForm(new List<Filegroup>(threads)).Show();
             }
         }
 

@@ -27,7 +27,7 @@ namespace NntpApp.forms {
 			if (thread != null) {
 				SetFiles(groupName, thread);
 			}
-			WinUtil.InitColors((Control) this);
+			WinUtil.InitColors(this);
 		}
 
 		public void SetFiles(string groupName, Filegroup thread) {

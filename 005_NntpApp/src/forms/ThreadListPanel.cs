@@ -321,7 +321,7 @@ namespace NntpApp.forms {
 					search = StringSearch.Parse(searchWord);
 
 				// Group
-				Filegroup old = (Filegroup)table.GetSelectedItem();
+				Filegroup old = table.GetSelectedItem();
 				GroupSummary group = SpoolFile.Instance.LoadGroupSummary(groupName, false);
 
 				// Refill
@@ -850,7 +850,7 @@ namespace NntpApp.forms {
 		}
 
 		private string GetThreadID() {
-			Filegroup fg = (Filegroup)table.GetSelectedItem();
+			Filegroup fg = table.GetSelectedItem();
 			if (fg==null)
 				return null;
 			else
@@ -858,7 +858,7 @@ namespace NntpApp.forms {
 		}
 
 		private Filegroup GetThread() {
-			return (Filegroup)table.GetSelectedItem();
+			return table.GetSelectedItem();
 		}
 		#endregion
 

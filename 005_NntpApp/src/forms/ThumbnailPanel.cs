@@ -69,8 +69,7 @@ namespace NntpApp.forms
 		{
 			try
 			{
-				ThumbnailPanel p_this = this;
-				ThreadUtilWindows.RunInMainThreadWait(p_this, delegate()
+				ThreadUtilWindows.RunInMainThreadWait(this, delegate()
 				{
 					StopLoading();
 				});
@@ -90,8 +89,7 @@ namespace NntpApp.forms
 					VisitedLinks.Instance.SetVisited(GetLinkPage(currentDate, 1));
 				}
 
-				ThumbnailPanel p_this2 = this;
-				ThreadUtilWindows.RunInMainThreadWait(p_this2, delegate()
+				ThreadUtilWindows.RunInMainThreadWait(this, delegate()
 				{
 					SetupDates(overviews);
 					LoadThumbnails();
@@ -186,8 +184,7 @@ namespace NntpApp.forms
 
 		private void AddDate(ThumbnailOverview over)
 		{
-			DateTime dateDateTime = ThumbnailOverview.ToDateTime(over.Date);
-			string date = NntpUtil.FormatDateShort(dateDateTime);
+			string date = NntpUtil.FormatDateShort(ThumbnailOverview.ToDateTime(over.Date));
 			if (currentDate == over.Date)
 			{
 				linkListDate.AddText(date);

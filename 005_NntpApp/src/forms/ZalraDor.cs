@@ -735,7 +735,7 @@ public class ZalraDor : System.Windows.Forms.Form, IMessageFilter, MainWindow
 
       int y = 0;
 
-      y += (int)mainMenu.Height;
+      y += mainMenu.Height;
 
       hDividerControl1.Visible = false;
 

@@ -45,59 +45,59 @@ namespace NntpApp.forms
         private void InitMenu()
         {
             AddMenu(resources["miFile"]);
-            AddMenuItem(resources["miOpenNZB"], (Image)Images.Import, delegate (object a, EventArgs b)
+            AddMenuItem(resources["miOpenNZB"], Images.Import, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.OpenNZB();
             });
-            AddMenuItem(resources.TranslateAppName(resources["miOpenLink"], false), (Image)Images.DocumentInto, delegate (object a, EventArgs b)
+            AddMenuItem(resources.TranslateAppName(resources["miOpenLink"], false), Images.DocumentInto, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.OpenZalradorLink();
             });
             AddSeperator();
-            AddMenuItem(resources.TranslateAppName(resources["miExit"], false), (Image)Images.Delete, delegate (object a, EventArgs b)
+            AddMenuItem(resources.TranslateAppName(resources["miExit"], false), Images.Delete, delegate (object a, EventArgs b)
             {
                 ZalraDor.Instance.Exit();
             });
 
             AddMenu(resources["miServer"]);
-            AddMenuItem(resources["miConfigure"], (Image)Images.Settings, delegate (object a, EventArgs b)
+            AddMenuItem(resources["miConfigure"], Images.Settings, delegate (object a, EventArgs b)
             {
                 NntpApp.nntp.config.ConfigForm.DoShow(NntpApp.nntp.config.ConfigTarget.Account);
             });
-            AddMenuItem(resources["manage_newsgroups"], (Image)Images.ScrollAdd, delegate (object a, EventArgs b)
+            AddMenuItem(resources["manage_newsgroups"], Images.ScrollAdd, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.ManageGroupCategories(null);
             });
-            AddMenuItem(resources["miNewsgroupWizard"], (Image)Images.NewsgroupWizard, delegate (object a, EventArgs b)
+            AddMenuItem(resources["miNewsgroupWizard"], Images.NewsgroupWizard, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.OpenNewsgroupWizard();
             });
-            miWatch = AddMenuItem(resources["miWatch"], (Image)Images.Notification, delegate (object a, EventArgs b)
+            miWatch = AddMenuItem(resources["miWatch"], Images.Notification, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.OpenWatchResults(null, false, false);
             });
             // Watch results need a configured account; InitEvents updates this when the account
             // changes.
             miWatch.Visible = AppConfig.Instance.IsAccountConfigured();
-            AddMenuItem(resources["miComments"], (Image)Images.Comments, delegate (object a, EventArgs b)
+            AddMenuItem(resources["miComments"], Images.Comments, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.OpenCommentHistory();
             });
 
             AddMenu(resources["miDownload"]);
-            miPause = AddMenuItem(resources["miPauseDownloads"], (Image)Images.Pause, delegate (object a, EventArgs b)
+            miPause = AddMenuItem(resources["miPauseDownloads"], Images.Pause, delegate (object a, EventArgs b)
             {
                 AppEvents.TogglePauseDownloads();
             });
-            AddMenuItem(resources["miAutoDownload"], (Image)Images.DownloadWizard, delegate (object a, EventArgs b)
+            AddMenuItem(resources["miAutoDownload"], Images.DownloadWizard, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.OpenAutoDownloadTab();
             });
-            AddMenuItem(resources["miShutdown"], (Image)Images.Computer, delegate (object a, EventArgs b)
+            AddMenuItem(resources["miShutdown"], Images.Computer, delegate (object a, EventArgs b)
             {
                 ShutdownFinished.Instance.SetEnabled(!ShutdownFinished.Instance.Enabled);
             });
-            AddMenuItem(resources["miScheduler"], (Image)Images.History, delegate (object a, EventArgs b)
+            AddMenuItem(resources["miScheduler"], Images.History, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.OpenScheduler();
             });
@@ -105,15 +105,15 @@ namespace NntpApp.forms
             // Fixed bookmark commands come first; live bookmark entries follow below a separator
             // added by BookmarkAdded.
             miBookmark = AddMenu(resources["miBookmark"]);
-            miAddBookmark = AddMenuItem(resources["miBookmarkAdd"], (Image)Images.BookmarkAdd, delegate (object a, EventArgs b)
+            miAddBookmark = AddMenuItem(resources["miBookmarkAdd"], Images.BookmarkAdd, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.AddBookmark(this, ZalraDor.Instance.GetCurrentBookmark());
             });
-            AddMenuItem(resources["miBookmarkManage"], (Image)Images.Bookmark, delegate (object a, EventArgs b)
+            AddMenuItem(resources["miBookmarkManage"], Images.Bookmark, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.OpenBookmarkManager();
             });
-            miCopyBookmark = AddMenuItem(resources["miCopyLinkBookmark"], (Image)Images.Copy, delegate (object a, EventArgs b)
+            miCopyBookmark = AddMenuItem(resources["miCopyLinkBookmark"], Images.Copy, delegate (object a, EventArgs b)
             {
                 Bookmark bookmark = ZalraDor.Instance.GetCurrentBookmark();
                 // With no current bookmark the clipboard gets an empty string, though MenuActivate
@@ -122,31 +122,31 @@ namespace NntpApp.forms
             });
 
             AddMenu(resources["miHelp"]);
-            AddMenuItem(resources.TranslateAppName(resources["miManual"], true), (Image)Images.HelpEarth, delegate (object a, EventArgs b)
+            AddMenuItem(resources.TranslateAppName(resources["miManual"], true), Images.HelpEarth, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.OpenManual();
             });
-            AddMenuItem(resources["miFAQ"], (Image)Images.QuestionAnswer, delegate (object a, EventArgs b)
+            AddMenuItem(resources["miFAQ"], Images.QuestionAnswer, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.ShowFAQ();
             });
-            AddMenuItem(resources["miCheckForUpdates"], (Image)Images.HelpEarth, delegate (object a, EventArgs b)
+            AddMenuItem(resources["miCheckForUpdates"], Images.HelpEarth, delegate (object a, EventArgs b)
             {
                 UpdateCheck.Instance.Run(UpdateCheckMode.Menu);
             });
-            AddMenuItem(resources.TranslateAppName(resources["miZalrador"], true), (Image)Images.HelpEarth, delegate (object a, EventArgs b)
+            AddMenuItem(resources.TranslateAppName(resources["miZalrador"], true), Images.HelpEarth, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.OpenHomepage();
             });
-            AddMenuItem(resources["miErrorDiagnosis"], (Image)Images.GearWarning, delegate (object a, EventArgs b)
+            AddMenuItem(resources["miErrorDiagnosis"], Images.GearWarning, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.OpenErrorDiagnosis();
             });
-            AddMenuItem(resources.TranslateAppName(resources["miSupport"], true), (Image)Images.HelpEarth, delegate (object a, EventArgs b)
+            AddMenuItem(resources.TranslateAppName(resources["miSupport"], true), Images.HelpEarth, delegate (object a, EventArgs b)
             {
                 WinUtil.OpenURL(Settings.UrlSupport);
             });
-            AddMenuItem(resources.TranslateAppName(resources["miAbout"], false), (Image)Images.About, delegate (object a, EventArgs b)
+            AddMenuItem(resources.TranslateAppName(resources["miAbout"], false), Images.About, delegate (object a, EventArgs b)
             {
                 AppCommandsWindows.Instance.ShowAbout();
             });
@@ -158,30 +158,30 @@ namespace NntpApp.forms
                 AddMenu("Admin");
                 if (Program.IsAdmin)
                 {
-                    AddMenuItem("Server Log", (Image)Images.Text, delegate
+                    AddMenuItem("Server Log", Images.Text, delegate
                     {
                         new ZalraDorLogForm().Show();
                     });
-                    AddMenuItem("Action Log", (Image)Images.Text, delegate
+                    AddMenuItem("Action Log", Images.Text, delegate
                     {
                         AppCommandsWindows.Instance.ShowActionLog();
                     });
-                    AddMenuItem("Providers", (Image)Images.Text, delegate
+                    AddMenuItem("Providers", Images.Text, delegate
                     {
                         new ProviderInfoForm().Show();
                     });
-                    AddMenuItem("Updates", (Image)Images.Text, delegate
+                    AddMenuItem("Updates", Images.Text, delegate
                     {
                         new ReleaseManageForm().Show();
                     });
-                    AddMenuItem("Accounts", (Image)Images.Text, delegate
+                    AddMenuItem("Accounts", Images.Text, delegate
                     {
                         new AdminAccountForm().Show();
                     });
                 }
                 if (Program.IsFreezoneAdmin)
                 {
-                    AddMenuItem("Upload", (Image)Images.Text, delegate
+                    AddMenuItem("Upload", Images.Text, delegate
                     {
                         new nntp.upload.UploadWebsiteAdminForm().Show();
                     });
