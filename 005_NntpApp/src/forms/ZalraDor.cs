@@ -771,7 +771,7 @@ public class ZalraDor : System.Windows.Forms.Form, IMessageFilter, MainWindow
         if (disclaimerH > 0)
           SetDisclaimerHeight(0);
 
-        bottomHeight = 85;
+        bottomHeight = AudioPlayerControl.DefaultHeight;
       }
       else
       {
