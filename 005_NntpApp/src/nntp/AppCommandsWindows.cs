@@ -803,8 +803,8 @@ namespace NntpApp.nntp
                 }
             }
             {
-                XTabControl.Tab tabSearch = ZalraDor.Instance.tabControl.AddTabAndSelect(resources.GetString("tab_notification"), watchResultsForm);
-                tabSearch.Image = Images.Notification;
+                XTabControl.Tab tabNotification = ZalraDor.Instance.tabControl.AddTabAndSelect(resources.GetString("tab_notification"), watchResultsForm);
+                tabNotification.Image = Images.Notification;
                 ZalraDor.Instance.tabControl.Refresh();
                 // The main window flashes only when a new results tab is added.
                 if (flash)

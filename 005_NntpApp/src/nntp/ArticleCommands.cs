@@ -702,10 +702,10 @@ namespace NntpApp.nntp
             List<NewzbinFile.NFile> fileList;
             string path;
 
-            public CreateNZBFileThread(List<Article> articles, Filegroup? threadS, string? newsgroup)
+            public CreateNZBFileThread(List<Article> articles, Filegroup? thread, string? newsgroup)
             {
                 this.articles = articles;
-                this.thread = threadS;
+                this.thread = thread;
                 this.newsgroup = newsgroup;
                 ThreadUtil.StartThread("CreateNZB", new ThreadStart(Fetch));
             }

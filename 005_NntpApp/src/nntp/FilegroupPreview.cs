@@ -246,9 +246,9 @@ namespace NntpApp.nntp {
                 return OpenVLC(file);
             }
 
-            string rarfile = this.ExtractFileFromRar(file);
-            if (rarfile != null) {
-                return OpenVLC(rarfile);
+            string extractedFile = this.ExtractFileFromRar(file);
+            if (extractedFile != null) {
+                return OpenVLC(extractedFile);
             }
 
             // If nothing could be extracted but the archive lists playable content, the raw

@@ -70,8 +70,8 @@ namespace NntpApp.nntp
         /// </summary>
         private void SendCmdOrRun(string cmd, string param)
         {
-            string ok = SendCmd(cmd, param);
-            if (ok != null)
+            string reply = SendCmd(cmd, param);
+            if (reply != null)
                 return;
 
             Command c = new Command();

@@ -121,17 +121,17 @@ namespace NntpApp.nntp.audio {
 			this.Controls.Add(this.windowsMediaPlayer);
 			this.Name = "MediaPlayerForm";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-			this.Resize += new System.EventHandler(this.AudioPlayerNewForm_Resize);
-			this.Move += new System.EventHandler(this.AudioPlayerNewForm_Move);
+			this.Resize += new System.EventHandler(this.MediaPlayerForm_Resize);
+			this.Move += new System.EventHandler(this.MediaPlayerForm_Move);
 			((System.ComponentModel.ISupportInitialize)(this.windowsMediaPlayer)).EndInit();
 			this.ResumeLayout(false);
 
 		}
 		#endregion
-		private void AudioPlayerNewForm_Move(object sender, System.EventArgs e) {
+		private void MediaPlayerForm_Move(object sender, System.EventArgs e) {
 			SaveWindowPosition();
 		}
-		private void AudioPlayerNewForm_Resize(object sender, System.EventArgs e) {
+		private void MediaPlayerForm_Resize(object sender, System.EventArgs e) {
 			SaveWindowPosition();
 		}
 	}

@@ -90,8 +90,8 @@ namespace NntpApp.nntp.autodl {
         /// </summary>
         void LoadArticle() {
             this.DoDownload(article, newsgroup);
-            string nzbFile = article.DownloadFile;
-            if (!FileUtil.ExistsFile(nzbFile))
+            string parFile = article.DownloadFile;
+            if (!FileUtil.ExistsFile(parFile))
                 return;
 
             long threadID = 0;
@@ -99,7 +99,7 @@ namespace NntpApp.nntp.autodl {
                 threadID = ((ServerArticle)this.article).ThreadID;
             bool isUploadFile = article.IsUploadFile;
 
-            bool start = AutoDownloadManager.Instance.AddTask(nzbFile, threadID, GetTaskName(this.threadName, nzbFile), isUploadFile);
+            bool start = AutoDownloadManager.Instance.AddTask(parFile, threadID, GetTaskName(this.threadName, parFile), isUploadFile);
             if (start)
                 OpenTab();
         }
@@ -200,8 +200,8 @@ namespace NntpApp.nntp.autodl {
             // Article.SortSize order reversed, so that larger par files are considered first.
             articles.Sort(new Article.SortSize());
             articles.Reverse();
-            long maxTotalKilobytes = 500000;
-            long maxFirstParKilobytes = 1500000;
+            long maxTotalBytes = 500000;
+            long maxFirstParBytes = 1500000;
 
             List<string> parFiles = new List<string>();
             Map<string, long> parThreadIDs = new Map<string, long>();
@@ -209,28 +209,28 @@ namespace NntpApp.nntp.autodl {
                 if (!VerifyUtil.IsParOrPar2Article(article))
                     continue;
                 // The first par file is rejected only if it exceeds both 1500000 and 3*1024*1024 =
-                // 3145728. After that, each file must fit the remaining maxTotalKilobytes.
+                // 3145728. After that, each file must fit the remaining maxTotalBytes.
                 // Example: a first file of 400000 leaves 100000, so a second file of 150000 ends
                 // the loop. The loop stops there, so smaller files later in the list are not
                 // tried.
-                if (article.Size > (parFiles.Count == 0 ? maxFirstParKilobytes : maxTotalKilobytes) && (parFiles.Count > 0 || article.Size > 3*1024*1024))
+                if (article.Size > (parFiles.Count == 0 ? maxFirstParBytes : maxTotalBytes) && (parFiles.Count > 0 || article.Size > 3*1024*1024))
                     break;
                 // The budget is spent before the download, so a file whose download yields no path
                 // still uses it up.
-                maxTotalKilobytes -= article.Size;
-                maxFirstParKilobytes -= article.Size;
+                maxTotalBytes -= article.Size;
+                maxFirstParBytes -= article.Size;
 
                 DoDownload(article, this.newsgroup);
-                string nzbFile = article.DownloadFile;
-                if (nzbFile == null || !FileUtil.ExistsFile(nzbFile))
+                string parFile = article.DownloadFile;
+                if (parFile == null || !FileUtil.ExistsFile(parFile))
                     continue;
                 long articleThreadID = this.threadID;
                 if (article is ServerArticle)
                     articleThreadID = ((ServerArticle) article).ThreadID;
 
-                parFiles.Add(nzbFile);
+                parFiles.Add(parFile);
                 // Keyed by path, so a repeated path keeps the last thread ID.
-                parThreadIDs[nzbFile] = articleThreadID;
+                parThreadIDs[parFile] = articleThreadID;
             }
             // Sorting by path makes the choice between files with the same hash deterministic,
             // because the first one in sort order wins.

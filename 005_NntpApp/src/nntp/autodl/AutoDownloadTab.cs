@@ -458,12 +458,12 @@ namespace NntpApp.nntp.autodl {
 					folderBrowserDialog.SelectedPath = task.OutFolder;
 				if (folderBrowserDialog.ShowDialog(this) != DialogResult.OK)
 					return;
-				String newFile = folderBrowserDialog.SelectedPath;
+				String newFolder = folderBrowserDialog.SelectedPath;
 				// OutFolder is always stored with a trailing backslash. table_DragDropItems strips
 				// it again for the file-drop path.
-				if (!newFile.EndsWith("\\"))
-					newFile += "\\";
-				task.OutFolder = newFile;
+				if (!newFolder.EndsWith("\\"))
+					newFolder += "\\";
+				task.OutFolder = newFolder;
 			} catch (Exception e) {
 				AppLog.Log(e);
 			}

@@ -369,7 +369,7 @@ namespace NntpApp.nntp.autodl
 			this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "DownloadWizardStartForm";
-			this.Load += new System.EventHandler(this.DownloadWizardStartForm_Load);
+			this.Load += new System.EventHandler(this.DownloadWizardSelectForm_Load);
 			this.Closed += new System.EventHandler(this.DownloadWizardSelectForm_Closed);
 			((System.ComponentModel.ISupportInitialize)(this.pictureBoxFolder)).EndInit();
 			((System.ComponentModel.ISupportInitialize)(this.pictureBoxProgress)).EndInit();
@@ -378,7 +378,7 @@ namespace NntpApp.nntp.autodl
 		}
 		#endregion
 
-		private void DownloadWizardStartForm_Load(object sender, System.EventArgs e)
+		private void DownloadWizardSelectForm_Load(object sender, System.EventArgs e)
 		{
 			using(Graphics g = this.CreateGraphics())
 			{

@@ -231,16 +231,16 @@ public class DownloadWizardSelectPanel : UserControl {
 					// With a single item, or when another item is first, only the selected item
 					// itself is renamed below.
 					if(items.Count>1 && selectedItem==items[0]) {
-						foreach(DownloadWizardSelectLoader.DownloadItem task in items) {
-							if(task.FilegroupName==originalName) {
-								if(task==selectedItem) {
+						foreach(DownloadWizardSelectLoader.DownloadItem item in items) {
+							if(item.FilegroupName==originalName) {
+								if(item==selectedItem) {
 									started=true;
 								}
 								else if(!started) {
 									break;
 								}
 
-								task.FilegroupName=name;
+								item.FilegroupName=name;
 							}
 						}
 					}

@@ -162,7 +162,7 @@ namespace NntpApp.nntp.bookmark
       this.tableLinks.TabIndex = 0;
       this.tableLinks.SelectionChanged += new NntpApp.controls.Table<NntpApp.nntp.bookmark.Bookmark>.SelectionChangedHandler(this.tableLinks_SelectionChanged);
       this.tableLinks.KeyDown += new System.Windows.Forms.KeyEventHandler(this.tableLinks_KeyDown);
-      this.tableLinks.DoubleClickItem += new NntpApp.controls.Table<NntpApp.nntp.bookmark.Bookmark>.ClickItemHandler(this.tableLinks_ClickItem);
+      this.tableLinks.DoubleClickItem += new NntpApp.controls.Table<NntpApp.nntp.bookmark.Bookmark>.ClickItemHandler(this.tableLinks_DoubleClickItem);
       // 
       // contextMenu
       // 
@@ -378,7 +378,7 @@ namespace NntpApp.nntp.bookmark
 		/// <summary>
 		/// Double-clicking a row opens that bookmark directly, regardless of the current selection.
 		/// </summary>
-		private void tableLinks_ClickItem(Bookmark bookmark, int index, string column) {
+		private void tableLinks_DoubleClickItem(Bookmark bookmark, int index, string column) {
 			CmdOpen(bookmark);
 		}
 	}

@@ -38,7 +38,7 @@ namespace NntpApp.nntp.chat
 
         static string[] LinkStart = new string[] {"http://", "www.", "https://", "ftp://", "zalrador:", "news:", "ed2k://", "magnet:?"};
 
-        ChatMessageControl.UserClickedDlg od;
+        ChatMessageControl.UserClickedDlg userClicked;
 
 		bool chatFunctionsEnabled = true;
 
@@ -91,12 +91,12 @@ namespace NntpApp.nntp.chat
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                od += value;
+                userClicked += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                od -= value;
+                userClicked -= value;
             }
         }
 
@@ -479,7 +479,7 @@ namespace NntpApp.nntp.chat
 
 		List<Element> CreateMessage(ChatMessage msg)
 		{
-			List<Element> molst = new List<Element>();
+			List<Element> contentElements = new List<Element>();
 
 			string user = msg.User;
 			if (StringUtil.IsEmpty(user))
@@ -502,13 +502,13 @@ namespace NntpApp.nntp.chat
 			{
 				if (!ShowUser(msg))
 					return null;
-				CreateText(molst, resources.GetString("user_enter"), Color.Green);
+				CreateText(contentElements, resources.GetString("user_enter"), Color.Green);
 			}
 			else if (msg.MessageType == ChatMessage.MessageTypeEnum.Leave)
 			{
 				if (!ShowUser(msg))
 					return null;
-				CreateText(molst, resources.GetString("user_leave"), Color.DarkBlue);
+				CreateText(contentElements, resources.GetString("user_leave"), Color.DarkBlue);
 			}
 			else if (msg.MessageType == ChatMessage.MessageTypeEnum.NickChanged)
 			{
@@ -518,14 +518,14 @@ namespace NntpApp.nntp.chat
 				// The "*" in the resource text is replaced with the new nickname carried in
 				// msg.Message.
 				string text = resources.GetString("user_nickchanged").Replace("*", msg.Message);
-				CreateText(molst, text, Color.DarkRed);
+				CreateText(contentElements, text, Color.DarkRed);
 			}
 			else if (msg.MessageType == ChatMessage.MessageTypeEnum.Info)
 			{
 				// An empty user, unlike null, still gets a clickable "*"-less name element,
 				// because the user != null check below passes.
 				user = "";
-				CreateFormatText(molst, msg.Message, Color.DarkBlue, msg);
+				CreateFormatText(contentElements, msg.Message, Color.DarkBlue, msg);
 			}
 			else if (msg.MessageType == ChatMessage.MessageTypeEnum.KickVote)
 			{
@@ -534,16 +534,16 @@ namespace NntpApp.nntp.chat
 				string text = resources.GetString("request_ban");
 				text = text.Replace("{0}", "$");
 
-				CreateTextNickname(molst, text, Color.DarkRed, msg.Message);
+				CreateTextNickname(contentElements, text, Color.DarkRed, msg.Message);
 			}
 			else if (msg.MessageType == ChatMessage.MessageTypeEnum.Message || (msg.MessageType == ChatMessage.MessageTypeEnum.Private && ShowPrivateMessages))
 			{
 				if (msg.Image != XImage.None)
 				{
-					molst.Add(new ElImage(Images.Get(msg.Image), false, 3));
+					contentElements.Add(new ElImage(Images.Get(msg.Image), false, 3));
 				}
 
-				CreateFormatText(molst, msg.Message, Color.Black, msg);
+				CreateFormatText(contentElements, msg.Message, Color.Black, msg);
 			}
 			else if (msg.MessageType == ChatMessage.MessageTypeEnum.Ban)
 			{
@@ -555,7 +555,7 @@ namespace NntpApp.nntp.chat
 				// The name column stays blank and not clickable; the banned user's name appears
 				// clickable inside the text instead.
 				user = null;
-				CreateTextNickname(molst, sb.ToString(), Color.DarkRed, msg.User);
+				CreateTextNickname(contentElements, sb.ToString(), Color.DarkRed, msg.User);
 			}
             else if (msg.MessageType == ChatMessage.MessageTypeEnum.Comment)
             {
@@ -581,23 +581,23 @@ namespace NntpApp.nntp.chat
                 el.Param = msg;
                 el.Clicked += new ElText.ClickedDlg(linkComment_Clicked);
                 el.LinkURL = link;
-                molst.Add(el);
-                CreateText(molst, " " + resources["comment2"] + " ", Color.Black);
+                contentElements.Add(el);
+                CreateText(contentElements, " " + resources["comment2"] + " ", Color.Black);
                 var el2 = new ElImage(Images.Get(NntpUtil.GetThreadIcon(msg.CommentThread, false, false)), false, 4);
                 el2.VAlign = VAlignEnum.Center;
-                molst.Add(el2);
-				CreateLink(molst, msg.CommentThreadTitle, link, link);
-                molst.Add(new ElNewLine());
+                contentElements.Add(el2);
+				CreateLink(contentElements, msg.CommentThreadTitle, link, link);
+                contentElements.Add(new ElNewLine());
 
                 Image imgRating = Images.Get(NntpUtil.GetRatingIcon(msg.CommentRating));
                 if (imgRating != null)
                 {
                     ElImage el3 = new ElImage(imgRating, false, 3);
                     el3.VAlign = VAlignEnum.Center;
-                    molst.Add(el3);
+                    contentElements.Add(el3);
                 }
                 if (msg.CommentText != null)
-					CreateFormatText(molst, msg.CommentText.Trim(), Color.DimGray, null);
+					CreateFormatText(contentElements, msg.CommentText.Trim(), Color.DimGray, null);
             }
             else if (msg.MessageType == ChatMessage.MessageTypeEnum.RenameFilegroup)
             {
@@ -613,18 +613,18 @@ namespace NntpApp.nntp.chat
 					}
 				}
 
-				CreateText(molst, resources["filegroup_renamed"], Color.DarkRed);
+				CreateText(contentElements, resources["filegroup_renamed"], Color.DarkRed);
 
 				var el2 = new ElImage(Images.Get(NntpUtil.GetThreadIcon(msg.RenameFilegroup, false, false)), false, 4);
 				el2.VAlign = VAlignEnum.Center;
-				molst.Add(el2);
+				contentElements.Add(el2);
 				string targetLink = ZalraDorLink.NewThreadLink(msg.RenameFilegroup.FilegroupID, false).ToString();
-				CreateLink(molst, msg.RenameFilegroup.Title, targetLink, targetLink);
+				CreateLink(contentElements, msg.RenameFilegroup.Title, targetLink, targetLink);
 
 				if (StringUtil.IsNotEmpty(msg.Message))
 				{
-					molst.Add(new ElNewLine());
-					CreateText(molst, resources["filegroup_renamed_old", msg.Message], Color.DimGray);
+					contentElements.Add(new ElNewLine());
+					CreateText(contentElements, resources["filegroup_renamed_old", msg.Message], Color.DimGray);
 				}
             }
 			else
@@ -662,7 +662,7 @@ namespace NntpApp.nntp.chat
 
 			ElMargin margin = AddTimestamp(msg, list);
 			
-			list.AddRange(molst);
+			list.AddRange(contentElements);
 
 			if (margin != null)
 			{
@@ -670,9 +670,9 @@ namespace NntpApp.nntp.chat
 			}
 			list.Add(new ElChatMsgEnd(start));
 			
-			molst = list;
+			contentElements = list;
 
-			return molst;
+			return contentElements;
 		}
 
 		/**
@@ -1443,9 +1443,9 @@ namespace NntpApp.nntp.chat
 		{
             if (param != null)
             {
-                if (od != null)
+                if (userClicked != null)
                 {
-                    od((string)param);
+                    userClicked((string)param);
                 }
             }
 		}
@@ -1569,10 +1569,10 @@ namespace NntpApp.nntp.chat
                 return;
             // The set makes sure each message is styled once. The user's own messages get full
             // highlighting first, and all remaining messages get only their name mentions.
-            Set<ChatMessage> msgGedrawt = new Set<ChatMessage>();
+            Set<ChatMessage> styledMessages = new Set<ChatMessage>();
             foreach (ChatMessage msg in list)
             {
-                if (msgGedrawt.Add(msg))
+                if (styledMessages.Add(msg))
                 {
                     List<Element> els = messageToElements[msg];
                     HighlightElements(els, highlight, true);
@@ -1580,7 +1580,7 @@ namespace NntpApp.nntp.chat
             }
             foreach (ChatMessage msg in listMessages)
             {
-                if (msgGedrawt.Add(msg))
+                if (styledMessages.Add(msg))
                 {
                     List<Element> els = messageToElements[msg];
                     HighlightElements(els, highlight, false);

@@ -51,7 +51,7 @@ namespace NntpApp.nntp.chat
                 // Sets the language on this new thread before any resource string is read.
                 Program.SetLanguage();
                 Exception lastException = null;
-                bool keepExceptionSucceeded = true;
+                bool retryAllowed = true;
                 for (int loop = 0; loop < 3; loop++)
                 {
                     try
@@ -63,7 +63,7 @@ namespace NntpApp.nntp.chat
                                 {
                                     // A server refusal (user offline, or banned) is final, so the
                                     // flag stops the retry loop after this throw.
-                                    keepExceptionSucceeded = false;
+                                    retryAllowed = false;
                                     throw new ChatException (ChatUtil.resources.GetString("err_user_offline"));
                                 }
                             }
@@ -77,7 +77,7 @@ namespace NntpApp.nntp.chat
                                     if (StringUtil.IsNotEmpty(status.Comment)) {
                                         msg += "\n" + ChatUtil.resources.GetString("locked_comment") + " " + status.Comment; 
                                     }
-                                    keepExceptionSucceeded = false;
+                                    retryAllowed = false;
                                     throw new ChatException (msg);
                                 }
                             }
@@ -90,7 +90,7 @@ namespace NntpApp.nntp.chat
                     {
                         // Keeps the first failure; errors from later attempts are dropped.
                         if (lastException == null) lastException = ex;
-                        if (!keepExceptionSucceeded) break;
+                        if (!retryAllowed) break;
                         Thread.Sleep(new TimeSpan(0, 0, 2));
                         continue;
                     }

@@ -67,7 +67,7 @@ namespace NntpApp.nntp.config
 			// MailTime is stored as hour times 100, e.g. 14:00 is 1400.
 			this.config.MailTime = AppConfig.Instance.GetInt("Notify.MailTime", 0);
 			this.config.NotifyMail = AppConfig.Instance.GetBool("Notify.Mail", false);
-			DoLoad2();
+			ShowConfig();
 
 			ThreadUtil.StartThread("Notifications", new ThreadStart(this.DoLoad)); 
 		}
@@ -228,7 +228,7 @@ namespace NntpApp.nntp.config
 						continue;
 					}
 					// Controls may only be touched on the UI thread.
-					this.Invoke(new ThreadStart(this.DoLoad2));
+					this.Invoke(new ThreadStart(this.ShowConfig));
 
 					break;
 				}
@@ -238,7 +238,7 @@ namespace NntpApp.nntp.config
 			}
 		}
 
-		private void DoLoad2() {
+		private void ShowConfig() {
 			// The first checkbox is enabled only here, so editing starts after values are loaded.
 			this.checkBoxSendMail.Enabled = true;
 			this.checkBoxSendMail.Checked = this.config.NotifyMail;

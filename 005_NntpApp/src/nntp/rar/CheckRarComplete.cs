@@ -34,8 +34,8 @@ namespace NntpApp.nntp.rar {
 			string parIncompleteName = null;
 			int parIncompleteVerifyPriority = 0;
 
-			foreach (string parFileFoo in pars) {
-				string parFile = parFileFoo;
+			foreach (string listedParFile in pars) {
+				string parFile = listedParFile;
 				try {
 					List<VerifyFileInfo> fileInfos = VerifyManager.ListFiles(parFile);
 					if (!VerifyFileListContains(fileInfos, filename)) {
@@ -135,8 +135,8 @@ namespace NntpApp.nntp.rar {
 			string baseName = UnRarUtil.GetBaseName(filename);
 			if (baseName != null) {
 				string search = "\"" + baseName + "\" \".par2\"";
-				string downloadLink = "" + ZalraDorLink.NewSearchFileLink(search, "ALL");
-				ZalradorLinkUtil.OpenLink(ZalraDor.Instance, downloadLink, false);
+				string searchLink = "" + ZalraDorLink.NewSearchFileLink(search, "ALL");
+				ZalradorLinkUtil.OpenLink(ZalraDor.Instance, searchLink, false);
 			}
 		}
 
@@ -219,8 +219,8 @@ namespace NntpApp.nntp.rar {
 		private static long GetRarTotalSize(string filename) {
 			long size = 0;
 			try {
-				foreach (string foo in UnRarUtil.GetAllFiles(filename)) {
-					size += new FileInfo(foo).Length;
+				foreach (string volume in UnRarUtil.GetAllFiles(filename)) {
+					size += new FileInfo(volume).Length;
 				}
 			}
 			catch (Exception exp) {

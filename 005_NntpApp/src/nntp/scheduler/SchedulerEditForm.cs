@@ -222,9 +222,9 @@ namespace NntpApp.nntp.scheduler
                 WinUtil.FixLayout(g, labelTime);
                 WinUtil.FixLayout(g, labelAction);
                 // Input fields start 8 px right of the wider label.
-                int maxWidth = Math.Max(labelTime.Right, labelAction.Right) + 8;
-                textBoxTime.Left = maxWidth;
-                comboBoxAction.Left = maxWidth;
+                int inputLeft = Math.Max(labelTime.Right, labelAction.Right) + 8;
+                textBoxTime.Left = inputLeft;
+                comboBoxAction.Left = inputLeft;
                 labelTimeFormat.Left = textBoxTime.Right + 8;
                 WinUtil.AlignRight(comboBoxAction, buttonCancel.Right);
             }

@@ -79,7 +79,7 @@ namespace NntpApp.nntp.server
 			col.CanSort = false;
 
 			col = table.AddColumn("percent2", "Percent *", 70);
-			col.AddText(new Table<NewsServer>.GetText(colPercent2));
+			col.AddText(new Table<NewsServer>.GetText(colPercentSpeed));
 			col.CanMove = false;
 			col.CanSort = false;
 
@@ -174,7 +174,7 @@ namespace NntpApp.nntp.server
 		/// <summary>
 		/// Same grouping as colPercent, using WeightSpeed and the speed totals.
 		/// </summary>
-		private string colPercent2(object obj)
+		private string colPercentSpeed(object obj)
 		{
 			NewsServer server = (NewsServer)obj;
 			

@@ -459,9 +459,9 @@ namespace NntpApp.nntp.server
 
 								client.BatchDeleteThread(IDs);
 
-								foreach (Filegroup dirnfo in part)
+								foreach (Filegroup filegroup in part)
 								{
-									AdminDeleteFileStatus.Instance.SetFilegroupDeleted(dirnfo);
+									AdminDeleteFileStatus.Instance.SetFilegroupDeleted(filegroup);
 								}
 							}
 						}

@@ -100,8 +100,8 @@ namespace NntpApp.nntp.update {
         WinUtil.SetBusy(true);
       }
 			try {
-        using (RpcClient nntpClient = new RpcClient(RpcClient.ServerType.Update)) {
-          UpdateVersionInfo info = nntpClient.UpdateCheck(mode);
+        using (RpcClient client = new RpcClient(RpcClient.ServerType.Update)) {
+          UpdateVersionInfo info = client.UpdateCheck(mode);
           if (info != null && !info.IsNewerThanCurrentVersion) {
             info = null;
           }

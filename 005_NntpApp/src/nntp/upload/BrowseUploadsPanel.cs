@@ -168,8 +168,8 @@ namespace NntpApp.nntp.upload
 			{
 				//this logic prevents the same category from being re-clicked too fast. 
 
-				TimeSpan copyTimeSpan = DateTime.Now.Subtract(this.lastCategoryClick);
-				if (copyTimeSpan.TotalSeconds < 1)
+				TimeSpan sinceLastClick = DateTime.Now.Subtract(this.lastCategoryClick);
+				if (sinceLastClick.TotalSeconds < 1)
 				{
 					return;
 				}

@@ -326,10 +326,10 @@ namespace NntpApp.nntp.upload
 				{
 					ThreadUtilWindows.RunInMainThreadWait(this, delegate
 					{
-						List<Upload> selection0 = tableUploads.GetSelectedItems();
-						selection0.Remove(upload);
+						List<Upload> selection = tableUploads.GetSelectedItems();
+						selection.Remove(upload);
 						tableUploads.Items.Remove(upload);
-						tableUploads.SetSelection(selection0);
+						tableUploads.SetSelection(selection);
 						tableUploads.Refresh();
 					});
 				}

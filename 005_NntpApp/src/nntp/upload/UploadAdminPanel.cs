@@ -145,8 +145,8 @@ namespace NntpApp.nntp.upload
                 string rejectCode = code;
                 // The empty code is shown as its bare translation. Every other code is wrapped in
                 // parentheses.
-                string tmp = code != "" ? "(" + Upload.GetRejectTranslation(code) + ")" : Upload.GetRejectTranslation(code);
-                tsmi = new ToolStripMenuItem(tmp);
+                string caption = code != "" ? "(" + Upload.GetRejectTranslation(code) + ")" : Upload.GetRejectTranslation(code);
+                tsmi = new ToolStripMenuItem(caption);
 				tsmi.Click += delegate(object sender, EventArgs e)
 				{
 					ChangeState("REJECTED", rejectCode);
