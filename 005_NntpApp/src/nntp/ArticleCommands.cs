@@ -204,8 +204,7 @@ namespace NntpApp.nntp
             SeriesFinder finder = new SeriesFinder();
             // Passing true here runs the finder for the enabled check only; SelectSeries passes
             // false and then reads FoundArticles and MissingInfo.
-            bool res = finder.Find(GetAllArticles(), article, true);
-            return res;
+            return finder.Find(GetAllArticles(), article, true);
         }
 
         public void SelectSeries()

@@ -12,7 +12,7 @@ namespace NntpApp.nntp.audio {
 
         public static void AddColumn(Table<Article> table) {
             Table<Article>.Column column = _AddColumn(table, true);
-            Table<Article>.ImageElement image = column.AddImage(article => (Image) GetIconArticle(article), 16);
+            Table<Article>.ImageElement image = column.AddImage(article => GetIconArticle(article), 16);
             image.Clicked = (article, index, col) => {
                 // Article and filegroup clicks need a configured account. The file column does not
                 // check this.
@@ -27,7 +27,7 @@ namespace NntpApp.nntp.audio {
 
         public static void AddColumnFile(Table<string> table) {
             Table<string>.Column column = _AddColumn(table, false);
-            Table<string>.ImageElement image = column.AddImage(file => (Image) GetIconFile(file), 16);
+            Table<string>.ImageElement image = column.AddImage(file => GetIconFile(file), 16);
             image.Clicked = (file, index, col) => {
                 if (file != null && AudioPlayerUtil.IsAudioFile(file)) {
                     ClickPlay(AudioPlayerObject.FromFile(file, new List<string>(table.Items)));
@@ -38,7 +38,7 @@ namespace NntpApp.nntp.audio {
 
         public static void AddColumnFilegroup(Table<Filegroup> table) {
             Table<Filegroup>.Column column = _AddColumn(table, true);
-            Table<Filegroup>.ImageElement image = column.AddImage(filegroup => (Image) GetIconFilegroup(filegroup), 16);
+            Table<Filegroup>.ImageElement image = column.AddImage(filegroup => GetIconFilegroup(filegroup), 16);
             image.Clicked = (filegroup, index, col) => {
                 if (filegroup != null && AppCommandsWindows.Instance.CheckAccountConfigured() && AudioPlayerUtil.IsAudioFile(filegroup)) {
                     ClickPlay(AudioPlayerObject.FromFilegroup(filegroup));

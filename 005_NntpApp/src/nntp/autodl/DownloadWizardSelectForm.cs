@@ -152,7 +152,7 @@ namespace NntpApp.nntp.autodl
 
 		private Image colTaskSelected(DownloadWizardSelectLoader.DownloadItem item)
 		{
-			return (Image)(GetItemInfo(item).Selected ? Images.CheckboxOn : Images.CheckboxOff);
+			return GetItemInfo(item).Selected ? Images.CheckboxOn : Images.CheckboxOff;
 		}
 		
 		private XTextStyle colTaskName(DownloadWizardSelectLoader.DownloadItem item)
@@ -198,7 +198,7 @@ namespace NntpApp.nntp.autodl
 			{
                 // The loader is cancelled on dispose so its thread stops posting updates to a
                 // closed form.
-                if ((object)loader != null)
+                if (loader != null)
                 {
                     loader.Cancel();
                     loader = null;

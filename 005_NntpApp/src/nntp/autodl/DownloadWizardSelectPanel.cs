@@ -113,7 +113,7 @@ public class DownloadWizardSelectPanel : UserControl {
 	}
 
 	private Image colTaskSelected(DownloadWizardSelectLoader.DownloadItem item) {
-		return GetItemInfo(item).Selected?(Image)Images.CheckboxOn:Images.CheckboxOff;
+		return GetItemInfo(item).Selected?Images.CheckboxOn:Images.CheckboxOff;
 	}
 
 	private XTextStyle colTaskName(DownloadWizardSelectLoader.DownloadItem item) {

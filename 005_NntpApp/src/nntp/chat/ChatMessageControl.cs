@@ -670,9 +670,7 @@ namespace NntpApp.nntp.chat
 			}
 			list.Add(new ElChatMsgEnd(start));
 			
-			contentElements = list;
-
-			return contentElements;
+			return list;
 		}
 
 		/**
@@ -838,7 +836,7 @@ namespace NntpApp.nntp.chat
 				{
 					CreateTextU(els, text.Substring(0, startPos), color);
 				}
-				ElImage el = new ElImage((Image)img, false, 3);
+				ElImage el = new ElImage(img, false, 3);
 				el.ToTextStr = text.Substring(startPos, textLen);
 				els.Add(el);
 

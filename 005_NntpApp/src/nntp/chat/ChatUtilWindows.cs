@@ -154,7 +154,7 @@ namespace NntpApp.nntp.chat
             if (!url.StartsWith("news:")) return;
             // Everything after "news:" is taken as the group name, unchecked.
             string group = url.Substring ("news:".Length);
-            ((AppCommands) AppCommandsWindows.Instance).OpenNewsgroup (group);
+            AppCommandsWindows.Instance.OpenNewsgroup (group);
         }
 
         public static void SendFile (string dstUser)
@@ -255,9 +255,7 @@ namespace NntpApp.nntp.chat
             try
             {
                 ZalraDorLink link = ZalraDorLink.ParseLink (url);
-                // The object cast compares the reference directly, bypassing any == overload on
-                // the link type.
-                if ((object)link != null && link.StartDownload) startDownload = true;
+                if (link != null && link.StartDownload) startDownload = true;
             } catch (Exception) {}
 
             // Auto-start still needs the user's explicit Yes.

@@ -386,7 +386,7 @@ namespace NntpApp.nntp.config {
 				if (currentTab != null) {
 					currentTab.Visible = false;
 					
-					XToolbarItem tbi1 = (XToolbarItem) tabToToolbarItem[currentTab];
+					XToolbarItem tbi1 = tabToToolbarItem[currentTab];
 					if (tbi1 != null) {
 						tbi1.Checked = false;
 						toolbar.Invalidate();
@@ -394,7 +394,7 @@ namespace NntpApp.nntp.config {
 				}
 				currentTab = tab;
 				
-				XToolbarItem tbi2 = (XToolbarItem) tabToToolbarItem[tab];
+				XToolbarItem tbi2 = tabToToolbarItem[tab];
 				if (tbi2 != null) {
 					tbi2.Checked = true;
 					toolbar.Invalidate();

@@ -96,8 +96,7 @@ namespace NntpApp.nntp.config {
             if (ip == null) {
                 ip = "localhost";
             }
-            string link = "http://" + ip + (port == 80 ? "" : ":" + port) + "/";
-            return link;
+            return "http://" + ip + (port == 80 ? "" : ":" + port) + "/";
         }
 
         private void textBoxPort_TextChanged(object sender, EventArgs e) {

@@ -84,8 +84,7 @@ namespace NntpApp.nntp.rar {
 				return true;
 			}
 
-			long rarTotoalSize = GetRarTotalSize(filename);
-			if (rarTotoalSize < 10*1024*1024) {
+			if (GetRarTotalSize(filename) < 10*1024*1024) {
 				return true;
 			}
 

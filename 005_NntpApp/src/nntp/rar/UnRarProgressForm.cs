@@ -84,8 +84,7 @@ namespace NntpApp.nntp.rar {
 				}
 			} catch (Exception e) {
 				try {
-					ZalraDor app = ZalraDor.Instance;
-					ThreadUtilWindows.RunInMainThreadWait(app, delegate {
+					ThreadUtilWindows.RunInMainThreadWait(ZalraDor.Instance, delegate {
 						if (! canceled && ! IsDisposed) {
 							MessageBox.Show(this, resources["err"] + "\n" + e.Message, resources["err_title"], MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						}

@@ -48,7 +48,7 @@ namespace NntpApp.nntp.scheduler
 			this.buttonCancel.Text = resources.Cancel;
 
 			Table<SchedulerAction>.Column col = table.AddColumn("enabled", "", 20);
-			col.AddImage(delegate(SchedulerAction a) { return (Image)(a.Enabled ? Images.CheckboxOn : Images.CheckboxOff); }, 20);
+			col.AddImage(delegate(SchedulerAction a) { return a.Enabled ? Images.CheckboxOn : Images.CheckboxOff; }, 20);
 			col.CanSort = false;
 			col = table.AddColumn("time", "Time", 60);
 			col.AddText(delegate(SchedulerAction a) { return SchedulerUtil.FormatTime(a.Time); });

@@ -1117,7 +1117,7 @@ namespace NntpApp.nntp.server
 
 		private Filegroup GetSelectedThread()
 		{
-			return (Filegroup)tableThreads.GetSelectedItem();
+			return tableThreads.GetSelectedItem();
 		}
 
 		private List<Filegroup> GetSelectedThreads()
@@ -1127,10 +1127,10 @@ namespace NntpApp.nntp.server
 
 		private string GetFileNewsgroup()
 		{
-			Article article = (Article)table.GetSelectedItem();
+			Article article = table.GetSelectedItem();
 			if (article == null)
 				return null;
-			return ((Article)article).Newsgroup;
+			return article.Newsgroup;
 		}
 
 		private void radioTypeThreads_CheckedChanged(object sender, System.EventArgs e)
@@ -1317,7 +1317,7 @@ namespace NntpApp.nntp.server
 			if (search.StartsWith("alt.") && !search.Contains(" ") && 
 				NewsgroupList.AllGroups.Contains(search))
 			{
-				((AppCommands)AppCommandsWindows.Instance).OpenNewsgroup(search);
+				AppCommandsWindows.Instance.OpenNewsgroup(search);
 				return true;
 			}
 			return false;

@@ -128,8 +128,7 @@ namespace NntpApp.nntp.server
 					{
 						if (articles.Count > 0)
 						{
-							string title = articles[0].Subject;
-							thread.Title = title;
+							thread.Title = articles[0].Subject;
 						}
 					}
 

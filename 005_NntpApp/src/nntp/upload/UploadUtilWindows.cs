@@ -96,8 +96,7 @@ namespace NntpApp.nntp.upload
 					nfo = UploadRPC.GetUploadNfo (client, upload.ID);
 				}
 				if (StringUtil.IsNotEmpty (nfo)) {
-					ZalraDor uinex = ZalraDor.Instance;
-					ThreadUtilWindows.RunInMainThreadWait (uinex, delegate {
+					ThreadUtilWindows.RunInMainThreadWait (ZalraDor.Instance, delegate {
 						NfoViewer win = new NfoViewer (upload.Title, nfo);
 						win.Show();
 					});

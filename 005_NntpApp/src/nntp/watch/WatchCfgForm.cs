@@ -51,7 +51,7 @@ namespace NntpApp.nntp.watch
 				comboBoxCategory.Items.Add(category);
 
 			Table<Watch>.Column col = table.AddColumn("enabled", "", 20);
-			col.AddImage(delegate(Watch w) { return (Image)(w.Enabled ? Images.CheckboxOn : Images.CheckboxOff); }, 20);
+			col.AddImage(delegate(Watch w) { return w.Enabled ? Images.CheckboxOn : Images.CheckboxOff; }, 20);
 			col = table.AddColumn("name", "Name", 150);
 			col.AddText(delegate(Watch w) { return w.Name; });
 			col = table.AddColumn("query", "Search", 150);

@@ -431,7 +431,7 @@ namespace NntpApp.nntp.watch {
 
 		private List<WatchResult> FilterResults(List<WatchResult> watchResults, Watch watch) {
 			// alle anzeigen
-			if ((object)watch == (object)WatchAll) {
+			if (watch == WatchAll) {
 				return watchResults;
 			}
 
