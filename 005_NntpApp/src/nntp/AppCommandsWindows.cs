@@ -1257,12 +1257,12 @@ namespace NntpApp.nntp
         public override void RunSchedulerAction(SchedulerAction action)
         {
             // Action names are matched exactly and case-sensitively. Unknown actions do nothing.
-            if (action.Action == "exit")
+            if (action.Action == SchedulerAction.ActionExit)
             {
                 ZalraDor.Instance.CloseConfirmation = false;
                 ZalraDor.Instance.Close();
             }
-            else if (action.Action == "off")
+            else if (action.Action == SchedulerAction.ActionOff)
             {
                 // Power-off, standby and hibernate each wait for the countdown dialog and proceed
                 // only if it is confirmed. Only power-off disables the close confirmation, since
@@ -1273,14 +1273,14 @@ namespace NntpApp.nntp
                     WindowsController.ExitWindows(RestartOptions.PowerOff, false);
                 }
             }
-            else if (action.Action == "standby")
+            else if (action.Action == SchedulerAction.ActionStandby)
             {
                 if (ShutdownTimer())
                 {
                     WindowsController.ExitWindows(RestartOptions.Suspend, false);
                 }
             }
-            else if (action.Action == "hibernate")
+            else if (action.Action == SchedulerAction.ActionHibernate)
             {
                 if (ShutdownTimer())
                 {

@@ -130,7 +130,7 @@ public class DownloadWizardSelectPanel : UserControl {
 
 	private XTextStyle colTaskFiles(DownloadWizardSelectLoader.DownloadItem item) {
 		XTextStyle style=new XTextStyle(item.NumFiles.ToString());
-		style.Align=1;
+		style.Align=XTextStyle.Alignment.Center;
 		return style;
 	}
 

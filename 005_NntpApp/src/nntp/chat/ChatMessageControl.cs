@@ -1494,7 +1494,7 @@ namespace NntpApp.nntp.chat
         {
             // Draws a light grey vertical rule at x = 120, shifted by the horizontal scroll, over
             // the full scrollable height.
-            int x = 120 + layoutControl.AutoScrollPosition.X;
+            int x = ElChatMsgStart.SeperatorX + layoutControl.AutoScrollPosition.X;
 
             int begin = layoutControl.AutoScrollPosition.Y;
             int end = Math.Max(layoutControl.Height, layoutControl.AutoScrollMinSize.Height) + layoutControl.AutoScrollPosition.Y;

@@ -107,13 +107,13 @@ namespace NntpApp.nntp.upload
 			// resources["all"].
 			string[] filters = {
 				null,
-				"QUEUE",
-				"PREPARE",
-				"UPLOAD",
-				"NEW",
-				"ERROR",
-				"REJECTED",
-				"RSS",
+				Upload.StateQueue,
+				Upload.StatePrepare,
+				Upload.StateUploading,
+				Upload.StateNew,
+				Upload.StateError,
+				Upload.StateRejected,
+				Upload.StateRSS,
 			};
 
 			foreach(string f in filters)
@@ -149,7 +149,7 @@ namespace NntpApp.nntp.upload
                 tsmi = new ToolStripMenuItem(caption);
 				tsmi.Click += delegate(object sender, EventArgs e)
 				{
-					ChangeState("REJECTED", rejectCode);
+					ChangeState(Upload.StateRejected, rejectCode);
 				};
 				miReject.DropDownItems.Add(tsmi);
 			}
@@ -350,7 +350,7 @@ namespace NntpApp.nntp.upload
 
 		private void miAccept_Click(object sender, System.EventArgs e)
 		{
-			ChangeState("QUEUE", "");
+			ChangeState(Upload.StateQueue, "");
 		}
 
         private void ChangeState(string newState, string newStateParam)

@@ -59,7 +59,7 @@ namespace NntpApp.nntp.upload {
 				// Colour precedence: the error state wins, then auto-upload (shown only to
 				// admins), then seen. Otherwise the title stays black.
 				XColor color = XColor.Black;
-				if (upload.State == "ERROR") {
+				if (upload.State == Upload.StateError) {
 					color = XColor.DarkRed;
 				}
 				else if (Program.IsFreezoneAdmin && upload.FlagAutoUpload) {
