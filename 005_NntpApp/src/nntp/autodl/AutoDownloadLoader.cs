@@ -197,7 +197,7 @@ namespace NntpApp.nntp.autodl {
             this.newsgroup = filegroup.Newsgroup;
             bool isUploadFile = filegroup.FlagUpload;
 
-            // Article.SortSize order reversed, so that larger par files are considered first.
+            // Article.SortSize order reversed, so that smaller par files are considered first.
             articles.Sort(new Article.SortSize());
             articles.Reverse();
             long maxTotalBytes = 500000;
@@ -211,8 +211,8 @@ namespace NntpApp.nntp.autodl {
                 // The first par file is rejected only if it exceeds both 1500000 and 3*1024*1024 =
                 // 3145728. After that, each file must fit the remaining maxTotalBytes.
                 // Example: a first file of 400000 leaves 100000, so a second file of 150000 ends
-                // the loop. The loop stops there, so smaller files later in the list are not
-                // tried.
+                // the loop. The loop stops there; every later file in the list is at least as
+                // large, so none of them would fit either.
                 if (article.Size > (parFiles.Count == 0 ? maxFirstParBytes : maxTotalBytes) && (parFiles.Count > 0 || article.Size > 3*1024*1024))
                     break;
                 // The budget is spent before the download, so a file whose download yields no path
