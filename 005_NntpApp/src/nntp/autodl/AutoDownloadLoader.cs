@@ -210,7 +210,7 @@ namespace NntpApp.nntp.autodl {
                     continue;
                 // The first par file is rejected only if it exceeds both 1500000 and 3*1024*1024 =
                 // 3145728. After that, each file must fit the remaining maxTotalBytes.
-                // Example: a first file of 400000 leaves 100000, so a second file of 150000 ends
+                // Example: a first file of 400000 leaves 100000, so a second file of 450000 ends
                 // the loop. The loop stops there; every later file in the list is at least as
                 // large, so none of them would fit either.
                 if (article.Size > (parFiles.Count == 0 ? maxFirstParBytes : maxTotalBytes) && (parFiles.Count > 0 || article.Size > 3*1024*1024))
