@@ -90,6 +90,21 @@ public class BackendTests
 			}
 			Assert.Equal(3, found[0].CountParts());
 
+			// the decoder and the image preloader ask for the same part at once: each gets it
+			Article[] firstParts = new Article[4];
+			Barrier together = new Barrier(firstParts.Length);
+			Thread[] askers = new Thread[firstParts.Length];
+			for (int i = 0; i < askers.Length; i++)
+			{
+				int n = i;
+				askers[n] = new Thread(() => { together.SignalAndWait(); firstParts[n] = found[0].GetPart(1); });
+				askers[n].Start();
+			}
+			foreach (Thread asker in askers)
+				Assert.True(asker.Join(30000));
+			Assert.NotNull(firstParts[0]);
+			Assert.All(firstParts, part => Assert.Same(firstParts[0], part));
+
 			if (AppConfig.Instance.GetString("DownloadFolder") == null)
 				AppConfig.Instance.SetDownloadFolder(Path.Combine(Program.CfgPath, "download"));
 			string path = NntpUtil.DownloadFile(found[0], filegroup, NntpClient.Priority.Normal);

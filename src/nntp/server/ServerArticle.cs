@@ -75,8 +75,8 @@ namespace NntpApp.nntp.server
         {
             lock (this)
             {
-                // LoadedParts is set before fetching, under the lock, so concurrent callers do not
-                // fetch twice. As a result, a fetch that fails all three tries is never retried.
+                // The fetch runs under the lock, so a concurrent caller waits until Parts is filled
+                // and does not fetch twice. A fetch that fails all three tries is never retried.
                 if (LoadedParts)
                 {
                     return;
@@ -86,27 +86,27 @@ namespace NntpApp.nntp.server
                 {
                     return;
                 }
-            }
-            // Up to 3 attempts, each on a fresh client. The loop stops after the first success,
-            // and errors are reported but not rethrown.
-            for (int i = 0; i < 3; i++)
-            {
-                RpcClient rpc = new RpcClient(
-                    AppConfig.Instance.IsAccountConfigured()
-                    ? RpcClient.ServerType.LoggedIn : RpcClient.ServerType.LoggedOut);
-                try
+                // Up to 3 attempts, each on a fresh client. The loop stops after the first
+                // success, and errors are reported but not rethrown.
+                for (int i = 0; i < 3; i++)
                 {
-                    List<ServerPart> parts = rpc.GetParts(FileID);
-                    InitMessageIDs(parts);
-                    break;
-                }
-                catch (Exception ee)
-                {
-                    AppEvents.Error(ee);
-                }
-                finally
-                {
-                    rpc?.Dispose();
+                    RpcClient rpc = new RpcClient(
+                        AppConfig.Instance.IsAccountConfigured()
+                        ? RpcClient.ServerType.LoggedIn : RpcClient.ServerType.LoggedOut);
+                    try
+                    {
+                        List<ServerPart> parts = rpc.GetParts(FileID);
+                        InitMessageIDs(parts);
+                        break;
+                    }
+                    catch (Exception ee)
+                    {
+                        AppEvents.Error(ee);
+                    }
+                    finally
+                    {
+                        rpc?.Dispose();
+                    }
                 }
             }
         }
@@ -118,20 +118,23 @@ namespace NntpApp.nntp.server
 
         public void InitMessageIDs(List<ServerPart> parts)
         {
-            LoadedParts = true;
-            foreach (ServerPart part in parts)
+            lock (this)
             {
-                ServerArticlePart sa = new ServerArticlePart();
-                sa.MessageID = part.MessageID;
-                sa.Size = part.Size;
-                sa.Author = Author;
-                sa.Date = Date;
-                sa.Subject = Subject;
-                sa.Newsgroup = Newsgroup;
-                sa.IsUploadFile = IsUploadFile;
-                // Each part copies the parent's metadata and only gets its own MessageID and size.
-                // A repeated PartNum overwrites the earlier entry.
-                Parts[part.PartNum] = sa;
+                LoadedParts = true;
+                foreach (ServerPart part in parts)
+                {
+                    ServerArticlePart sa = new ServerArticlePart();
+                    sa.MessageID = part.MessageID;
+                    sa.Size = part.Size;
+                    sa.Author = Author;
+                    sa.Date = Date;
+                    sa.Subject = Subject;
+                    sa.Newsgroup = Newsgroup;
+                    sa.IsUploadFile = IsUploadFile;
+                    // Each part copies the parent's metadata and only gets its own MessageID and
+                    // size. A repeated PartNum overwrites the earlier entry.
+                    Parts[part.PartNum] = sa;
+                }
             }
         }
 
