@@ -180,6 +180,22 @@ public class PostProcTests
 		Assert.Equal(string.Concat(Enumerable.Repeat("First file of the two-volume test set.\n", 3)), File.ReadAllText(Path.Combine(dest, "a.txt")));
 		Assert.Equal(Enumerable.Range(0, 300).Select(i => (byte)(i * 7 + 3)), File.ReadAllBytes(Path.Combine(dest, "sub", "b.bin")));
 
+		// UnRarForm's progress window, on a set so small that it is done before the window shows
+		bool? finished = null;
+		UnRarProgressForm progress = new UnRarProgressForm(first, Path.Combine(dir, "again"), false, pwd);
+		progress.Finished += completed => finished = completed;
+		for (int i = 0; i < 250 && !progress.HasCompleted(); i++)
+			Thread.Sleep(20);
+		Thread.Sleep(200);
+		progress.Show();
+		for (int i = 0; i < 250 && !progress.IsDisposed; i++)
+		{
+			Application.DoEvents();
+			Thread.Sleep(20);
+		}
+		Assert.True(finished);
+		Assert.True(File.Exists(Path.Combine(dir, "again", "a.txt")));
+
 		// without the second volume the file that goes on there fails, after MissingVolume
 		File.Delete(Path.Combine(dir, "set.part2.rar"));
 		string missing = null;

@@ -46,7 +46,8 @@ namespace NntpApp.nntp.rar {
 			this.pwd = pwd;
 			
 			// The worker starts at once, so the progress callback can run before the window is
-			// shown.
+			// shown. The handle is made first, so its calls to this thread wait until then.
+			CreateHandle();
 			thread = ThreadUtil.StartThread("Unrar", new ThreadStart(UnRar));
 			
 			Text = resources["title"];
