@@ -237,7 +237,7 @@ namespace NntpApp.forms
 
 		private void CmdMember(object sender, EventArgs ev)
 		{
-			OpenLogin("http://www.zalrador.example/index.cfm?dl=memberarea");
+			OpenLogin("https://www.zalrador.example/index.cfm?dl=memberarea");
 		}
 
 		private void CmdFAQ(object sender, EventArgs ev)
